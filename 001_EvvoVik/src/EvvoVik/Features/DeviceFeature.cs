@@ -1,0 +1,128 @@
+using System;
+
+namespace EvvoVik
+{
+    internal class DeviceFeature : IFeature
+    {
+        internal FeatureNode Node;
+        internal DeviceFeature(FeatureNode node)
+        {
+            Node = node;
+        }
+
+        public FeatureAccessModeInfo AccessMode
+        {
+            get
+            {
+                return Node.GetAccessMode();
+            }
+        }
+
+        public String Description
+        {
+            get
+            {
+                return Node.GetDescription();
+            }
+        }
+
+        public String DisplayName
+        {
+            get
+            {
+                return Node.GetTooltip();
+            }
+        }
+
+        public String EnumEntryName
+        {
+            get
+            {
+                return Node.GetStringValue();
+            }
+        }
+
+        public Boolean HasUnit
+        {
+            get
+            {
+                return Node.HasDescription();
+            }
+        }
+
+        public Boolean IsLocked
+        {
+            get
+            {
+                return Node.IsStreamable();
+            }
+        }
+
+        public Boolean IsSelector
+        {
+            get
+            {
+                return Node.IsSelector;
+            }
+        }
+
+        public String Name
+        {
+            get
+            {
+                return Node.DisplayName;
+            }
+        }
+
+        public FeatureRepresentationInfo Representation
+        {
+            get
+            {
+                return Node.GetRepresentation();
+            }
+        }
+
+        public String ToolTip
+        {
+            get
+            {
+                return Node.GetUnit();
+            }
+        }
+
+        public String Unit
+        {
+            get
+            {
+                return Node.GetCategory();
+            }
+        }
+
+        public FeatureVisibilityInfo Visibility
+        {
+            get
+            {
+                return Node.GetVisibility();
+            }
+        }
+
+        #region Public methods
+
+        public void Invalidate()
+        {
+            Node.Invalidate();
+        }
+
+        public void RegisterCallback(Action callback)
+        {
+            Node.RegisterCallback(callback);
+        }
+
+        public void UnregisterCallback()
+        {
+            Node.UnregisterCallback();
+        }
+
+        #endregion Public methods
+    }
+}

@@ -1,0 +1,123 @@
+using System;
+
+using EvvoVik;
+using EvvoVik.GenApi;
+using EvvoVik.GenTL;
+using EvvoVik.Properties;
+
+sealed class GenApiPortAdapter
+{
+    #region Private Fields
+
+    private readonly IntPtr m_PortHandle;
+    private readonly GenTlProducer m_GenTLGigEInterfaceAdapter;
+    private readonly PGCReadPort m_ReadPort;
+    private readonly PGCWritePort m_WritePort;
+    private readonly PGenApiTLPortGetAccessMode m_PortGetAccessMode;
+    private readonly PGenApiTLPortRead m_PortRead;
+    private readonly PGenApiTLPortWrite m_PortWriteAdapter;
+
+    #endregion Private Fields
+
+    #region Constructors
+
+    public GenApiPortAdapter(IntPtr portHandle, GenTlProducer gigEInterfaceAdapter)
+    {
+        m_PortHandle = portHandle;
+        m_GenTLGigEInterfaceAdapter = gigEInterfaceAdapter;
+
+        m_ReadPort = m_GenTLGigEInterfaceAdapter.ReadPort;
+        m_WritePort = m_GenTLGigEInterfaceAdapter.WritePort;
+
+        m_PortRead = ReadAdapter;
+        m_PortWriteAdapter = WriteAdapter;
+        m_PortGetAccessMode = GetAccessMode;
+    }
+
+    #endregion Constructors
+
+    #region Public Properties
+
+    public PGenApiTLPortGetAccessMode AccessModeGetter {
+        get { return m_PortGetAccessMode; }
+    }
+
+    public PGenApiTLPortRead Reader {
+        get { return m_PortRead; }
+    }
+
+    public PGenApiTLPortWrite Writer {
+        get { return m_PortWriteAdapter; }
+    }
+
+    #endregion Public Properties
+
+    #region Private Functions
+
+    //
+    // Workaround as temporary solution for the GenApi with UInt64
+    //
+    public ErrorCode ReadBlock(IntPtr pBuffer, long address, long size)
+    {
+        ErrorCode result;
+        try {
+            UIntPtr uIntPtrSize = (UIntPtr)(ulong)size;
+            Globals.LogVerbose(Resources.GenTLPortAdapterCallingPGCReadPortWithHandle0Address1, m_PortHandle, address);
+            result = m_ReadPort(m_PortHandle, (UInt64)address, pBuffer, ref uIntPtrSize);
+        } catch (Exception exception) {
+            Globals.LogException(exception, Resources.GenTLPortAdapterUnhandledExceptionCallingPGCReadPort);
+            return ErrorCode.InvalidParameter;
+        }
+
+        if (result != ErrorCode.None) {
+            Globals.LogError(string.Format(Resources.GenTLPortAdapterReadPortFailedAtAddress0Status1, address, EnumTextExtensions.ToStatusText(result)));
+        }
+
+        return result;
+    }
+
+    //
+    // Workaround as temporary solution for the GenApi with UInt64
+    //
+    public ErrorCode WriteBlock(IntPtr pBuffer, long address, long size)
+    {
+        ErrorCode result;
+        try {
+            UIntPtr uIntPtrSize = (UIntPtr)(ulong)size;
+            Globals.LogVerbose(Resources.GenTLPortAdapterCallingPGCWritePortWithHandle0Address1, m_PortHandle, address);
+            result = m_WritePort(m_PortHandle, (UInt64)address, pBuffer, ref uIntPtrSize);
+        } catch (Exception exception) {
+            Globals.LogException(exception, Resources.GenTLPortAdapterUnhandledExceptionCallingPGCWritePort);
+            return ErrorCode.InvalidParameter;
+        }
+
+        if (result != ErrorCode.None) {
+            Globals.LogError(string.Format(Resources.GenTLPortAdapterWritePortFailedAtAddress0Status1, address, EnumTextExtensions.ToStatusText(result)));
+        }
+
+        return result;
+    }
+
+    private GenApiStatus ReadAdapter(PortHandle port, long address, IntPtr pBuffer, long size)
+    {
+        return (GenApiStatus)ReadBlock(pBuffer, address, size);
+    }
+
+    private GenApiStatus WriteAdapter(PortHandle port, long address, IntPtr pBuffer, long size)
+    {
+        return (GenApiStatus)WriteBlock(pBuffer, address, size);
+    }
+
+    private GenApiStatus GetAccessMode(PortHandle port, ref FeatureFlags accessMode)
+    {
+        if (m_GenTLGigEInterfaceAdapter.IsOpen) {
+            accessMode = FeatureFlags.Mask;
+        } else {
+            accessMode = FeatureFlags.None;
+        }
+
+        return GenApiStatus.Success;
+    }
+
+    #endregion Private Functions
+}

@@ -1,0 +1,72 @@
+using System;
+using EvvoVik;
+using bv = EvvoVik.GenApi;
+
+internal sealed class ElementHolder
+{
+    private readonly CallbackInfo[] _elements;
+
+    public ElementHolder(CallbackInfo[] elements)
+    {
+        _elements = elements;
+    }
+
+    public CallbackInfo[] Elements => _elements;
+}
+
+internal sealed class ObjectPair
+{
+    public object Second;
+
+    public object First;
+
+    public ObjectPair(object first, object second)
+    {
+        First = first;
+        Second = second;
+    }
+}
+
+internal class CallbackAdapter
+{
+    private readonly Action _action;
+
+    private readonly bv.PGenApiNodeCallback _callback;
+
+    private long _context;
+
+    public CallbackAdapter(Action action)
+    {
+        _action = action;
+        _callback = new bv.PGenApiNodeCallback(HandleNodeCallback);
+        Context = 0L;
+    }
+
+    public bv.PGenApiNodeCallback Callback => _callback;
+
+    public long Context
+    {
+        get
+        {
+            return _context;
+        }
+        set
+        {
+            _context = value;
+        }
+    }
+
+    private GenApiStatus HandleNodeCallback(NodeHandle node, IntPtr userData)
+    {
+        try
+        {
+            _action.DynamicInvoke();
+        }
+        catch (Exception ex)
+        {
+            Globals.LogException(ex, "");
+        }
+
+        return GenApiStatus.Success;
+    }
+}

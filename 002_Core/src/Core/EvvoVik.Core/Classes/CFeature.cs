@@ -1,0 +1,51 @@
+using System;
+using System.Reflection;
+using System.Runtime.InteropServices;
+
+
+namespace EvvoVik
+{
+    public partial class CFeature : IDisposable
+    {
+        [Obfuscation]
+        [return: MarshalAs(UnmanagedType.U1)]
+        public Boolean IsLocked()
+        {
+            if (CGlobals.TraceDetailed)
+            {
+                CGlobals.LogCall("CFeature::IsLocked", GetName());
+            }
+
+            return false;
+        }
+
+
+        [Obfuscation]
+        public CFeatureTypeInfo FeatureType
+        {
+            get { return featureType; }
+        }
+
+
+        #region "std::IDisposable"
+
+        protected virtual void Dispose2([MarshalAs(UnmanagedType.U1)] bool disposing)
+        {
+            if (disposing)
+            {
+                DisposeHandler();
+            }
+        }
+
+        public void Dispose()
+        {
+            Dispose2(true);
+            GC.SuppressFinalize(this);
+        }
+
+        #endregion
+
+
+        private CFeatureTypeInfo featureType;
+    }
+}
