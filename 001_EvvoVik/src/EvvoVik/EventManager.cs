@@ -174,7 +174,7 @@ namespace EvvoVik
                 _errorManager(nameof(DataStream) + ghostEventSource.ID, argument, context);
             });
             _registerContext(ghostEventSource, 0, onErrorDelegate);
-            var onNewBufferDelegate = new Action<Object, Object>(ghostEventSource._onNewBuffer);
+            var onNewBufferDelegate = new Action<Object, Object>(ghostEventSource.ExecuteCustomEvent);
             _registerContext(ghostEventSource, 5, onNewBufferDelegate);
             GhostEventSourceLocker.ExitWriteLock();
             StartEventsUpdateTaskIfNeeded();

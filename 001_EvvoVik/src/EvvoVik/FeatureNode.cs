@@ -853,12 +853,12 @@ internal sealed class FeatureNode : IDisposable
                         return false;
                     }
 
-                    a = nodeMap.Api.d(g.c, (int)e, true);
+                    a = nodeMap.Api.ReadString(g.c, (int)e, true);
                 }
             }
             else
             {
-                a = nodeMap.Api.d(buffer.c, (int)e, true);
+                a = nodeMap.Api.ReadString(buffer.c, (int)e, true);
             }
 
             Globals.n(string.Format(StringDecoder.a("", 59816), DisplayName, a));
@@ -923,7 +923,7 @@ internal sealed class FeatureNode : IDisposable
         {
             byte[] b = null!;
 
-            if (nodeMap.Api.ax == ToggleState.On)
+            if (nodeMap.Api.StringEncoding == ToggleState.On)
             {
                 b = Encoding.UTF8.GetBytes(a);
             }

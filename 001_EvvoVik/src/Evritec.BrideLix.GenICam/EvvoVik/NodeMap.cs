@@ -418,7 +418,7 @@ internal sealed class NodeMap : System.IDisposable
 
 				bool compressed = false;
 
-				if (ext == Resources.Xml)
+				if (ext == Resources.Zip)
 				{
 				    if (Globals.TraceDetailed)
 				    {
@@ -443,7 +443,7 @@ internal sealed class NodeMap : System.IDisposable
 
 					return true;
 				}
-				else if (ext == Resources.Zip)
+				else if (ext == Resources.Xml)
 				{
 					if (Globals.TraceDetailed && !compressed)
 					{

@@ -46,7 +46,7 @@ namespace EvvoVik
         {
             get
             {
-                return Node.HasDescription();
+                return !String.IsNullOrEmpty(Node.GetCategory());
             }
         }
 

@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using System.Text;
-using Globals = EvvoVik.Globals;
+
 
 class NodeAccessor
 {

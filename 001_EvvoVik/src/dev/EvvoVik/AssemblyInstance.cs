@@ -9,7 +9,7 @@ namespace EvvoVik
 
         public static void ExitInstance()
         {
-
+            CGlobals.IsInitialized = false;
         }
 
         /// <summary>
@@ -17,6 +17,7 @@ namespace EvvoVik
         /// </summary>
         public static bool InitInstance()
         {
+            CGlobals.IsInitialized = true;
             return true;
         }
     }

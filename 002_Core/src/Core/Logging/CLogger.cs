@@ -8,7 +8,7 @@ using System.Runtime.InteropServices;
 
 namespace EvvoVik
 {
-    public static class CGlobals
+    public static partial class CGlobals
     {
         private static void ExecuteTraceCommand(string tracedInformation)
         {

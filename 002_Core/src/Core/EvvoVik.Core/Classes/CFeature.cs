@@ -27,6 +27,23 @@ namespace EvvoVik
         }
 
 
+        internal String GetName()
+        {
+            return name ?? String.Empty;
+        }
+
+
+        private void DisposeHandler()
+        {
+            if (CGlobals.TraceDetailed)
+            {
+                CGlobals.LogCall("CFeature::Dispose", GetName());
+            }
+
+            name = null;
+        }
+
+
         #region "std::IDisposable"
 
         protected virtual void Dispose2([MarshalAs(UnmanagedType.U1)] bool disposing)
@@ -47,5 +64,6 @@ namespace EvvoVik
 
 
         private CFeatureTypeInfo featureType;
+        internal String name;
     }
 }

@@ -40,6 +40,21 @@ namespace EvvoVik
 
 
 
+        /// <summary>
+        /// Closes the system: drops the native handle
+        /// </summary>
+        [Obfuscation]
+        public void Close()
+        {
+            if (CGlobals.TraceDetailed)
+            {
+                CGlobals.LogCall("CSystem::Close");
+            }
+
+            nativeHandle = null;
+        }
+
+
         [Obfuscation]
         public List<CInterface> Interfaces { get; private set; }
         [Obfuscation]

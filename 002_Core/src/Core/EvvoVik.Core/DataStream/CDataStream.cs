@@ -92,6 +92,19 @@ namespace EvvoVik
 
 
 
+        private Boolean PerformAcquisitionQueueCommand(ACQ_QUEUE_COMMAND_TYPE command)
+        {
+            foreach (var buffer in buffers)
+            {
+                buffer.DetachFeatures();
+            }
+
+            CGlobals.LogCall("DSFlushQueue", id, CGlobals.GetAcqQueueName((int)command));
+
+            return nativeHandle != null;
+        }
+
+
         /// <summary>
         /// Returns feature map of GenTL's Datastream module
         /// </summary>
