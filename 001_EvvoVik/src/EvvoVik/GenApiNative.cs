@@ -125,7 +125,7 @@ internal struct PortHandle
 /// </summary>
 internal static class k
 {
-    internal static readonly char[] gs = { '\n' };
+    internal static readonly char[] gs = { '\n', '\0' };
 }
 
 /// <summary>
