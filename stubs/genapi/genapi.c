@@ -1,8 +1,8 @@
 /*
  * GenApi stand-in for EvvoVik's tests and example -- NOT the real GenICam GenApi library.
  *
- * It implements only the calls that EvvoVik's binding (GenApiNative) makes, as laid down in the stubs
- * contract: a node map built from GenICam XML (plain or zipped, see genapi_load.c), node names/types,
+ * It implements only the calls that EvvoVik's binding (GenApiNative) makes, as declared in genapi.h:
+ * a node map built from GenICam XML (plain or zipped, see genapi_load.c), node names/types,
  * node infos and lists, value get/set through the connected GenTL port callbacks (no caching),
  * callbacks, invalidation, chunk data and event data. One recursive mutex per node map guards every
  * entry point; callbacks run on the calling thread with that mutex held, so they may call back in.
@@ -820,7 +820,6 @@ GENAPI_STATUS GenApiCreateNodeMapFromMemory(const void *data, size_t size, int32
     GENAPI_STATUS st;
     NodeMap *m;
 
-    (void)zipped;       /* a hint only: the content decides (a ZIP starts with "PK\3\4") */
     if (!map)
         return GENAPI_INVALID_ARGUMENT;
     *map = NULL;
@@ -833,7 +832,7 @@ GENAPI_STATUS GenApiCreateNodeMapFromMemory(const void *data, size_t size, int32
     pthread_mutexattr_settype(&attr, PTHREAD_MUTEX_RECURSIVE);
     pthread_mutex_init(&m->mu, &attr);
     pthread_mutexattr_destroy(&attr);
-    st = gx_load(m, data, size);
+    st = gx_load(m, data, size, zipped);
     if (st) {
         free_map(m);
         return st;

@@ -87,7 +87,7 @@ int gx_parse_int(const char *s, int64_t *v);       /* decimal or 0x hex, whole t
 int gx_parse_double(const char *s, double *v);
 
 /* genapi_load.c: builds the nodes of an empty map; returns GENAPI_SUCCESS or an error status */
-GENAPI_STATUS gx_load(NodeMap *m, const uint8_t *data, size_t size);
+GENAPI_STATUS gx_load(NodeMap *m, const uint8_t *data, size_t size, int32_t zipped);
 void gx_free_node(Node *n);
 
 #endif

@@ -1,7 +1,7 @@
 /*
  * GenApi stand-in for EvvoVik's tests and example -- NOT the real GenICam GenApi library.
  * Loading a node map: extracting the first entry of a ZIP archive (zlib) and parsing the small subset
- * of the GenICam XML schema 1.1 described in the stubs contract (libxml2), then resolving references.
+ * of the GenICam XML schema 1.1 that the producer stand-in serves (libxml2), then resolving references.
  */
 #include <ctype.h>
 #include <errno.h>
@@ -398,7 +398,7 @@ static void xml_init_once(void)
     xmlInitParser();
 }
 
-GENAPI_STATUS gx_load(NodeMap *m, const uint8_t *data, size_t size)
+GENAPI_STATUS gx_load(NodeMap *m, const uint8_t *data, size_t size, int32_t zipped)
 {
     static pthread_once_t once = PTHREAD_ONCE_INIT;
     Loader L;
@@ -411,8 +411,7 @@ GENAPI_STATUS gx_load(NodeMap *m, const uint8_t *data, size_t size)
     L.map = m;
     pthread_once(&once, xml_init_once);
 
-    /* The content decides: a ZIP archive starts with a local file header, anything else is XML text. */
-    if (size >= 4 && !memcmp(data, "PK\x03\x04", 4)) {
+    if (zipped) {
         if (unzip_first(data, size, &unzipped, &size) != GENAPI_SUCCESS) {
             fail(&L, "cannot extract the XML from the ZIP archive");
             return GENAPI_ERROR;

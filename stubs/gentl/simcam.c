@@ -2,7 +2,7 @@
  * simcam.c - SimCam.cti, a stand-in GenTL producer (GenTL 1.5 C ABI) that simulates a camera
  * system so that EvvoVik, its tests and the example run without hardware. Not a real driver.
  *
- * Simulated system (names and numbers are a contract, see the stubs documentation):
+ * Simulated system (the XML descriptions beside this file list the features and their registers):
  *   System "SimTL" -> interfaces SimIF0 (GEV), SimIF1 (U3V), SimIF2 (Custom, no devices)
  *   SimIF0 -> SimDev0 (GEV, SN0001), SimDev1 (U3V, SN0002); SimIF1 -> SimDev2 (U3V, SN0003)
  *   Every device has one data stream "Stream0". Every module has a port with registers at low
