@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.InteropServices;
 using Xunit;
 
@@ -44,6 +45,42 @@ namespace EvvoVik.Tests
                 Assert.Equal(CFeatureTypeInfo.Unknown, feature.FeatureType);
                 feature.Dispose();
                 Assert.Equal(new object[] { "CFeature::IsLocked(Gain)", "CFeature::Dispose(Gain)" }, Array.ConvertAll(log.ToArray(), e => e.Value));
+            }
+            finally
+            {
+                CGlobals.RegisterLogger(null, 0);
+            }
+        }
+
+        [Fact]
+        public void QueueCommandsOfAStreamDetachItsBuffersFromTheFeatureMaps()
+        {
+            var log = new BlockingCollection<KeyValuePair<DateTime, object>>();
+            try
+            {
+                using (EvvoVik.System system = Camera.OpenSystem())
+                {
+                    Device device = Camera.OpenDevice(system);
+                    FeatureMap remote = device.RemoteFeatureMap;
+                    Assert.True(((BooleanFeature)remote["ChunkModeActive"]).SetValue(true));
+                    DataStream stream = device.DataStreams[0];
+                    Assert.True(stream.Open(out ErrorCodeInfo error));
+                    stream.CreateBuffer((uint)stream.PayloadSize).QueueBuffer();
+                    stream.RegisterEvents();
+                    stream.StartAcquisition();
+                    ((CommandFeature)remote["AcquisitionStart"]).Execute();
+                    remote.AttachBuffer(stream.GetFilledBuffer(5000));
+                    Assert.Equal(FeatureAccessModeInfo.ReadOnly, remote["ChunkFrameID"].AccessMode);
+
+                    var core = new CDataStream("Stream0", null, null);
+                    var buffer = new CBuffer(null, core, null);
+                    buffer.attachedFeatures.Add(remote);
+                    core.buffers.Add(buffer);
+                    CGlobals.RegisterLogger(log, 1);
+                    Assert.False(core.DiscardAllBuffers());
+                    Assert.Equal(FeatureAccessModeInfo.NotAvailable, remote["ChunkFrameID"].AccessMode);
+                    Assert.Contains("DSFlushQueue(Stream0, ACQ_QUEUE_ALL_DISCARD)", log.Select(e => e.Value));
+                }
             }
             finally
             {

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Text;
 
-
 class NodeAccessor
 {
 	internal EvvoVik.Buffer SourceBuffer;
