@@ -57,7 +57,7 @@ namespace EvvoVik.Tests
                     Assert.Equal((1000L, "Custom event"), custom.Single());
 
                     Trigger(local, 0);
-                    Assert.True(AcquisitionTests.WaitUntil(() => log.Any(e => e.Value.ToString().Contains("(EventManager): Io\n"))));
+                    Assert.True(AcquisitionTests.WaitUntil(() => log.Any(e => e.Value.ToString().Contains("(EventManager): GC_ERR_IO\n"))));
 
                     device.DeRegisterEvents();
                     Assert.True(((CommandFeature)remote["TestEventGenerate"]).Execute());

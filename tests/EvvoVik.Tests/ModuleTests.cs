@@ -32,7 +32,7 @@ namespace EvvoVik.Tests
             using (var system = new EvvoVik.System(typeof(ModuleTests).Assembly.Location))
             {
                 Assert.False(system.Open(out ErrorCodeInfo error));
-                Assert.NotEqual(ErrorCodeInfo.Success, error);
+                Assert.Equal(ErrorCodeInfo.GC_ERR_ERROR, error);
                 Assert.False(system.IsOpen);
             }
         }
@@ -97,7 +97,7 @@ namespace EvvoVik.Tests
                 Interface anInterface = Camera.OpenInterface(system);
                 Device gev = anInterface.Devices[0];
                 Assert.False(gev.Open(DeviceAccessModeInfo.ReadOnly, out ErrorCodeInfo error));
-                Assert.Equal(ErrorCodeInfo.AccessDenied, error);
+                Assert.Equal(ErrorCodeInfo.GC_ERR_ACCESS_DENIED, error);
                 Assert.False(gev.IsOpen);
 
                 Assert.True(gev.Open(DeviceAccessModeInfo.Exclusive, out error));
