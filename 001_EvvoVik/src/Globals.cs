@@ -100,11 +100,19 @@ namespace EvvoVik
             }
         }
 
+        // Formats without throwing: placeholders the caller gives no argument for stay empty
         private static String SafeFormat(String format, Object[] arguments)
         {
+            if (arguments.Length == 0)
+            {
+                return format;
+            }
+
+            var padded = new Object[arguments.Length + 10];
+            arguments.CopyTo(padded, 0);
             try
             {
-                return arguments.Length == 0 ? format : String.Format(format, arguments);
+                return String.Format(format, padded);
             }
             catch (FormatException)
             {

@@ -42,7 +42,7 @@ namespace EvvoVik.Tests
             Assert.Contains(texts, t => t.StartsWith("IFOpenDevice(") && t.Contains("SimDev0") && t.Contains("DEVICE_ACCESS_READONLY"));
             Assert.Contains(texts, t => t.Contains("IFOpenDevice failed: GC_ERR_ACCESS_DENIED (-1005)"));
             Assert.Contains(texts, t => t.Contains("OnGetVendorName: NullReferenceException"));
-            Assert.Contains(texts, t => t.StartsWith("TLGetInterfaceID interfacePointer:"));
+            Assert.Contains(texts, t => t.StartsWith("TLGetInterfaceID interfacePointer: ") && t.EndsWith(" index: 1 bufSize: "));
             Assert.DoesNotContain(entries, e => e is Tuple<string, byte[]>);
         }
 
