@@ -118,6 +118,7 @@ namespace EvvoVik.Tests
                 Assert.False(width.IsLocked);
                 Assert.True(device.RemoteFeatureMap.Contains("PayloadSize"));
                 Assert.False(device.RemoteFeatureMap.Contains("NoSuchFeature"));
+                Assert.Null(device.RemoteFeatureMap["NoSuchFeature"]);
             }
         }
 

@@ -28,9 +28,9 @@ namespace EvvoVik
         }
 
         /// <summary>
-        /// Gets the feature with the given name.
+        /// Gets the feature with the given name, null if there is none.
         /// </summary>
-        public BaseFeature this[string name] => features[name];
+        public BaseFeature this[string name] => Contains(name) ? features[name] : null;
 
         /// <summary>
         /// True if the map holds a feature with the given name.
