@@ -46,11 +46,6 @@ internal static class NativeLoader
             return Marshal.GetDelegateForFunctionPointer<T>(function);
         }
 
-        if (required)
-        {
-            throw new EntryPointNotFoundException(typeof(T).Name.Substring(1));
-        }
-
         return null;
     }
 }

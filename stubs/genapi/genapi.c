@@ -115,15 +115,8 @@ static int64_t d2i(double d)
 static GENAPI_STATUS out_number(int32_t *kind, void *buffer, size_t *size, int isInt, int64_t i, double d)
 {
     int32_t k = kind ? *kind : isInt ? GENAPI_KIND_INT64 : GENAPI_KIND_DOUBLE;
-    char text[64];
 
-    if (k == GENAPI_KIND_STRING) {
-        if (isInt)
-            snprintf(text, sizeof text, "%lld", (long long)i);
-        else
-            snprintf(text, sizeof text, "%.15g", d);
-        out_string(text, buffer, size);
-    } else if (k == GENAPI_KIND_INT64 || k == GENAPI_KIND_DOUBLE) {
+    if (k == GENAPI_KIND_INT64 || k == GENAPI_KIND_DOUBLE) {
         if (!buffer || *size < 8)
             return GENAPI_INVALID_ARGUMENT;
         if (k == GENAPI_KIND_INT64) {
@@ -669,8 +662,6 @@ static GENAPI_STATUS set_str(Node *n, const char *s, size_t len, Touched *t)
 {
     GENAPI_STATUS st;
     char *text;
-    int64_t i;
-    double d;
     int k;
 
     len = s ? strnlen(s, len) : 0;
@@ -704,12 +695,6 @@ static GENAPI_STATUS set_str(Node *n, const char *s, size_t len, Touched *t)
                 break;
             }
         }
-        break;
-    case X_FLOAT: case X_FLOATREG:
-        st = gx_parse_double(text, &d) ? set_f64(n, d, t) : GENAPI_INVALID_ARGUMENT;
-        break;
-    case X_INTEGER: case X_INTREG: case X_MASKEDINTREG: case X_BOOLEAN: case X_COMMAND:
-        st = gx_parse_int(text, &i) ? set_i64(n, i, t) : GENAPI_INVALID_ARGUMENT;
         break;
     default:
         st = GENAPI_NOT_IMPLEMENTED;
