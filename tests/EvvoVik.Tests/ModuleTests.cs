@@ -22,6 +22,8 @@ namespace EvvoVik.Tests
                 Assert.Equal("EvvoVik", ((StringFeature)system.FeatureMap["TLVendorName"]).Value);
                 Assert.True(system.Close());
                 Assert.False(system.IsOpen);
+                Assert.True(system.Open(out ErrorCodeInfo error), error.ToString());
+                Assert.Equal("SimTL", system.ID);
             }
         }
 
@@ -64,6 +66,11 @@ namespace EvvoVik.Tests
                 Assert.True(count.SetValue(2));
                 Assert.True(first.Close());
                 Assert.Null(first.FeatureMap);
+
+                first.Dispose();
+                system.UpdateInterfaces(100);
+                Assert.Equal(new[] { "SimIF0", "SimIF1" }, system.Interfaces.Select(i => i.ID));
+                Assert.NotSame(first, system.Interfaces[0]);
             }
         }
 

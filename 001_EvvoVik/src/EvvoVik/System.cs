@@ -706,6 +706,9 @@ namespace EvvoVik
             {
                 Globals.WriteToLog("Loading GenTL Producer - " + this.CTIFileName);
 
+                // Closing the producer releases it, so a new open loads it again.
+                this.library = this.library ?? new GenTlProducer(this.CTIFileName);
+
                 if (!this.library.Open())
                 {
                     gcError = ErrorCode.InvalidParameter;
@@ -878,7 +881,7 @@ namespace EvvoVik
                             {
                                 currentInterface = new Interface(interfaceID, this, this.library);
                                 currentInterfaces.Add(currentInterface);
-                                this.interfaceMap.Add(interfaceID, currentInterface);
+                                this.interfaceMap[interfaceID] = currentInterface;
                                 processedInterfaceIDs.Add(interfaceID);
                             }
                         }
