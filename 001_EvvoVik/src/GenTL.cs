@@ -3,33 +3,34 @@ using System.Runtime.InteropServices;
 
 /// <summary>
 /// GenTL error codes (GC_ERROR), in the order of GC_ERR_ERROR (-1001) to GC_ERR_AMBIGUOUS (-1023).
+/// The members keep the names the callers use; each value is the GenTL code named beside it.
 /// </summary>
 internal enum ErrorCode
 {
     None = 0,
-    InvalidParameter = -1001,
-    InvalidHandle = -1002,
-    NotFound = -1003,
-    AccessDenied = -1004,
-    Timeout = -1005,
-    Busy = -1006,
-    NotImplemented = -1007,
-    OutOfMemory = -1008,
-    IoError = -1009,
-    InvalidValue = -1010,
-    ReadOnly = -1011,
-    WriteOnly = -1012,
-    NotAvailable = -1013,
-    NotInitialized = -1014,
-    AlreadyInitialized = -1015,
-    InvalidType = -1016,
-    OutOfRange = -1017,
-    InvalidAddress = -1018,
-    InvalidSize = -1019,
-    InvalidFormat = -1020,
-    InvalidOperation = -1021,
-    Unsupported = -1022,
-    Internal = -1023
+    InvalidParameter = -1001, // GC_ERR_ERROR
+    InvalidHandle = -1002, // GC_ERR_NOT_INITIALIZED
+    NotFound = -1003, // GC_ERR_NOT_IMPLEMENTED
+    AccessDenied = -1004, // GC_ERR_RESOURCE_IN_USE
+    Timeout = -1005, // GC_ERR_ACCESS_DENIED
+    Busy = -1006, // GC_ERR_INVALID_HANDLE
+    NotImplemented = -1007, // GC_ERR_INVALID_ID
+    OutOfMemory = -1008, // GC_ERR_NO_DATA
+    IoError = -1009, // GC_ERR_INVALID_PARAMETER
+    InvalidValue = -1010, // GC_ERR_IO
+    ReadOnly = -1011, // GC_ERR_TIMEOUT
+    WriteOnly = -1012, // GC_ERR_ABORT
+    NotAvailable = -1013, // GC_ERR_INVALID_BUFFER
+    NotInitialized = -1014, // GC_ERR_NOT_AVAILABLE
+    AlreadyInitialized = -1015, // GC_ERR_INVALID_ADDRESS
+    InvalidType = -1016, // GC_ERR_BUFFER_TOO_SMALL
+    OutOfRange = -1017, // GC_ERR_INVALID_INDEX
+    InvalidAddress = -1018, // GC_ERR_PARSING_CHUNK_DATA
+    InvalidSize = -1019, // GC_ERR_INVALID_VALUE
+    InvalidFormat = -1020, // GC_ERR_RESOURCE_EXHAUSTED
+    InvalidOperation = -1021, // GC_ERR_OUT_OF_MEMORY
+    Unsupported = -1022, // GC_ERR_BUSY
+    Internal = -1023 // GC_ERR_AMBIGUOUS
 }
 
 /// <summary>

@@ -34,6 +34,10 @@ namespace EvvoVik.Tests
             {
                 Interface anInterface = Camera.OpenInterface(system);
                 anInterface.Devices[0].Open(DeviceAccessModeInfo.ReadOnly, out ErrorCodeInfo error);
+                using (var data = new NativeBuffer(4))
+                {
+                    new GenApiPortAdapter(system.handle, system.library).WriteBlock(data.Pointer, 0, 4);
+                }
                 system.Close();
                 Assert.Equal(string.Empty, system.Vendor);
             });
@@ -41,6 +45,7 @@ namespace EvvoVik.Tests
             Assert.Contains("TLOpen", texts);
             Assert.Contains(texts, t => t.StartsWith("IFOpenDevice(") && t.Contains("SimDev0") && t.Contains("DEVICE_ACCESS_READONLY"));
             Assert.Contains(texts, t => t.Contains("IFOpenDevice failed: GC_ERR_ACCESS_DENIED (-1005)"));
+            Assert.Contains("GCWritePort failed at address 0x0: GC_ERR_ACCESS_DENIED", texts);
             Assert.Contains(texts, t => t.Contains("OnGetVendorName: NullReferenceException"));
             Assert.Contains(texts, t => t.StartsWith("TLGetInterfaceID interfacePointer: ") && t.EndsWith(" index: 1 bufSize: "));
             Assert.DoesNotContain(entries, e => e is Tuple<string, byte[]>);

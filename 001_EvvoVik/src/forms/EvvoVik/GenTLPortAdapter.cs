@@ -70,7 +70,7 @@ sealed class GenApiPortAdapter
         }
 
         if (result != ErrorCode.None) {
-            Globals.LogError(string.Format(Resources.GenTLPortAdapterReadPortFailedAtAddress0Status1, address, EnumTextExtensions.ToStatusText(result)));
+            Globals.LogError(string.Format(Resources.GenTLPortAdapterReadPortFailedAtAddress0Status1, address, Globals.GetGcErrorName((int)result)));
         }
 
         return result;
@@ -92,7 +92,7 @@ sealed class GenApiPortAdapter
         }
 
         if (result != ErrorCode.None) {
-            Globals.LogError(string.Format(Resources.GenTLPortAdapterWritePortFailedAtAddress0Status1, address, EnumTextExtensions.ToStatusText(result)));
+            Globals.LogError(string.Format(Resources.GenTLPortAdapterWritePortFailedAtAddress0Status1, address, Globals.GetGcErrorName((int)result)));
         }
 
         return result;
