@@ -20,7 +20,10 @@ internal enum GenApiStatus
 }
 
 /// <summary>
-/// Node information that can be queried from the GenApi library.
+/// Node information that can be queried from the GenApi library. The letters FeatureNode reads:
+/// a name, b access mode, d visibility, e maximum, f minimum, g increment, h unit, i description,
+/// j tooltip, k representation, o display name, r event id, u interface type, ab is-selector,
+/// ae chunk id.
 /// </summary>
 internal enum Feature
 {
@@ -48,6 +51,7 @@ internal enum FeatureKind
 {
     a, b, c, d, e, f, g, h, i,
     Enumeration = c,
+    // The kind that NodeMap leaves out: a node that is no feature. Category nodes are h.
     Category = i
 }
 
