@@ -78,7 +78,7 @@ namespace EvvoVik
                 if (!IsCustomFeature)
                 {
                     double value;
-                    DeviceBinding.Node.EnumNames(out value, !VerifyOnAccess);
+                    DeviceBinding.Node.TryGetFloat(out value, !VerifyOnAccess);
                     return value;
                 }
 

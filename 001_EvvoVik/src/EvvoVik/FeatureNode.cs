@@ -184,7 +184,7 @@ internal sealed class FeatureNode : IDisposable
         return double.MinValue;
     }
 
-    public bool EnumNames(out double a, bool b)
+    public bool TryGetFloat(out double a, bool b)
     {
         Globals.g(StringDecoder.a("", 58637), new object[]{DisplayName, b});
 
