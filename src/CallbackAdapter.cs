@@ -2,31 +2,6 @@ using System;
 using EvvoVik;
 using bv = EvvoVik.GenApi;
 
-internal sealed class ElementHolder
-{
-    private readonly CallbackInfo[] _elements;
-
-    public ElementHolder(CallbackInfo[] elements)
-    {
-        _elements = elements;
-    }
-
-    public CallbackInfo[] Elements => _elements;
-}
-
-internal sealed class ObjectPair
-{
-    public object Second;
-
-    public object First;
-
-    public ObjectPair(object first, object second)
-    {
-        First = first;
-        Second = second;
-    }
-}
-
 internal class CallbackAdapter
 {
     private readonly Action _action;
