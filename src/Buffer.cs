@@ -243,7 +243,7 @@ namespace EvvoVik
 				{
 					numParts = 0u;
 				}
-				Globals.LogDebug(string.Format(StringDecoder.Decode("ï»¿", 57759), numParts));
+				Globals.LogFormat(string.Format(StringDecoder.Decode("ï»¿", 57759), numParts));
 				return numParts;
 			}
 			catch (Exception ex)
@@ -329,7 +329,7 @@ namespace EvvoVik
 					Globals.LogError(status, StringDecoder.Decode("", 60108), StringDecoder.Decode("", 62475));
 					return 0ul;
 				}
-				Globals.LogDebug(string.Format(StringDecoder.Decode("", 63561), frameId));
+				Globals.LogFormat(string.Format(StringDecoder.Decode("", 63561), frameId));
 				return frameId;
 			}
 			catch (Exception ex)
@@ -349,7 +349,7 @@ namespace EvvoVik
 					Globals.LogError(status, StringDecoder.Decode("", 62881), StringDecoder.Decode("", 62665));
 					return 0ul;
 				}
-				Globals.LogDebug(string.Format(StringDecoder.Decode("", 62913), height));
+				Globals.LogFormat(string.Format(StringDecoder.Decode("", 62913), height));
 				return height;
 			}
 			catch (Exception ex)
@@ -369,7 +369,7 @@ namespace EvvoVik
 					Globals.LogError(status, StringDecoder.Decode("", 62568), StringDecoder.Decode("", 61290));
 					return false;
 				}
-				Globals.LogDebug(string.Format(StringDecoder.Decode("", 60265), isAcquiring));
+				Globals.LogFormat(string.Format(StringDecoder.Decode("", 60265), isAcquiring));
 				return isAcquiring != 0;
 			}
 			catch (Exception ex)
@@ -389,7 +389,7 @@ namespace EvvoVik
 					Globals.LogError(status, StringDecoder.Decode("", 57877), StringDecoder.Decode("", 58195));
 					return false;
 				}
-				Globals.LogDebug(string.Format(StringDecoder.Decode("", 63710), isIncomplete));
+				Globals.LogFormat(string.Format(StringDecoder.Decode("", 63710), isIncomplete));
 				return isIncomplete != 0;
 			}
 			catch (Exception ex)
@@ -409,7 +409,7 @@ namespace EvvoVik
 					Globals.LogError(status, StringDecoder.Decode("", 62125), StringDecoder.Decode("", 63024));
 					return false;
 				}
-				Globals.LogDebug(string.Format(StringDecoder.Decode("", 57633), isQueued));
+				Globals.LogFormat(string.Format(StringDecoder.Decode("", 57633), isQueued));
 				return isQueued != 0;
 			}
 			catch (Exception ex)
@@ -429,7 +429,7 @@ namespace EvvoVik
 					Globals.LogError(status, StringDecoder.Decode("", 60709), StringDecoder.Decode("", 57710));
 					return IntPtr.Zero;
 				}
-				Globals.LogDebug(string.Format(StringDecoder.Decode("", 57891), pointer));
+				Globals.LogFormat(string.Format(StringDecoder.Decode("", 57891), pointer));
 				return pointer;
 			}
 			catch (Exception ex)
@@ -449,7 +449,7 @@ namespace EvvoVik
 					Globals.LogError(status, StringDecoder.Decode("", 61655), StringDecoder.Decode("", 57847));
 					return 0ul;
 				}
-				Globals.LogDebug(string.Format(StringDecoder.Decode("", 61161), EnumTextExtensions.ToSourceText((PixelNamespaceValue)(uint)payloadType)));
+				Globals.LogFormat(string.Format(StringDecoder.Decode("", 61161), EnumTextExtensions.ToSourceText((PixelNamespaceValue)(uint)payloadType)));
 				return payloadType;
 			}
 			catch (Exception ex)
@@ -469,7 +469,7 @@ namespace EvvoVik
 					Globals.LogError(status, StringDecoder.Decode("", 63708), StringDecoder.Decode("", 63697));
 					return 0ul;
 				}
-				Globals.LogDebug(string.Format(StringDecoder.Decode("", 61910), pixelFormat));
+				Globals.LogFormat(string.Format(StringDecoder.Decode("", 61910), pixelFormat));
 				return pixelFormat;
 			}
 			catch (Exception ex)
@@ -489,7 +489,7 @@ namespace EvvoVik
 					Globals.LogError(status, StringDecoder.Decode("", 62536), StringDecoder.Decode("", 57905));
 					return 0ul;
 				}
-				Globals.LogDebug(string.Format(StringDecoder.Decode("", 62271), pixelFormatNamespace));
+				Globals.LogFormat(string.Format(StringDecoder.Decode("", 62271), pixelFormatNamespace));
 				return pixelFormatNamespace;
 			}
 			catch (Exception ex)
@@ -509,7 +509,7 @@ namespace EvvoVik
 					Globals.LogError(status, StringDecoder.Decode("", 61107), StringDecoder.Decode("", 60487));
 					return 0ul;
 				}
-				Globals.LogDebug(string.Format(StringDecoder.Decode("", 59516), size));
+				Globals.LogFormat(string.Format(StringDecoder.Decode("", 59516), size));
 				return size;
 			}
 			catch (Exception ex)
@@ -529,7 +529,7 @@ namespace EvvoVik
 					Globals.LogError(status, StringDecoder.Decode("", 63574), StringDecoder.Decode("", 60686));
 					return 0ul;
 				}
-				Globals.LogDebug(string.Format(StringDecoder.Decode("", 59157), sizeFilled));
+				Globals.LogFormat(string.Format(StringDecoder.Decode("", 59157), sizeFilled));
 				return sizeFilled;
 			}
 			catch (Exception ex)
@@ -549,7 +549,7 @@ namespace EvvoVik
 					Globals.LogError(status, StringDecoder.Decode("", 57660), StringDecoder.Decode("", 62316));
 					return 0ul;
 				}
-				Globals.LogDebug(string.Format(StringDecoder.Decode("", 58932), timeStamp));
+				Globals.LogFormat(string.Format(StringDecoder.Decode("", 58932), timeStamp));
 				return timeStamp;
 			}
 			catch (Exception ex)
@@ -569,7 +569,7 @@ namespace EvvoVik
 					Globals.LogError(status, StringDecoder.Decode("", 63287), StringDecoder.Decode("", 61632));
 					return 0ul;
 				}
-				Globals.LogDebug(string.Format(StringDecoder.Decode("", 61045), width));
+				Globals.LogFormat(string.Format(StringDecoder.Decode("", 61045), width));
 				return width;
 			}
 			catch (Exception ex)
@@ -589,7 +589,7 @@ namespace EvvoVik
 					Globals.LogError(status, StringDecoder.Decode("", 59776), StringDecoder.Decode("", 57697));
 					return 0ul;
 				}
-				Globals.LogDebug(string.Format(StringDecoder.Decode("", 63439), xOffset));
+				Globals.LogFormat(string.Format(StringDecoder.Decode("", 63439), xOffset));
 				return xOffset;
 			}
 			catch (Exception ex)
@@ -609,7 +609,7 @@ namespace EvvoVik
 					Globals.LogError(status, StringDecoder.Decode("", 58997), StringDecoder.Decode("", 60841));
 					return 0ul;
 				}
-				Globals.LogDebug(string.Format(StringDecoder.Decode("", 62740), yOffset));
+				Globals.LogFormat(string.Format(StringDecoder.Decode("", 62740), yOffset));
 				return yOffset;
 			}
 			catch (Exception ex)
@@ -629,7 +629,7 @@ namespace EvvoVik
 					Globals.LogError(status, StringDecoder.Decode("", 58648), StringDecoder.Decode("", 60940));
 					return 0ul;
 				}
-				Globals.LogDebug(string.Format(StringDecoder.Decode("", 59778), dataFormat));
+				Globals.LogFormat(string.Format(StringDecoder.Decode("", 59778), dataFormat));
 				return dataFormat;
 			}
 			catch (Exception ex)
@@ -649,7 +649,7 @@ namespace EvvoVik
 					Globals.LogError(status, StringDecoder.Decode("", 57549), StringDecoder.Decode("", 60841));
 					return 0ul;
 				}
-				Globals.LogDebug(string.Format(StringDecoder.Decode("", 59366), dataFormatNamespace));
+				Globals.LogFormat(string.Format(StringDecoder.Decode("", 59366), dataFormatNamespace));
 				return dataFormatNamespace;
 			}
 			catch (Exception ex)
@@ -669,7 +669,7 @@ namespace EvvoVik
 					Globals.LogError(status, StringDecoder.Decode("", 58342), StringDecoder.Decode("", 61557));
 					return ulong.MaxValue;
 				}
-				Globals.LogDebug(string.Format(StringDecoder.Decode("", 61827), dataPurposeId));
+				Globals.LogFormat(string.Format(StringDecoder.Decode("", 61827), dataPurposeId));
 				return dataPurposeId;
 			}
 			catch (Exception ex)
@@ -689,7 +689,7 @@ namespace EvvoVik
 					Globals.LogError(status, StringDecoder.Decode("", 63079), StringDecoder.Decode("", 58054));
 					return 0ul;
 				}
-				Globals.LogDebug(string.Format(StringDecoder.Decode("", 61426), dataSize));
+				Globals.LogFormat(string.Format(StringDecoder.Decode("", 61426), dataSize));
 				return dataSize;
 			}
 			catch (Exception ex)
@@ -709,7 +709,7 @@ namespace EvvoVik
 					Globals.LogError(status, StringDecoder.Decode("", 60255), StringDecoder.Decode("", 62985));
 					return 0ul;
 				}
-				Globals.LogDebug(string.Format(StringDecoder.Decode("", 63025), EnumTextExtensions.ToChannelText((Channel)(uint)dataType)));
+				Globals.LogFormat(string.Format(StringDecoder.Decode("", 63025), EnumTextExtensions.ToChannelText((Channel)(uint)dataType)));
 				return dataType;
 			}
 			catch (Exception ex)
@@ -729,7 +729,7 @@ namespace EvvoVik
 					Globals.LogError(status, StringDecoder.Decode("", 62661), StringDecoder.Decode("", 61418));
 					return 0ul;
 				}
-				Globals.LogDebug(string.Format(StringDecoder.Decode("", 60657), height));
+				Globals.LogFormat(string.Format(StringDecoder.Decode("", 60657), height));
 				return height;
 			}
 			catch (Exception ex)
@@ -749,7 +749,7 @@ namespace EvvoVik
 					Globals.LogError(status, StringDecoder.Decode("", 59996), StringDecoder.Decode("", 62442));
 					return IntPtr.Zero;
 				}
-				Globals.LogDebug(string.Format(StringDecoder.Decode("", 60001), pointer));
+				Globals.LogFormat(string.Format(StringDecoder.Decode("", 60001), pointer));
 				return pointer;
 			}
 			catch (Exception ex)
@@ -769,7 +769,7 @@ namespace EvvoVik
 					Globals.LogError(status, StringDecoder.Decode("", 57420), StringDecoder.Decode("", 62681));
 					return ulong.MaxValue;
 				}
-				Globals.LogDebug(string.Format(StringDecoder.Decode("", 58280), regionId));
+				Globals.LogFormat(string.Format(StringDecoder.Decode("", 58280), regionId));
 				return regionId;
 			}
 			catch (Exception ex)
@@ -789,7 +789,7 @@ namespace EvvoVik
 					Globals.LogError(status, StringDecoder.Decode("", 60543), StringDecoder.Decode("", 63161));
 					return ulong.MaxValue;
 				}
-				Globals.LogDebug(string.Format(StringDecoder.Decode("", 58111), sourceId));
+				Globals.LogFormat(string.Format(StringDecoder.Decode("", 58111), sourceId));
 				return sourceId;
 			}
 			catch (Exception ex)
@@ -809,7 +809,7 @@ namespace EvvoVik
 					Globals.LogError(status, StringDecoder.Decode("", 61078), StringDecoder.Decode("", 58636));
 					return 0ul;
 				}
-				Globals.LogDebug(string.Format(StringDecoder.Decode("", 57996), width));
+				Globals.LogFormat(string.Format(StringDecoder.Decode("", 57996), width));
 				return width;
 			}
 			catch (Exception ex)
@@ -829,7 +829,7 @@ namespace EvvoVik
 					Globals.LogError(status, StringDecoder.Decode("", 60142), StringDecoder.Decode("", 63452));
 					return 0ul;
 				}
-				Globals.LogDebug(string.Format(StringDecoder.Decode("", 57593), xOffset));
+				Globals.LogFormat(string.Format(StringDecoder.Decode("", 57593), xOffset));
 				return xOffset;
 			}
 			catch (Exception ex)
@@ -849,7 +849,7 @@ namespace EvvoVik
 					Globals.LogError(status, StringDecoder.Decode("", 62524), StringDecoder.Decode("", 58909));
 					return 0ul;
 				}
-				Globals.LogDebug(string.Format(StringDecoder.Decode("", 63741), yOffset));
+				Globals.LogFormat(string.Format(StringDecoder.Decode("", 63741), yOffset));
 				return yOffset;
 			}
 			catch (Exception ex)
@@ -864,7 +864,7 @@ namespace EvvoVik
 			{
 				if (!handlers.Add(handler))
 				{
-					Globals.LogWarning(string.Format(StringDecoder.Decode("", 60883), Handle));
+					Globals.LogMessage(string.Format(StringDecoder.Decode("", 60883), Handle));
 				}
 			}
 		}
@@ -874,7 +874,7 @@ namespace EvvoVik
 			{
 				if (!handlers.Remove(handler))
 				{
-					Globals.LogWarning(string.Format(StringDecoder.Decode("", 61624), Handle));
+					Globals.LogMessage(string.Format(StringDecoder.Decode("", 61624), Handle));
 				}
 			}
 		}

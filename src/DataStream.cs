@@ -623,16 +623,16 @@ namespace EvvoVik
                 ErrorCode ret = GetInfoValue(InfoCommand.DS_INFO_NUM_ANNOUNCED_BUFFERS, out nuint dwMinNumBuffers);
                 if (ret != ErrorCode.None)
                 {
-                    Globals.GCError(ret, "Get_NumAnnouncedBuffers", "failed!");
+                    Globals.LogError(ret, "Get_NumAnnouncedBuffers", "failed!");
                     return 0;
                 }
 
-                Globals.Log("AnnouncedBuffers = " + dwMinNumBuffers);
+                Globals.LogMessage("AnnouncedBuffers = " + dwMinNumBuffers);
                 return dwMinNumBuffers;
             }
             catch (Exception ex)
             {
-                Globals.Exception(ex, "Get_NumAnnouncedBuffers");
+                Globals.LogException(ex, "Get_NumAnnouncedBuffers");
                 return 0;
             }
         }
@@ -650,16 +650,16 @@ namespace EvvoVik
                 ErrorCode ret = GetInfoValue(InfoCommand.DS_INFO_NUM_AWAIT_DELIVERY_BUFFERS, out nuint dwMinNumBuffers);
                 if (ret != ErrorCode.None)
                 {
-                    Globals.GCError(ret, "Get_NumAwaitDeliveryBuffers", "failed!");
+                    Globals.LogError(ret, "Get_NumAwaitDeliveryBuffers", "failed!");
                     return 0;
                 }
 
-                Globals.Log("AwaitingDeliveryBuffers = " + dwMinNumBuffers);
+                Globals.LogMessage("AwaitingDeliveryBuffers = " + dwMinNumBuffers);
                 return dwMinNumBuffers;
             }
             catch (Exception ex)
             {
-                Globals.Exception(ex, "Get_NumAwaitDeliveryBuffers");
+                Globals.LogException(ex, "Get_NumAwaitDeliveryBuffers");
                 return 0;
             }
         }
@@ -676,16 +676,16 @@ namespace EvvoVik
                 ErrorCode ret = GetInfoValue(InfoCommand.DS_INFO_DEFINES_PAYLOADSIZE, out byte defines_payloadsize);
                 if (ret != ErrorCode.None)
                 {
-                    Globals.GCError(ret, "Get_DefinesPayloadSize", "failed!");
+                    Globals.LogError(ret, "Get_DefinesPayloadSize", "failed!");
                     return false;
                 }
 
-                Globals.Log("DefinesPayloadSize = " + defines_payloadsize);
+                Globals.LogMessage("DefinesPayloadSize = " + defines_payloadsize);
                 return (defines_payloadsize != 0);
             }
             catch (Exception ex)
             {
-                Globals.Exception(ex, "Get_DefinesPayloadSize");
+                Globals.LogException(ex, "Get_DefinesPayloadSize");
                 return false;
             }
         }
@@ -701,16 +701,16 @@ namespace EvvoVik
                 ErrorCode ret = GetInfoValue(InfoCommand.DS_INFO_NUM_DELIVERED_BUFFERS, out ulong num_delivered_buffers);
                 if (ret != ErrorCode.None)
                 {
-                    Globals.GCError(ret, "Get_NumDeliveredBuffers", "failed!");
+                    Globals.LogError(ret, "Get_NumDeliveredBuffers", "failed!");
                     return 0;
                 }
 
-                Globals.Log("DeliveredBuffers = " + num_delivered_buffers);
+                Globals.LogMessage("DeliveredBuffers = " + num_delivered_buffers);
                 return num_delivered_buffers;
             }
             catch (Exception ex)
             {
-                Globals.Exception(ex, "Get_NumDeliveredBuffers");
+                Globals.LogException(ex, "Get_NumDeliveredBuffers");
                 return 0;
             }
         }
@@ -726,16 +726,16 @@ namespace EvvoVik
                 ErrorCode ret = GetInfoValue(InfoCommand.DS_INFO_IS_GRABBING, out byte is_grabbing);
                 if (ret != ErrorCode.None)
                 {
-                    Globals.GCError(ret, "Get_IsGrabbing", "failed!");
+                    Globals.LogError(ret, "Get_IsGrabbing", "failed!");
                     return false;
                 }
 
-                Globals.Log("IsGrabbing = " + is_grabbing);
+                Globals.LogMessage("IsGrabbing = " + is_grabbing);
                 return (is_grabbing != 0);
             }
             catch (Exception ex)
             {
-                Globals.Exception(ex, "Get_IsGrabbing");
+                Globals.LogException(ex, "Get_IsGrabbing");
                 return false;
             }
         }
@@ -751,16 +751,16 @@ namespace EvvoVik
                 ErrorCode ret = GetInfoValue(InfoCommand.DS_INFO_NUM_LOST_FRAMES, out ulong num_lost_frames);
                 if (ret != ErrorCode.None)
                 {
-                    Globals.GCError(ret, "Get_NumLostFrames", "failed!");
+                    Globals.LogError(ret, "Get_NumLostFrames", "failed!");
                     return 0;
                 }
 
-                Globals.Log("LostFrames = " + num_lost_frames);
+                Globals.LogMessage("LostFrames = " + num_lost_frames);
                 return num_lost_frames;
             }
             catch (Exception ex)
             {
-                Globals.Exception(ex, "Get_NumLostFrames");
+                Globals.LogException(ex, "Get_NumLostFrames");
                 return 0;
             }
         }
@@ -776,16 +776,16 @@ namespace EvvoVik
                 ErrorCode ret = GetInfoValue(InfoCommand.DS_INFO_NUM_QUEUED_BUFFERS, out nuint num_queued_buffers);
                 if (ret != ErrorCode.None)
                 {
-                    Globals.GCError(ret, "Get_NumQueuedBuffers", "failed!");
+                    Globals.LogError(ret, "Get_NumQueuedBuffers", "failed!");
                     return 0;
                 }
 
-                Globals.Log("QueuedBuffers = " + num_queued_buffers);
+                Globals.LogMessage("QueuedBuffers = " + num_queued_buffers);
                 return num_queued_buffers;
             }
             catch (Exception ex)
             {
-                Globals.Exception(ex, "Get_NumQueuedBuffers");
+                Globals.LogException(ex, "Get_NumQueuedBuffers");
                 return 0;
             }
         }
@@ -801,16 +801,16 @@ namespace EvvoVik
                 ErrorCode ret = GetInfoValue(InfoCommand.DS_INFO_NUM_STARTED_FRAMES, out ulong num_started_frames);
                 if (ret != ErrorCode.None)
                 {
-                    Globals.GCError(ret, "Get_NumStartedFrames", "failed!");
+                    Globals.LogError(ret, "Get_NumStartedFrames", "failed!");
                     return 0;
                 }
 
-                Globals.Log("StartedFrames = " + num_started_frames);
+                Globals.LogMessage("StartedFrames = " + num_started_frames);
                 return num_started_frames;
             }
             catch (Exception ex)
             {
-                Globals.Exception(ex, "Get_NumStartedFrames");
+                Globals.LogException(ex, "Get_NumStartedFrames");
                 return 0;
             }
         }
@@ -826,16 +826,16 @@ namespace EvvoVik
                 ErrorCode ret = GetInfoString(InfoCommand.DS_INFO_TLTYPE, out string dsTLType);
                 if (ret != ErrorCode.None)
                 {
-                    Globals.GCError(ret, "Get_TLType", "failed!");
+                    Globals.LogError(ret, "Get_TLType", "failed!");
                     return String.Empty;
                 }
 
-                Globals.Log("TLType = " + dsTLType);
+                Globals.LogMessage("TLType = " + dsTLType);
                 return dsTLType;
             }
             catch (Exception ex)
             {
-                Globals.Exception(ex, "Get_TLType");
+                Globals.LogException(ex, "Get_TLType");
                 return String.Empty;
             }
         }
@@ -852,16 +852,16 @@ namespace EvvoVik
                 ErrorCode ret = GetInfoValue(InfoCommand.DS_INFO_BUFFER_COUNT_MIN, out nuint buffer_count_min);
                 if (ret != ErrorCode.None)
                 {
-                    Globals.GCError(ret, "Get_minBufferCount", "failed!");
+                    Globals.LogError(ret, "Get_minBufferCount", "failed!");
                     return 0;
                 }
 
-                Globals.Log("MinimumBufferCount = " + buffer_count_min);
+                Globals.LogMessage("MinimumBufferCount = " + buffer_count_min);
                 return buffer_count_min;
             }
             catch (Exception ex)
             {
-                Globals.Exception(ex, "Get_minBufferCount");
+                Globals.LogException(ex, "Get_minBufferCount");
                 return 0;
             }
         }
@@ -877,16 +877,16 @@ namespace EvvoVik
                 ErrorCode ret = GetInfoValue(InfoCommand.DS_INFO_DEFINED_PAYLOADSIZE, out nuint dwPayloadSize);
                 if (ret != ErrorCode.None)
                 {
-                    Globals.GCError(ret, "Get_payloadSize", "failed!");
+                    Globals.LogError(ret, "Get_payloadSize", "failed!");
                     return 0;
                 }
 
-                Globals.Log("PayloadSize = " + dwPayloadSize);
+                Globals.LogMessage("PayloadSize = " + dwPayloadSize);
                 return dwPayloadSize;
             }
             catch (Exception ex)
             {
-                Globals.Exception(ex, "Get_payloadSize");
+                Globals.LogException(ex, "Get_payloadSize");
                 return 0;
             }
         }
@@ -913,11 +913,11 @@ namespace EvvoVik
                     Buffers[i].DetachAllHandlers();
                 }
 
-                Globals.Log("DSFlushQueue", NativeHandle, EnumTextExtensions.ToSeverityText(opt));
+                Globals.LogCall("DSFlushQueue", NativeHandle, EnumTextExtensions.ToSeverityText(opt));
                 ErrorCode ret = Api.StreamFlushQueue(NativeHandle, opt);
                 if (ret != ErrorCode.None)
                 {
-                    Globals.GCError(ret, "DiscardBuffers", "DiscardBuffers_" + EnumTextExtensions.ToSeverityText(opt));
+                    Globals.LogError(ret, "DiscardBuffers", "DiscardBuffers_" + EnumTextExtensions.ToSeverityText(opt));
                     return false;
                 }
 
@@ -925,7 +925,7 @@ namespace EvvoVik
             }
             catch (Exception ex)
             {
-                Globals.Exception(ex, "DiscardBuffers_" + EnumTextExtensions.ToSeverityText(opt));
+                Globals.LogException(ex, "DiscardBuffers_" + EnumTextExtensions.ToSeverityText(opt));
                 return false;
             }
         }
@@ -942,15 +942,15 @@ namespace EvvoVik
 
                 nuint size = (nuint)payloadSize;
                 IntPtr hBuffer = IntPtr.Zero;
-                Globals.Log("DSAnnounceBuffer", NativeHandle, payloadSize, 0);
+                Globals.LogCall("DSAnnounceBuffer", NativeHandle, payloadSize, 0);
                 ErrorCode ret = Api.StreamAllocAndAnnounceBuffer(NativeHandle, size, IntPtr.Zero, ref hBuffer);
                 if (ret != ErrorCode.None)
                 {
-                    Globals.GCError(ret, "Allocate_Buffer", "failed!");
+                    Globals.LogError(ret, "Allocate_Buffer", "failed!");
                     return null;
                 }
 
-                Globals.Log(String.Format("DSAnnounceBuffer(O) - Result is {0}", hBuffer));
+                Globals.LogMessage(String.Format("DSAnnounceBuffer(O) - Result is {0}", hBuffer));
 
                 var newBuffer = new Buffer(hBuffer, this, Api);
                 Buffers.Add(newBuffer);
@@ -958,7 +958,7 @@ namespace EvvoVik
             }
             catch (Exception ex)
             {
-                Globals.Exception(ex, "Allocate_Buffer");
+                Globals.LogException(ex, "Allocate_Buffer");
                 return null;
             }
         }
@@ -978,11 +978,11 @@ namespace EvvoVik
 
                     // Closes the specified data stream and invalidates its handle.
                     // Any resources in use by the data stream are freed and the underlying transport layer object is garbage-collected if no other modules refer to it.
-                    Globals.Log("DSClose", NativeHandle);
+                    Globals.LogCall("DSClose", NativeHandle);
                     ErrorCode ret = Api.StreamClose(NativeHandle);
                     if (ret != ErrorCode.None)
                     {
-                        Globals.GCError(ret, "!DSClose", "failed!");
+                        Globals.LogError(ret, "!DSClose", "failed!");
                         return false;
                     }
                 }
@@ -990,7 +990,7 @@ namespace EvvoVik
             }
             catch (Exception ex)
             {
-                Globals.Exception(ex, "DSClose");
+                Globals.LogException(ex, "DSClose");
                 return false;
             }
             finally
@@ -1007,21 +1007,21 @@ namespace EvvoVik
             try
             {
                 IntPtr dshDSTemp = IntPtr.Zero; // データストリームモジュールへのハンドル。 関数は、失敗した場合はヌルハンドルを返します。
-                Globals.Log("DSOpen", StreamId);
+                Globals.LogCall("DSOpen", StreamId);
                 errInfo = Api.DeviceOpenDataStream(ParentDevice.Handle, StreamId, ref dshDSTemp);
                 if (errInfo != ErrorCode.None)
                 {
-                    Globals.GCError(errInfo, "DSOpen", "failed!");
+                    Globals.LogError(errInfo, "DSOpen", "failed!");
                     return false;
                 }
 
-                Globals.Log(String.Format("DSOpen(O) - Result m_ID:{0}, m_hDS: {1}", StreamId, dshDSTemp));
+                Globals.LogMessage(String.Format("DSOpen(O) - Result m_ID:{0}, m_hDS: {1}", StreamId, dshDSTemp));
                 NativeHandle = dshDSTemp;
 
                 var dsmap_def = new NodeMap(NativeHandle, Api);
                 if (0 == dsmap_def?.Constants.Count)
                 {
-                    Globals.Warning(String.Format(Properties.Resources.WarnNoFeatureMapFound, "DataStreamName"));
+                    Globals.LogMessage(String.Format(Properties.Resources.WarnNoFeatureMapFound, "DataStreamName"));
                 }
 
                 FeatureMap = new FeatureMap(dsmap_def);
@@ -1032,7 +1032,7 @@ namespace EvvoVik
             catch (Exception ex)
             {
                 errInfo = ErrorCode.InvalidParameter;
-                Globals.Exception(ex, "DSOpen");
+                Globals.LogException(ex, "DSOpen");
                 return false;
             }
         }
@@ -1062,22 +1062,22 @@ namespace EvvoVik
                 buffer.DetachAllHandlers();
                 IntPtr bufferPrivate = IntPtr.Zero;
                 IntPtr hBuffer = IntPtr.Zero;
-                Globals.Log("DSRevokeBuffer", NativeHandle, buffer.Handle);
+                Globals.LogCall("DSRevokeBuffer", NativeHandle, buffer.Handle);
                 ErrorCode ret = Api.StreamRevokeBuffer(NativeHandle, buffer.Handle, ref bufferPrivate, ref hBuffer);
 
                 if (ret != ErrorCode.None)
                 {
-                    Globals.GCError(ret, "DSRevokeBuffer", String.Format("failed: {0}!", buffer.Handle));
+                    Globals.LogError(ret, "DSRevokeBuffer", String.Format("failed: {0}!", buffer.Handle));
                     return false;
                 }
 
-                Globals.Log(String.Format("DSRevokeBuffer(O) - zuvor Revoked: {0}", buffer.Handle));
+                Globals.LogMessage(String.Format("DSRevokeBuffer(O) - zuvor Revoked: {0}", buffer.Handle));
                 buffer.Dispose();
                 return true;
             }
             catch (Exception ex)
             {
-                Globals.Exception(ex, "DSRevokeBuffer");
+                Globals.LogException(ex, "DSRevokeBuffer");
                 return false;
             }
         }
@@ -1088,11 +1088,11 @@ namespace EvvoVik
         {
             try
             {
-                Globals.Log("DSStartAcquisition", NativeHandle, "ACQ_START_FLAGS_DEFAULT", ulong.MaxValue);
+                Globals.LogCall("DSStartAcquisition", NativeHandle, "ACQ_START_FLAGS_DEFAULT", ulong.MaxValue);
                 ErrorCode ret = Api.StreamStartAcquisition(NativeHandle, NodeMapLoadNodeValuesFromFile.None, ulong.MaxValue);
                 if (ret != ErrorCode.None)
                 {
-                    Globals.GCError(ret, "DSStartAcquisition", "failed!");
+                    Globals.LogError(ret, "DSStartAcquisition", "failed!");
                     return false;
                 }
 
@@ -1101,7 +1101,7 @@ namespace EvvoVik
             }
             catch (Exception ex)
             {
-                Globals.Exception(ex, "DSStartAcquisition");
+                Globals.LogException(ex, "DSStartAcquisition");
                 return false;
             }
         }
@@ -1112,12 +1112,12 @@ namespace EvvoVik
         {
             try
             {
-                Globals.Log("DSStopAcquisition", NativeHandle, "ACQ_STOP_FLAGS_DEFAULT");
+                Globals.LogCall("DSStopAcquisition", NativeHandle, "ACQ_STOP_FLAGS_DEFAULT");
                 AcquisitionStarted = false;
                 ErrorCode ret = Api.StreamStopAcquisition(NativeHandle, Level2.None);
                 if (ret != ErrorCode.None)
                 {
-                    Globals.GCError(ret, "DSStopAcquisition", "failed!");
+                    Globals.LogError(ret, "DSStopAcquisition", "failed!");
                     return false;
                 }
 
@@ -1125,7 +1125,7 @@ namespace EvvoVik
             }
             catch (Exception ex)
             {
-                Globals.Exception(ex, "DSStopAcquisition");
+                Globals.LogException(ex, "DSStopAcquisition");
                 return false;
             }
         }
@@ -1159,14 +1159,14 @@ namespace EvvoVik
                         }
                     }
 
-                    Globals.COMFault(String.Format(Properties.Resources.InvalidBuffer, hBuffer, "GetFilledBuffer"));
+                    Globals.LogMessage(String.Format(Properties.Resources.InvalidBuffer, hBuffer, "GetFilledBuffer"));
                     break;
                 }
                 return null;
             }
             catch (Exception ex)
             {
-                Globals.Exception(ex, "GetFilledBuffer");
+                Globals.LogException(ex, "GetFilledBuffer");
                 return null;
             }
         }
@@ -1182,7 +1182,7 @@ namespace EvvoVik
             T value = default(T);
             T* data = &value;
 
-            Globals.Log(Properties.Resources.CallDSGetInfo, NativeHandle, EnumTextExtensions.ToReasonText(infoCmd));
+            Globals.LogCall(Properties.Resources.CallDSGetInfo, NativeHandle, EnumTextExtensions.ToReasonText(infoCmd));
             ErrorCode ret = Api.StreamGetInfo(NativeHandle, infoCmd, ref datatype, (IntPtr)data, ref size);
             information = value;
             return ret;
@@ -1198,7 +1198,7 @@ namespace EvvoVik
             AccessMode datatype = AccessMode.INFO_DATATYPE_UNKNOWN;
             nuint size = 0;
 
-            Globals.Log(Properties.Resources.CallDSGetInfo, NativeHandle, EnumTextExtensions.ToReasonText(cmd), 0);
+            Globals.LogCall(Properties.Resources.CallDSGetInfo, NativeHandle, EnumTextExtensions.ToReasonText(cmd), 0);
             ErrorCode ret = Api.StreamGetInfo(NativeHandle, cmd, ref datatype, IntPtr.Zero, ref size);
             if (ret != ErrorCode.None)
             {
@@ -1207,7 +1207,7 @@ namespace EvvoVik
 
             using (var alloc = new NativeBuffer(size))
             {
-                Globals.Log(Properties.Resources.CallDSGetInfo, NativeHandle, EnumTextExtensions.ToReasonText(cmd));
+                Globals.LogCall(Properties.Resources.CallDSGetInfo, NativeHandle, EnumTextExtensions.ToReasonText(cmd));
                 ret = Api.StreamGetInfo(NativeHandle, cmd, ref datatype, alloc.Pointer, ref size);
                 if (ret != ErrorCode.None)
                 {
@@ -1297,7 +1297,7 @@ namespace EvvoVik
                 }
                 catch (Exception ex)
                 {
-                    Globals.Warning(Properties.Resources.GetFilledBufferFailed + ex.Message);
+                    Globals.LogMessage(Properties.Resources.GetFilledBufferFailed + ex.Message);
                 }
 
                 // To allow deregestring of events we have to sleep here.

@@ -260,7 +260,7 @@ namespace EvvoVik
             }
             catch (Exception ex)
             {
-                Globals.translateException(ex, "");
+                Globals.LogException(ex, "");
                 return null;
             }
         }
@@ -271,7 +271,7 @@ namespace EvvoVik
                 int argumentInt = Convert.ToInt32(argument);
                 string contextString = Convert.ToString(context);
                 ErrorCodeInfo error = (ErrorCodeInfo)argumentInt;
-                Globals.log(String.Format("GenICAm711_2 (EventManager): {0}\n{1} {2} failed in {0}(). Port is not valid anymore.", error, sourceObject, contextString));
+                Globals.LogMessage(String.Format("GenICAm711_2 (EventManager): {0}\n{1} {2} failed in {0}(). Port is not valid anymore.", error, sourceObject, contextString));
             }
             catch (Exception)
             {
@@ -333,7 +333,7 @@ namespace EvvoVik
                 }
                 catch (Exception ex)
                 {
-                    Globals.log("exception while updating BaseEvent" + ex.Message);
+                    Globals.LogMessage("exception while updating BaseEvent" + ex.Message);
                 }
                 finally
                 {

@@ -62,7 +62,7 @@ sealed class GenApiPortAdapter
         ErrorCode result;
         try {
             UIntPtr uIntPtrSize = (UIntPtr)(ulong)size;
-            Globals.LogVerbose(Resources.GenTLPortAdapterCallingPGCReadPortWithHandle0Address1, m_PortHandle, address);
+            Globals.LogFormat(Resources.GenTLPortAdapterCallingPGCReadPortWithHandle0Address1, m_PortHandle, address);
             result = m_ReadPort(m_PortHandle, (UInt64)address, pBuffer, ref uIntPtrSize);
         } catch (Exception exception) {
             Globals.LogException(exception, Resources.GenTLPortAdapterUnhandledExceptionCallingPGCReadPort);
@@ -70,7 +70,7 @@ sealed class GenApiPortAdapter
         }
 
         if (result != ErrorCode.None) {
-            Globals.LogError(string.Format(Resources.GenTLPortAdapterReadPortFailedAtAddress0Status1, address, Globals.GetGcErrorName((int)result)));
+            Globals.LogMessage(string.Format(Resources.GenTLPortAdapterReadPortFailedAtAddress0Status1, address, Globals.GetGcErrorName((int)result)));
         }
 
         return result;
@@ -84,7 +84,7 @@ sealed class GenApiPortAdapter
         ErrorCode result;
         try {
             UIntPtr uIntPtrSize = (UIntPtr)(ulong)size;
-            Globals.LogVerbose(Resources.GenTLPortAdapterCallingPGCWritePortWithHandle0Address1, m_PortHandle, address);
+            Globals.LogFormat(Resources.GenTLPortAdapterCallingPGCWritePortWithHandle0Address1, m_PortHandle, address);
             result = m_WritePort(m_PortHandle, (UInt64)address, pBuffer, ref uIntPtrSize);
         } catch (Exception exception) {
             Globals.LogException(exception, Resources.GenTLPortAdapterUnhandledExceptionCallingPGCWritePort);
@@ -92,7 +92,7 @@ sealed class GenApiPortAdapter
         }
 
         if (result != ErrorCode.None) {
-            Globals.LogError(string.Format(Resources.GenTLPortAdapterWritePortFailedAtAddress0Status1, address, Globals.GetGcErrorName((int)result)));
+            Globals.LogMessage(string.Format(Resources.GenTLPortAdapterWritePortFailedAtAddress0Status1, address, Globals.GetGcErrorName((int)result)));
         }
 
         return result;

@@ -51,7 +51,7 @@ internal class GenTlProducer : IDisposable
 		{
 			if (this.libraryHandle != IntPtr.Zero)
 			{
-				Globals.LogDebug("Invoking GCCloseLib (TlHandle = 0x{0:X})", new object[]
+				Globals.LogFormat("Invoking GCCloseLib (TlHandle = 0x{0:X})", new object[]
 				{
 					this.libraryHandle
 				});
@@ -74,7 +74,7 @@ internal class GenTlProducer : IDisposable
 		bool result;
 		try
 		{
-			Globals.LogDebug("Invoking LoadModule with file: {0}", new object[]
+			Globals.LogFormat("Invoking LoadModule with file: {0}", new object[]
 			{
 				this.libraryPath
 			});
@@ -82,11 +82,11 @@ internal class GenTlProducer : IDisposable
 			if (IntPtr.Zero == intPtr)
 			{
 				int num = NativeLoader.GetLastError();
-				Globals.LogFailure(string.Format("LoadLibrary for GenTLProducer failed. Win32 error code is: {0}", num));
+				Globals.LogMessage(string.Format("LoadLibrary for GenTLProducer failed. Win32 error code is: {0}", num));
 				return false;
 			}
 			this.libraryHandle = intPtr;
-			Globals.LogInfo("GenTLProducer module loaded successfully (TlHandle = 0x" + intPtr.ToString());
+			Globals.LogMessage("GenTLProducer module loaded successfully (TlHandle = 0x" + intPtr.ToString());
 			result = this.LoadFunctions();
 		}
 		catch (Exception e)
@@ -146,272 +146,272 @@ internal class GenTlProducer : IDisposable
 		this.InitLib = NativeLoader.GetFunction<PGCInitLib>(this.libraryHandle, false);
 		if (this.InitLib == null)
 		{
-			Globals.LogError("Cannot access the GenTL C API function GCInitLib");
+			Globals.LogMessage("Cannot access the GenTL C API function GCInitLib");
 			result = false;
 		}
 		this.CloseLib = NativeLoader.GetFunction<PGCCloseLib>(this.libraryHandle, false);
 		if (this.CloseLib == null)
 		{
-			Globals.LogError("Cannot access the GenTL C API function GCCloseLib");
+			Globals.LogMessage("Cannot access the GenTL C API function GCCloseLib");
 			result = false;
 		}
 		this.GetInfo = NativeLoader.GetFunction<PGCGetInfo>(this.libraryHandle, false);
 		if (this.GetInfo == null)
 		{
-			Globals.LogError("Cannot access the GenTL C API function GCGetInfo");
+			Globals.LogMessage("Cannot access the GenTL C API function GCGetInfo");
 			result = false;
 		}
 		this.GetPortInfo = NativeLoader.GetFunction<PGCGetPortInfo>(this.libraryHandle, false);
 		if (this.GetPortInfo == null)
 		{
-			Globals.LogError("Cannot access the GenTL C API function GCGetPortInfo");
+			Globals.LogMessage("Cannot access the GenTL C API function GCGetPortInfo");
 			result = false;
 		}
 		this.GetPortUrl = NativeLoader.GetFunction<PGCGetPortURL>(this.libraryHandle, false);
 		if (this.GetPortUrl == null)
 		{
-			Globals.LogError("Cannot access the GenTL C API function GCGetPortURL");
+			Globals.LogMessage("Cannot access the GenTL C API function GCGetPortURL");
 			result = false;
 		}
 		this.GetPortUrlInfo = NativeLoader.GetFunction<PGCGetPortURLInfo>(this.libraryHandle, false);
 		if (this.GetPortUrlInfo == null)
 		{
-			Globals.LogWarning("Cannot access the optional GenTL C API function GCGetPortURL_Info");
+			Globals.LogMessage("Cannot access the optional GenTL C API function GCGetPortURL_Info");
 		}
 		this.GetNumPortUrls = NativeLoader.GetFunction<PGCGetNumPortURLs>(this.libraryHandle, false);
 		if (this.GetNumPortUrls == null)
 		{
-			Globals.LogWarning("Cannot access the optional GenTL API function GCGetNumPortURLs");
+			Globals.LogMessage("Cannot access the optional GenTL API function GCGetNumPortURLs");
 		}
 		this.ReadPort = NativeLoader.GetFunction<PGCReadPort>(this.libraryHandle, false);
 		if (this.ReadPort == null)
 		{
-			Globals.LogError("Cannot access the GenTL C API function GCReadPort");
+			Globals.LogMessage("Cannot access the GenTL C API function GCReadPort");
 			result = false;
 		}
 		this.WritePort = NativeLoader.GetFunction<PGCWritePort>(this.libraryHandle, false);
 		if (this.WritePort == null)
 		{
-			Globals.LogError("Cannot access the GenTL C API function GCWritePort");
+			Globals.LogMessage("Cannot access the GenTL C API function GCWritePort");
 			result = false;
 		}
 		this.TlOpen = NativeLoader.GetFunction<PTLOpen>(this.libraryHandle, false);
 		if (this.TlOpen == null)
 		{
-			Globals.LogError("Cannot access the GenTL C API function TLOpen");
+			Globals.LogMessage("Cannot access the GenTL C API function TLOpen");
 			result = false;
 		}
 		this.TlClose = NativeLoader.GetFunction<PTLClose>(this.libraryHandle, false);
 		if (this.TlClose == null)
 		{
-			Globals.LogError("Cannot access the GenTL C API function TLClose");
+			Globals.LogMessage("Cannot access the GenTL C API function TLClose");
 			result = false;
 		}
 		this.TlUpdateInterfaceList = NativeLoader.GetFunction<PTLUpdateInterfaceList>(this.libraryHandle, false);
 		if (this.TlUpdateInterfaceList == null)
 		{
-			Globals.LogError("Cannot access the GenTL C API function TLUpdateInterfaceList");
+			Globals.LogMessage("Cannot access the GenTL C API function TLUpdateInterfaceList");
 			result = false;
 		}
 		this.TlGetNumInterfaces = NativeLoader.GetFunction<PTLGetNumInterfaces>(this.libraryHandle, false);
 		if (this.TlGetNumInterfaces == null)
 		{
-			Globals.LogError("Cannot access the GenTL C API function TLGetNumInterfaces");
+			Globals.LogMessage("Cannot access the GenTL C API function TLGetNumInterfaces");
 			result = false;
 		}
 		this.TlGetInterfaceId = NativeLoader.GetFunction<PTLGetInterfaceID>(this.libraryHandle, false);
 		if (this.TlGetInterfaceId == null)
 		{
-			Globals.LogError("Cannot access the GenTL C API function TLGetInterfaceID");
+			Globals.LogMessage("Cannot access the GenTL C API function TLGetInterfaceID");
 			result = false;
 		}
 		this.TlOpenInterface = NativeLoader.GetFunction<PTLOpenInterface>(this.libraryHandle, false);
 		if (this.TlOpenInterface == null)
 		{
-			Globals.LogError("Cannot access the GenTL C API function TLOpenInterface");
+			Globals.LogMessage("Cannot access the GenTL C API function TLOpenInterface");
 			result = false;
 		}
 		this.TlGetInterfaceInfo = NativeLoader.GetFunction<PTLGetInterfaceInfo>(this.libraryHandle, false);
 		if (this.TlGetInterfaceInfo == null)
 		{
-			Globals.LogError("Cannot access the GenTL C API function TLGetInterfaceInfo");
+			Globals.LogMessage("Cannot access the GenTL C API function TLGetInterfaceInfo");
 			result = false;
 		}
 		this.InterfaceClose = NativeLoader.GetFunction<PIFClose>(this.libraryHandle, false);
 		if (this.InterfaceClose == null)
 		{
-			Globals.LogError("Cannot access the GenTL C API function IFGetNumDevices");
+			Globals.LogMessage("Cannot access the GenTL C API function IFGetNumDevices");
 			result = false;
 		}
 		this.InterfaceUpdateDeviceList = NativeLoader.GetFunction<PIFUpdateDeviceList>(this.libraryHandle, false);
 		if (this.InterfaceUpdateDeviceList == null)
 		{
-			Globals.LogError("Cannot access the GenTL C API function IFUpdateDeviceList");
+			Globals.LogMessage("Cannot access the GenTL C API function IFUpdateDeviceList");
 			result = false;
 		}
 		this.InterfaceGetNumDevices = NativeLoader.GetFunction<PIFGetNumDevices>(this.libraryHandle, false);
 		if (this.InterfaceGetNumDevices == null)
 		{
-			Globals.LogError("Cannot access the GenTL C API function IFGetNumDevices");
+			Globals.LogMessage("Cannot access the GenTL C API function IFGetNumDevices");
 			result = false;
 		}
 		this.InterfaceGetDeviceId = NativeLoader.GetFunction<PIFGetDeviceID>(this.libraryHandle, false);
 		if (this.InterfaceGetDeviceId == null)
 		{
-			Globals.LogError("Cannot access the GenTL C API function IFGetDeviceID");
+			Globals.LogMessage("Cannot access the GenTL C API function IFGetDeviceID");
 			result = false;
 		}
 		this.InterfaceGetDeviceInfo = NativeLoader.GetFunction<PIFGetDeviceInfo>(this.libraryHandle, false);
 		if (this.InterfaceGetDeviceInfo == null)
 		{
-			Globals.LogError("Cannot access the GenTL C API function IFGetDeviceInfo");
+			Globals.LogMessage("Cannot access the GenTL C API function IFGetDeviceInfo");
 			result = false;
 		}
 		this.InterfaceOpenDevice = NativeLoader.GetFunction<PIFOpenDevice>(this.libraryHandle, false);
 		if (this.InterfaceOpenDevice == null)
 		{
-			Globals.LogError("Cannot access the GenTL C API function IFOpenDevice");
+			Globals.LogMessage("Cannot access the GenTL C API function IFOpenDevice");
 			result = false;
 		}
 		this.DeviceGetPort = NativeLoader.GetFunction<PDevGetPort>(this.libraryHandle, false);
 		if (this.DeviceGetPort == null)
 		{
-			Globals.LogError("Cannot access the GenTL C API function DevGetPort");
+			Globals.LogMessage("Cannot access the GenTL C API function DevGetPort");
 			result = false;
 		}
 		this.DeviceClose = NativeLoader.GetFunction<PDevClose>(this.libraryHandle, false);
 		if (this.DeviceClose == null)
 		{
-			Globals.LogError("Cannot access the GenTL C API function DevClose");
+			Globals.LogMessage("Cannot access the GenTL C API function DevClose");
 			result = false;
 		}
 		this.DeviceGetNumDataStreams = NativeLoader.GetFunction<PDevGetNumDataStreams>(this.libraryHandle, false);
 		if (this.DeviceGetNumDataStreams == null)
 		{
-			Globals.LogError("Cannot access the GenTL C API function DevGetNumDataStreams");
+			Globals.LogMessage("Cannot access the GenTL C API function DevGetNumDataStreams");
 			result = false;
 		}
 		this.DeviceGetDataStreamId = NativeLoader.GetFunction<PDevGetDataStreamID>(this.libraryHandle, false);
 		if (this.DeviceGetDataStreamId == null)
 		{
-			Globals.LogError("Cannot access the GenTL C API function DevGetDataStreamID");
+			Globals.LogMessage("Cannot access the GenTL C API function DevGetDataStreamID");
 			result = false;
 		}
 		this.DeviceOpenDataStream = NativeLoader.GetFunction<PDevOpenDataStream>(this.libraryHandle, false);
 		if (this.DeviceOpenDataStream == null)
 		{
-			Globals.LogError("Cannot access the GenTL C API function DevOpenDataStream");
+			Globals.LogMessage("Cannot access the GenTL C API function DevOpenDataStream");
 			result = false;
 		}
 		this.StreamClose = NativeLoader.GetFunction<PDSClose>(this.libraryHandle, false);
 		if (this.StreamClose == null)
 		{
-			Globals.LogError("Cannot access the GenTL C API function DSClose");
+			Globals.LogMessage("Cannot access the GenTL C API function DSClose");
 			result = false;
 		}
 		this.StreamGetInfo = NativeLoader.GetFunction<PDSGetInfo>(this.libraryHandle, false);
 		if (this.StreamGetInfo == null)
 		{
-			Globals.LogError("Cannot access the GenTL C API function DSGetInfo");
+			Globals.LogMessage("Cannot access the GenTL C API function DSGetInfo");
 			result = false;
 		}
 		this.StreamAllocAndAnnounceBuffer = NativeLoader.GetFunction<PDSAllocAndAnnounceBuffer>(this.libraryHandle, false);
 		if (this.StreamAllocAndAnnounceBuffer == null)
 		{
-			Globals.LogError("Cannot access the GenTL C API function DSAllocAndAnnounceBuffer");
+			Globals.LogMessage("Cannot access the GenTL C API function DSAllocAndAnnounceBuffer");
 			result = false;
 		}
 		this.StreamFlushQueue = NativeLoader.GetFunction<PDSFlushQueue>(this.libraryHandle, false);
 		if (this.StreamFlushQueue == null)
 		{
-			Globals.LogError("Cannot access the GenTL C API function DSFlushQueue");
+			Globals.LogMessage("Cannot access the GenTL C API function DSFlushQueue");
 			result = false;
 		}
 		this.StreamRevokeBuffer = NativeLoader.GetFunction<PDSRevokeBuffer>(this.libraryHandle, false);
 		if (this.StreamRevokeBuffer == null)
 		{
-			Globals.LogError("Cannot access the GenTL C API function DSRevokeBuffer");
+			Globals.LogMessage("Cannot access the GenTL C API function DSRevokeBuffer");
 			result = false;
 		}
 		this.StreamStartAcquisition = NativeLoader.GetFunction<PDSStartAcquisition>(this.libraryHandle, false);
 		if (this.StreamStartAcquisition == null)
 		{
-			Globals.LogError("Cannot access the GenTL C API function DSStartAcquisition");
+			Globals.LogMessage("Cannot access the GenTL C API function DSStartAcquisition");
 			result = false;
 		}
 		this.StreamStopAcquisition = NativeLoader.GetFunction<PDSStopAcquisition>(this.libraryHandle, false);
 		if (this.StreamStopAcquisition == null)
 		{
-			Globals.LogError("Cannot access the GenTL C API function DSStopAcquisition");
+			Globals.LogMessage("Cannot access the GenTL C API function DSStopAcquisition");
 			result = false;
 		}
 		this.StreamGetBufferInfo = NativeLoader.GetFunction<PDSGetBufferInfo>(this.libraryHandle, false);
 		if (this.StreamGetBufferInfo == null)
 		{
-			Globals.LogError("Cannot access the GenTL C API function DSGetBufferInfo");
+			Globals.LogMessage("Cannot access the GenTL C API function DSGetBufferInfo");
 			result = false;
 		}
 		this.StreamQueueBuffer = NativeLoader.GetFunction<PDSQueueBuffer>(this.libraryHandle, false);
 		if (this.StreamQueueBuffer == null)
 		{
-			Globals.LogError("Cannot access the GenTL C API function DSQueueBuffer");
+			Globals.LogMessage("Cannot access the GenTL C API function DSQueueBuffer");
 			result = false;
 		}
 		this.StreamGetBufferChunkData = NativeLoader.GetFunction<PDSGetBufferChunkData>(this.libraryHandle, false);
 		if (this.StreamGetBufferChunkData == null)
 		{
-			Globals.LogWarning("Cannot access the optional GenTL API function DSGetBufferChunkData");
+			Globals.LogMessage("Cannot access the optional GenTL API function DSGetBufferChunkData");
 		}
 		this.StreamGetNumBufferParts = NativeLoader.GetFunction<EvvoVik.GenTL.PDSGetNumBufferParts>(this.libraryHandle, false);
 		if (this.StreamGetNumBufferParts == null)
 		{
-			Globals.LogWarning("Cannot access the optional GenTL API function DSGetBufferChunkData");
+			Globals.LogMessage("Cannot access the optional GenTL API function DSGetBufferChunkData");
 		}
 		this.StreamGetBufferPartInfo = NativeLoader.GetFunction<EvvoVik.GenTL.PDSGetBufferPartInfo>(this.libraryHandle, false);
 		if (this.StreamGetBufferPartInfo == null)
 		{
-			Globals.LogWarning("Cannot access the optional GenTL API function DSGetBufferChunkData");
+			Globals.LogMessage("Cannot access the optional GenTL API function DSGetBufferChunkData");
 		}
 		this.NativeLibrary = NativeLoader.GetFunction<PGCRegisterEvent>(this.libraryHandle, false);
 		if (this.NativeLibrary == null)
 		{
-			Globals.LogError("Cannot access the optional GenTL C API function GCRegisterEvent");
+			Globals.LogMessage("Cannot access the optional GenTL C API function GCRegisterEvent");
 			result = false;
 		}
 		this.UnregisterEvent = NativeLoader.GetFunction<PGCUnregisterEvent>(this.libraryHandle, false);
 		if (this.UnregisterEvent == null)
 		{
-			Globals.LogError("Cannot access the optional GenTL C API function GCUnregisterEvent");
+			Globals.LogMessage("Cannot access the optional GenTL C API function GCUnregisterEvent");
 			result = false;
 		}
 		this.EventGetData = NativeLoader.GetFunction<PEventGetData>(this.libraryHandle, false);
 		if (this.EventGetData == null)
 		{
-			Globals.LogError("Cannot access the optional GenTL C API function EventGetData");
+			Globals.LogMessage("Cannot access the optional GenTL C API function EventGetData");
 			result = false;
 		}
 		this.EventGetDataInfo = NativeLoader.GetFunction<PEventGetDataInfo>(this.libraryHandle, false);
 		if (this.EventGetDataInfo == null)
 		{
-			Globals.LogError("Cannot access the optional GenTL C API function EventGetDataInfo");
+			Globals.LogMessage("Cannot access the optional GenTL C API function EventGetDataInfo");
 			result = false;
 		}
 		this.EventGetInfo = NativeLoader.GetFunction<PEventGetInfo>(this.libraryHandle, false);
 		if (this.EventGetInfo == null)
 		{
-			Globals.LogError("Cannot access the optional GenTL C API function EventGetInfo");
+			Globals.LogMessage("Cannot access the optional GenTL C API function EventGetInfo");
 			result = false;
 		}
 		this.EventKill = NativeLoader.GetFunction<PEventKill>(this.libraryHandle, false);
 		if (this.EventKill == null)
 		{
-			Globals.LogError("Cannot access the optional GenTL C API function EventKill");
+			Globals.LogMessage("Cannot access the optional GenTL C API function EventKill");
 			result = false;
 		}
 		this.EventFlush = NativeLoader.GetFunction<PEventFlush>(this.libraryHandle, false);
 		if (this.EventFlush == null)
 		{
-			Globals.LogError("Cannot access the optional GenTL C API function EventFlush");
+			Globals.LogMessage("Cannot access the optional GenTL C API function EventFlush");
 			result = false;
 		}
 		return result;

@@ -7,7 +7,7 @@ using System.Text;
 namespace EvvoVik
 {
     /// <summary>
-    /// The names under which the library's modules log through <see cref="CGlobals"/>.
+    /// The log entry points of the library's modules, and the helpers they share.
     /// </summary>
     public static partial class CGlobals
     {
@@ -16,67 +16,17 @@ namespace EvvoVik
         /// </summary>
         internal static Boolean IsInitialized { get; set; }
 
-        // Messages
-        internal static void n(String message) => LogMessage(message);
-        internal static void m(String message) => LogMessage(message);
-        internal static void Info(String message) => LogMessage(message);
-        internal static void Warning(String message) => LogMessage(message);
-        internal static void Trace(String message) => LogMessage(message);
-        internal static void TraceVerbose(String message) => LogMessage(message);
-        internal static void TraceError(String message) => LogMessage(message);
-        internal static void LogDebug(String format, params Object[] arguments) => LogText(SafeFormat(format, arguments));
-        internal static void LogInfo(String message) => LogMessage(message);
-        internal static void LogWarning(String message) => LogMessage(message);
-        internal static void LogFailure(String message) => LogMessage(message);
-        internal static void LogError(String message) => LogMessage(message);
-        internal static void WriteToLog(String message) => LogMessage(message);
-        internal static void WriteVerboseToLog(String message) => LogMessage(message);
-        internal static void WriteErrorToLog(String message) => LogMessage(message);
-        internal static void COMFault(String message) => LogMessage(message);
-        internal static void log(String message) => LogMessage(message);
-
-        // Calls: a function name and its arguments
-        internal static void g(String function, params Object[] arguments) => LogCall(function, arguments);
-        internal static void Trace(String function, Object[] arguments) => LogCall(function, arguments);
-        internal static void AppendToErrorString(String function, params Object[] arguments) => LogCall(function, arguments);
-        internal static void Log(String text, params Object[] arguments)
-        {
-            if (arguments.Length == 0)
-            {
-                LogMessage(text);
-            }
-            else
-            {
-                LogCall(text, arguments);
-            }
-        }
-
         // Composite formats
-        internal static void Debug(String format, params Object[] arguments) => LogText(SafeFormat(format, arguments));
-        internal static void LogVerbose(String format, params Object[] arguments) => LogText(SafeFormat(format, arguments));
-        internal static void WriteTraceToLog(String format, params Object[] arguments) => LogText(SafeFormat(format, arguments));
+        internal static void LogFormat(String format, params Object[] arguments) => LogText(SafeFormat(format, arguments));
 
         // GenTL errors: what failed, in which context
-        internal static void k(ErrorCode error, String function, String context) => LogGenTLError(error, function, context);
-        internal static void Error(ErrorCode error, String function, String context) => LogGenTLError(error, function, context);
         internal static void LogError(ErrorCode error, String function, String context) => LogGenTLError(error, function, context);
-        internal static void GCError(ErrorCode error, String function, String context) => LogGenTLError(error, function, context);
-        internal static void ReportGenTLError(ErrorCode error, String function, String context) => LogGenTLError(error, function, context);
-        internal static void HandleError(ErrorCode error, String function, String context) => LogGenTLError(error, function, context);
 
         // GenApi errors
-        internal static void j(GenApiStatus status, String function, String context, Boolean isGenApi) => LogGenApiError(status, function, context);
-        internal static void HandleError(GenApiStatus status, String function, String context, Boolean isGenApi) => LogGenApiError(status, function, context);
+        internal static void LogError(GenApiStatus status, String function, String context, Boolean isGenApi) => LogGenApiError(status, function, context);
 
         // Exceptions, with where they happened
-        internal static void d(global::System.Exception exception, String context) => LogExceptionText(exception, context);
-        internal static void Debug(global::System.Exception exception, String context) => LogExceptionText(exception, context);
-        internal static void Exception(global::System.Exception exception, String context) => LogExceptionText(exception, context);
         internal static void LogException(global::System.Exception exception, String context) => LogExceptionText(exception, context);
-        internal static void HandleException(global::System.Exception exception, String context) => LogExceptionText(exception, context);
-        internal static void Exceptionlog(global::System.Exception exception, String context) => LogExceptionText(exception, context);
-        internal static void TraceException(global::System.Exception exception, String context) => LogExceptionText(exception, context);
-        internal static void translateException(global::System.Exception exception, String context) => LogExceptionText(exception, context);
 
         /// <summary>
         /// Dumps a feature description (level 2).

@@ -231,15 +231,15 @@ namespace EvvoVik
                 ret = GetInfoInternal( ResultCode.Ready, out displayName );
                 if ( ret != ErrorCode.None )
                 {
-                    Globals.Error( ret, Resources.m_nG, Resources.m_nH );
+                    Globals.LogError( ret, Resources.m_nG, Resources.m_nH );
                     return string.Empty;
                 }
-                Globals.Debug( string.Format( Resources.m_nI, displayName ) );
+                Globals.LogFormat( string.Format( Resources.m_nI, displayName ) );
                 return displayName;
             }
             catch ( Exception ex )
             {
-                Globals.Exceptionlog( ex, Resources.m_nH );
+                Globals.LogException( ex, Resources.m_nH );
                 return string.Empty;
             }
         }
@@ -253,15 +253,15 @@ namespace EvvoVik
                 ret = GetInfoInternal( ResultCode.Busy, out compatibility );
                 if ( ret != ErrorCode.None )
                 {
-                    Globals.Error( ret, Resources.m_nJ, Resources.m_nK );
+                    Globals.LogError( ret, Resources.m_nJ, Resources.m_nK );
                     return string.Empty;
                 }
-                Globals.Debug( string.Format( Resources.m_nL, compatibility ) );
+                Globals.LogFormat( string.Format( Resources.m_nL, compatibility ) );
                 return compatibility;
             }
             catch ( Exception ex )
             {
-                Globals.Exceptionlog( ex, Resources.m_nK );
+                Globals.LogException( ex, Resources.m_nK );
                 return string.Empty;
             }
         }
@@ -277,22 +277,22 @@ namespace EvvoVik
                 if ( handle == IntPtr.Zero ) return true;
                 ClearDevices( );
 
-                Globals.Info( Resources.m_nM + ID );
+                Globals.LogMessage( Resources.m_nM + ID );
                 FeatureMap?.Dispose( );
-                Globals.AppendToErrorString( Resources.m_nN, handle );
+                Globals.LogCall( Resources.m_nN, handle );
                 var res = api.InterfaceClose.Invoke( handle );
                 if ( res != ErrorCode.None )
                 {
-                    Globals.Error( res, Resources.m_nO, Resources.m_nP );
+                    Globals.LogError( res, Resources.m_nO, Resources.m_nP );
                     return false;
                 }
 
-                Globals.Info( Resources.m_nQ + ID );
+                Globals.LogMessage( Resources.m_nQ + ID );
                 return true;
             }
             catch ( Exception ex )
             {
-                Globals.Exceptionlog( ex, Resources.m_nP );
+                Globals.LogException( ex, Resources.m_nP );
                 return false;
             }
             finally
@@ -330,19 +330,19 @@ namespace EvvoVik
             ret = ErrorCode.InvalidParameter;
             try
             {
-                Globals.Info( Resources.m_nR + ID );
+                Globals.LogMessage( Resources.m_nR + ID );
 
                 var hIF = IntPtr.Zero;
 
-                Globals.AppendToErrorString( Resources.m_nS, Parent.handle, ID );
+                Globals.LogCall( Resources.m_nS, Parent.handle, ID );
                 ret = api.TlOpenInterface.Invoke( Parent.handle, ID, ref hIF );
                 if ( ret != ErrorCode.None )
                 {
-                    Globals.Error( ret, Resources.m_nT, Resources.m_nU );
+                    Globals.LogError( ret, Resources.m_nT, Resources.m_nU );
                     return false;
                 }
 
-                Globals.Debug( string.Format( Resources.m_nV, ID, hIF ) );
+                Globals.LogFormat( string.Format( Resources.m_nV, ID, hIF ) );
 
                 handle = hIF;
 
@@ -350,9 +350,9 @@ namespace EvvoVik
                 FeatureMap = new FeatureMap( port );
 
                 if ( port?.Constants.Count == 0 )
-                    Globals.Info( string.Format( EvvoVik.Properties.Resources.m, Resources.m_nW ) );
+                    Globals.LogMessage( string.Format( EvvoVik.Properties.Resources.m, Resources.m_nW ) );
 
-                Globals.Info( Resources.m_nX + ID );
+                Globals.LogMessage( Resources.m_nX + ID );
 
                 ret = ErrorCode.None;
                 return true;
@@ -360,7 +360,7 @@ namespace EvvoVik
             catch ( Exception ex )
             {
                 ret = ErrorCode.InvalidParameter;
-                Globals.Exceptionlog( ex, Resources.m_nU );
+                Globals.LogException( ex, Resources.m_nU );
                 return false;
             }
         }
@@ -377,35 +377,35 @@ namespace EvvoVik
                 lock ( deviceMap )
                 {
                     var devListChanged = (byte) 1;
-                    Globals.AppendToErrorString( Resources.m_nY, handle );
+                    Globals.LogCall( Resources.m_nY, handle );
                     var res = api.InterfaceUpdateDeviceList.Invoke( handle, ref devListChanged, timeout );
                     if ( res != ErrorCode.None )
                     {
-                        Globals.Error( res, Resources.m_nZ, Resources.m_oA );
+                        Globals.LogError( res, Resources.m_nZ, Resources.m_oA );
                         return false;
                     }
 
                     var devCount = (uint) 0;
-                    Globals.AppendToErrorString( Resources.m_oB, handle );
+                    Globals.LogCall( Resources.m_oB, handle );
                     res = api.InterfaceGetNumDevices.Invoke( handle, ref devCount );
                     if ( res != ErrorCode.None )
                     {
-                        Globals.Error( res, Resources.m_oC, Resources.m_oA );
+                        Globals.LogError( res, Resources.m_oC, Resources.m_oA );
                         return false;
                     }
 
-                    Globals.Debug( string.Format( Resources.m_oD, handle, devCount, devListChanged ) );
+                    Globals.LogFormat( string.Format( Resources.m_oD, handle, devCount, devListChanged ) );
 
                     var tmpDevices = new List< Device >( ); // Temporary list of devices
                     var oldKeys    = new HashSet< string >( );
                     for ( var i = (uint) 0; i < devCount; i++ )
                     {
                         var bufferSize = UIntPtr.Zero;
-                        Globals.AppendToErrorString( Resources.m_oE, handle, i, 0 );
+                        Globals.LogCall( Resources.m_oE, handle, i, 0 );
                         res = api.InterfaceGetDeviceId.Invoke( handle, i, IntPtr.Zero, ref bufferSize );
                         if ( res != ErrorCode.None )
                         {
-                            Globals.Error( res, Resources.m_oF, Resources.m_oA );
+                            Globals.LogError( res, Resources.m_oF, Resources.m_oA );
                             return false;
                         }
 
@@ -413,7 +413,7 @@ namespace EvvoVik
                         Device device;
                         using ( var memoryDevID = new NativeBuffer( bufferSize ) )
                         {
-                            Globals.AppendToErrorString(
+                            Globals.LogCall(
                                 Resources.m_oE,
                                 handle,
                                 i
@@ -422,14 +422,14 @@ namespace EvvoVik
                                 api.InterfaceGetDeviceId.Invoke( handle, i, memoryDevID.Pointer, ref bufferSize );
                             if ( res != ErrorCode.None )
                             {
-                                Globals.Error( res, Resources.m_oF, Resources.m_oA );
+                                Globals.LogError( res, Resources.m_oF, Resources.m_oA );
                                 return false;
                             }
 
                             _idBuffer = api.ReadAnsiString( memoryDevID.Pointer );
                         }
 
-                        Globals.Debug( string.Format( Resources.m_oG, i, _idBuffer ) );
+                        Globals.LogFormat( string.Format( Resources.m_oG, i, _idBuffer ) );
 
                         // Device was already discovered before
                         if ( deviceMap.TryGetValue( _idBuffer, out device ) &&
@@ -466,7 +466,7 @@ namespace EvvoVik
             }
             catch ( Exception ex )
             {
-                Globals.Exceptionlog( ex, Resources.m_oA );
+                Globals.LogException( ex, Resources.m_oA );
                 return false;
             }
         }
@@ -477,12 +477,12 @@ namespace EvvoVik
             var       dataType   = default( AccessMode );
             var       bufferSize = UIntPtr.Zero;
             ErrorCode ret;
-            Globals.AppendToErrorString( Resources.m_oH, parentSystem.handle, interfaceId, EnumTextExtensions.ToFlagText( cmd ), 0 );
+            Globals.LogCall( Resources.m_oH, parentSystem.handle, interfaceId, EnumTextExtensions.ToFlagText( cmd ), 0 );
             ret = api.TlGetInterfaceInfo.Invoke( parentSystem.handle, interfaceId, cmd, ref dataType, IntPtr.Zero, ref bufferSize );
             if ( ret != ErrorCode.None ) return ret;
             using ( var buffer = new NativeBuffer( bufferSize ) )
             {
-                Globals.AppendToErrorString( Resources.m_oH, parentSystem.handle, interfaceId, EnumTextExtensions.ToFlagText( cmd ) );
+                Globals.LogCall( Resources.m_oH, parentSystem.handle, interfaceId, EnumTextExtensions.ToFlagText( cmd ) );
                 ret = api.TlGetInterfaceInfo.Invoke( parentSystem.handle, interfaceId, cmd, ref dataType, buffer.Pointer, ref bufferSize );
                 if ( ret != ErrorCode.None ) return ret;
                 value = api.ReadAnsiString( buffer.Pointer );

@@ -164,25 +164,25 @@ class NodeAccessor
 		{	// erzeuge ein passendes Ereignis für den Knoten
 			IntPtr eventHandle = IntPtr.Zero;
 
-			Globals.Debug("DevTL: Ereignis erzeugen für Node {0}, {1}", Parent, EnumTextExtensions.ToStageText(Mode));
+			Globals.LogFormat("DevTL: Ereignis erzeugen für Node {0}, {1}", Parent, EnumTextExtensions.ToStageText(Mode));
 			ErrorCode status = Api.NativeLibrary(Parent, Mode, ref eventHandle);
 			if (status != 0)
 			{
 				if (ErrorCode.NotFound == status)
-					Globals.Warning(string.Format("keine Unterstützung für Ereignis in GenTL Producer vorhanden für 0x{0:X}", EnumTextExtensions.ToStageText(Mode)));
+					Globals.LogMessage(string.Format("keine Unterstützung für Ereignis in GenTL Producer vorhanden für 0x{0:X}", EnumTextExtensions.ToStageText(Mode)));
 				else
-					Globals.Error(status, "Fehler bei Anmeldung für Ereignis", "DevTL: Speicherplatz für Ereignis anlegen für " + EnumTextExtensions.ToStageText(Mode));
+					Globals.LogError(status, "Fehler bei Anmeldung für Ereignis", "DevTL: Speicherplatz für Ereignis anlegen für " + EnumTextExtensions.ToStageText(Mode));
 				return false;
 			}
 			else
-				Globals.Info(string.Format("Anmeldung für Ereignis erfolgreich, Handle {0}", EnumTextExtensions.ToStageText(Mode), eventHandle));
+				Globals.LogMessage(string.Format("Anmeldung für Ereignis erfolgreich, Handle {0}", EnumTextExtensions.ToStageText(Mode), eventHandle));
 
 			// lege den Handle dem Event zu
 			this.Handle = eventHandle;
 		}
 		catch (Exception ex)
 		{
-			Globals.Debug(ex, "Exception in DevTL::CreateEvent");
+			Globals.LogException(ex, "Exception in DevTL::CreateEvent");
 			return false;
 		}
 		// einstellen der Eventdaten
@@ -194,9 +194,9 @@ class NodeAccessor
 		else
 		{
 			mTimestampData = GetEventData(NodeInvalidate.Maximum);
-			Globals.Info(string.Format("DevTL Timestampdata flush 0x{0:X}", mTimestampData));
+			Globals.LogMessage(string.Format("DevTL Timestampdata flush 0x{0:X}", mTimestampData));
 			mDataId = GetEventData(NodeInvalidate.High);
-			Globals.Info(string.Format("DevTL Datendaten Q 0x{0:X}", mDataId));
+			Globals.LogMessage(string.Format("DevTL Datendaten Q 0x{0:X}", mDataId));
 		}
 		return true;
 	}
@@ -209,16 +209,16 @@ class NodeAccessor
 		ErrorCode status = default(ErrorCode);
 		try
 		{
-			Globals.Debug("DevTL: Ereignis entgültig löschen {0}", Parent, EnumTextExtensions.ToStageText(Mode));
+			Globals.LogFormat("DevTL: Ereignis entgültig löschen {0}", Parent, EnumTextExtensions.ToStageText(Mode));
 			status = Api.UnregisterEvent(Parent, Mode);
 			if (status != 0)
 			{
-				Globals.Error(status, "UnregisterEvent error", "DevTL: Ereignis entgültig löschen");
+				Globals.LogError(status, "UnregisterEvent error", "DevTL: Ereignis entgültig löschen");
 			}
 		}
 		catch (Exception ex)
 		{
-			Globals.Debug(ex, "Exception in DevTL::UnregisterEvent");
+			Globals.LogException(ex, "Exception in DevTL::UnregisterEvent");
 		}
 	}
 
@@ -230,17 +230,17 @@ class NodeAccessor
 	{
 		try
 		{
-			Globals.Debug("DevTL: Bestätige das Ereignis {0}", Handle);
+			Globals.LogFormat("DevTL: Bestätige das Ereignis {0}", Handle);
 			ErrorCode status = Api.EventFlush(Handle);
 			if (status != 0)
 			{
-				Globals.Error(status, "DevTL: Bestätigung des Ereignisses gescheitert", "EventFlush error");
+				Globals.LogError(status, "DevTL: Bestätigung des Ereignisses gescheitert", "EventFlush error");
 				return false;
 			}
 		}
 		catch (Exception ex)
 		{
-			Globals.Debug(ex, "Exception in DevTL::EventFlush");
+			Globals.LogException(ex, "Exception in DevTL::EventFlush");
 			return false;
 		}
 		return true;
@@ -255,13 +255,13 @@ class NodeAccessor
 		try
 		{
 			ulong nrOfBytesQueued = GetEventData(NodeInvalidate.Low);
-			Globals.Info(string.Format("TLEvent NumQueuedEvents {0}", nrOfBytesQueued));
+			Globals.LogMessage(string.Format("TLEvent NumQueuedEvents {0}", nrOfBytesQueued));
 			if (0 < nrOfBytesQueued)
 				return true;
 		}
 		catch (Exception ex)
 		{
-			Globals.Debug(ex, "Exception in DevTL::IsAvailable");
+			Globals.LogException(ex, "Exception in DevTL::IsAvailable");
 			return false;
 		}
 		return false;
@@ -275,17 +275,17 @@ class NodeAccessor
 	{
 		try
 		{
-			Globals.Debug("DevTL: Ereignis beenden {0}", Handle);
+			Globals.LogFormat("DevTL: Ereignis beenden {0}", Handle);
 			ErrorCode status = Api.EventKill(Handle);
 			if (status != 0)
 			{
-				Globals.Error(status, "Fehler: GCFlushEvent", "DevTL: flush Events in den Q`");
+				Globals.LogError(status, "Fehler: GCFlushEvent", "DevTL: flush Events in den Q`");
 				return false;
 			}
 		}
 		catch (Exception ex)
 		{
-			Globals.Debug(ex, "Exception in DevTL::GetEventInformation");
+			Globals.LogException(ex, "Exception in DevTL::GetEventInformation");
 			return false;
 		}
 		return true;
@@ -301,7 +301,7 @@ class NodeAccessor
 			PointerPair eventdata = default(PointerPair);
 			UIntPtr sizetOfEventDataBuffer = new UIntPtr((uint)sizeof(PointerPair));
 			PointerPair* buffer = &eventdata;
-			Globals.Debug("DevTL: serving event 0x{0:X} Parent 0x{1:X}", Handle, fbEventId);
+			Globals.LogFormat("DevTL: serving event 0x{0:X} Parent 0x{1:X}", Handle, fbEventId);
 			ErrorCode status = Api.EventGetData(Handle, (IntPtr)buffer, ref sizetOfEventDataBuffer, fbEventId);
 
 			if (status != 0)
@@ -313,7 +313,7 @@ class NodeAccessor
 				}
 				else
 				{
-					Globals.Error(status, "GetEventData error", "GCGetEventDataSpecific");
+					Globals.LogError(status, "GetEventData error", "GCGetEventDataSpecific");
 				}
 				return IntPtr.Zero;
 			}
@@ -321,7 +321,7 @@ class NodeAccessor
 		}
 		catch (Exception ex)
 		{
-			Globals.Debug(ex, "Exception in DevTL::GetEventInformation");
+			Globals.LogException(ex, "Exception in DevTL::GetEventInformation");
 			return IntPtr.Zero;
 		}
 	}
@@ -372,7 +372,7 @@ class NodeAccessor
 						return buffer;
 					else
 					{
-						Globals.Warning(string.Format("InformationContent (Ptr) buffer has unexpected size ({0} bytes)", buffer.Length));
+						Globals.LogMessage(string.Format("InformationContent (Ptr) buffer has unexpected size ({0} bytes)", buffer.Length));
 						return null;
 					}
 
@@ -383,7 +383,7 @@ class NodeAccessor
 						return (UIntPtr)(System.BitConverter.ToUInt64(buffer, 0));
 					else
 					{
-						Globals.Warning(string.Format("InformationContent (Undefined) buffer has unexpected size ({0} bytes)", buffer.Length));
+						Globals.LogMessage(string.Format("InformationContent (Undefined) buffer has unexpected size ({0} bytes)", buffer.Length));
 						return null;
 					}
 
@@ -408,7 +408,7 @@ class NodeAccessor
 		}
 		catch (Exception ex)
 		{
-			Globals.Debug(ex, "Exception in DevTL::InformationContent");
+			Globals.LogException(ex, "Exception in DevTL::InformationContent");
 			return null;
 		}
 		return null;
@@ -423,11 +423,11 @@ class NodeAccessor
 
 			fixed (Byte* buffer = fbTempbuffer)
 			{   // hole die Daten
-				Globals.Debug("DevTL: lese Ereignisdaten 0x{0:X} ({1})", Handle, fbEventId);
+				Globals.LogFormat("DevTL: lese Ereignisdaten 0x{0:X} ({1})", Handle, fbEventId);
 				ErrorCode status = Api.EventGetData(Handle, (IntPtr)buffer, ref sizetNrOfBytes, fbEventId);
 				if (status != 0)
 				{
-					Globals.Error(status, "GetInformationCmdVal error", "Exception in DevTL::GetInformationCmdVal");
+					Globals.LogError(status, "GetInformationCmdVal error", "Exception in DevTL::GetInformationCmdVal");
 					return null;
 				}
 			}
@@ -435,7 +435,7 @@ class NodeAccessor
 		}
 		catch (Exception ex)
 		{
-			Globals.Debug(ex, "Exception in DevTL::GetInformationCmdVal");
+			Globals.LogException(ex, "Exception in DevTL::GetInformationCmdVal");
 			return null;
 		}
 
@@ -448,11 +448,11 @@ class NodeAccessor
 			UIntPtr sizetNrOfReturnedBytes = UIntPtr.Zero;
 			fixed (Byte* buffer = fbTempbuffer)
 			{
-				Globals.Debug("DevTL: hinweisende Informationen lesen Cmd={0} {1}({2})", Handle, EnumTextExtensions.ToPriorityText(fbCMD), 0);
+				Globals.LogFormat("DevTL: hinweisende Informationen lesen Cmd={0} {1}({2})", Handle, EnumTextExtensions.ToPriorityText(fbCMD), 0);
 				ErrorCode status = Api.EventGetDataInfo(Handle, (IntPtr)buffer, (UIntPtr)(uint)fbTempbuffer.Length, fbCMD, ref rentype, IntPtr.Zero, ref sizetNrOfReturnedBytes);
 				if (status != 0)
 				{
-					Globals.Error(status, "GetInformation error", "Exception in DevTL::GetInformation");
+					Globals.LogError(status, "GetInformation error", "Exception in DevTL::GetInformation");
 					return null;
 				}
 				if (sizetNrOfReturnedBytes == System.UIntPtr.Zero)
@@ -460,14 +460,14 @@ class NodeAccessor
 					return null;
 				}
 
-				Globals.Debug("DevTL: hinweisende Informationen lesen Cmd={0} {1}({2})", Handle, EnumTextExtensions.ToPriorityText(fbCMD), EnumTextExtensions.ToCategoryText(rentype));
+				Globals.LogFormat("DevTL: hinweisende Informationen lesen Cmd={0} {1}({2})", Handle, EnumTextExtensions.ToPriorityText(fbCMD), EnumTextExtensions.ToCategoryText(rentype));
 				Byte[] fbTempretbuffer = new Byte[(int)(uint)sizetNrOfReturnedBytes];
 				fixed (Byte* retbuffer = fbTempretbuffer)
 				{   // hole die Daten
 					status = Api.EventGetDataInfo(Handle, (IntPtr)buffer, (UIntPtr)(uint)fbTempbuffer.Length, fbCMD, ref rentype, (IntPtr)retbuffer, ref sizetNrOfReturnedBytes);
 					if (status != 0)
 					{
-						Globals.Error(status, "GetInformation error", "Exception in DevTL::GetInformation");
+						Globals.LogError(status, "GetInformation error", "Exception in DevTL::GetInformation");
 						return null;
 					}
 					return fbTempretbuffer;
@@ -476,7 +476,7 @@ class NodeAccessor
 		}
 		catch (Exception ex)
 		{
-			Globals.Debug(ex, "Exception in DevTL::GetInformation");
+			Globals.LogException(ex, "Exception in DevTL::GetInformation");
 			return null;
 		}
 	}
@@ -510,7 +510,7 @@ class NodeAccessor
 		}
 		catch (Exception ex)
 		{
-			Globals.Debug(ex, "Exception in DevTL::ReadInformation");
+			Globals.LogException(ex, "Exception in DevTL::ReadInformation");
 			return null;
 		}
 	}
@@ -535,7 +535,7 @@ class NodeAccessor
 					int dataInt32 = 0;
 					sizetNrOfBytes = new UIntPtr(sizeof(int));
 					int* sizetBufferInt32 = &dataInt32;
-					Globals.Debug("DevTL: Lese GetEventData 0x{0:X} {1}", Handle, EnumTextExtensions.ToDirectionText(eventID));
+					Globals.LogFormat("DevTL: Lese GetEventData 0x{0:X} {1}", Handle, EnumTextExtensions.ToDirectionText(eventID));
 					status = Api.EventGetInfo(Handle, eventID, ref rentype, (IntPtr)sizetBufferInt32, ref sizetNrOfBytes);
 					ret = (UInt64)dataInt32;
 					break;
@@ -544,7 +544,7 @@ class NodeAccessor
 					UInt64 dataUint64 = 0;
 					sizetNrOfBytes = new UIntPtr(sizeof(UInt64));
 					UInt64* sizetBufferUint64 = &dataUint64;
-					Globals.Debug("DevTL: Lese GetEventData 0x{0:X} {1}", Handle, EnumTextExtensions.ToDirectionText(eventID));
+					Globals.LogFormat("DevTL: Lese GetEventData 0x{0:X} {1}", Handle, EnumTextExtensions.ToDirectionText(eventID));
 					status = Api.EventGetInfo(Handle, eventID, ref rentype, (IntPtr)sizetBufferUint64, ref sizetNrOfBytes);
 					ret = dataUint64;
 					break;
@@ -555,7 +555,7 @@ class NodeAccessor
 					UIntPtr databytes = UIntPtr.Zero;
 					sizetNrOfBytes = new UIntPtr((uint)sizeof(UIntPtr));
 					UIntPtr* sizetBufferDatabytes = &databytes;
-					Globals.Debug("DevTL: Lese GetEventData 0x{0:X} {1}", Handle, EnumTextExtensions.ToDirectionText(eventID));
+					Globals.LogFormat("DevTL: Lese GetEventData 0x{0:X} {1}", Handle, EnumTextExtensions.ToDirectionText(eventID));
 					status = Api.EventGetInfo(Handle, eventID, ref rentype, (IntPtr)sizetBufferDatabytes, ref sizetNrOfBytes);
 					ret = (UInt64)databytes;
 					break;
@@ -566,14 +566,14 @@ class NodeAccessor
 
 			if (status != 0)
 			{
-				Globals.Error(status, "GetEventData error", "Exception in DevTL::GetEventData");
+				Globals.LogError(status, "GetEventData error", "Exception in DevTL::GetEventData");
 				return 0;
 			}
 			return ret;
 		}
 		catch (Exception ex)
 		{
-			Globals.Debug(ex, "Exception in DevTL::GetEventData");
+			Globals.LogException(ex, "Exception in DevTL::GetEventData");
 			return 0;
 		}
 	}

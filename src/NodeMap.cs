@@ -95,7 +95,7 @@ internal sealed class NodeMap : System.IDisposable
 		{
 			if (attachedBuffer != null)
 			{
-				Globals.Trace(string.Format(Resources.HandleBufferDetached, attachedBuffer.Handle));
+				Globals.LogMessage(string.Format(Resources.HandleBufferDetached, attachedBuffer.Handle));
 				attachedBuffer.UnregisterHandler(this);
 				attachedBuffer = null;
 				GenApiNative.DetachBuffer(nodeMapHandle);
@@ -118,7 +118,7 @@ internal sealed class NodeMap : System.IDisposable
 				return;
 			}
 
-			Globals.Trace(string.Format(Resources.HandleBufferAnnounced, buffer.Handle));
+			Globals.LogMessage(string.Format(Resources.HandleBufferAnnounced, buffer.Handle));
 
 			GenApiNative.AttachBuffer(nodeMapHandle, bufferInfo, buffer.MemoryPointer);
 
@@ -134,7 +134,7 @@ internal sealed class NodeMap : System.IDisposable
 	/// <param name="data">The data to copy.</param>
 	public void WriteRegister(string address, byte[] data)
 	{
-		Globals.Trace(Resources.GenTLRegisterWriteLocalFunc, new object[] { Handle, address, Resources.Length + ((null == data) ? 0 : data.Length).ToString() });
+		Globals.LogCall(Resources.GenTLRegisterWriteLocalFunc, new object[] { Handle, address, Resources.Length + ((null == data) ? 0 : data.Length).ToString() });
 
 		if ((null == data))
 		{
@@ -145,7 +145,7 @@ internal sealed class NodeMap : System.IDisposable
 
 		if (!System.UInt64.TryParse(address, System.Globalization.NumberStyles.HexNumber, System.Globalization.NumberFormatInfo.InvariantInfo, out nAddress))
 		{
-			Globals.TraceError(Resources.InvalidArgument + address + Resources.WhenParsingTheBaseAddress);
+			Globals.LogMessage(Resources.InvalidArgument + address + Resources.WhenParsingTheBaseAddress);
 			return;
 		}
 
@@ -170,7 +170,7 @@ internal sealed class NodeMap : System.IDisposable
 	/// </summary>
 	private void CreateNodes()
 	{
-		Globals.Trace(Resources.CreateDevicesFunc, new object[] { Handle });
+		Globals.LogCall(Resources.CreateDevicesFunc, new object[] { Handle });
 
 		try
 		{
@@ -240,11 +240,11 @@ internal sealed class NodeMap : System.IDisposable
 
 					if (connectError != GenApiStatus.Success)
 					{
-						Globals.HandleError(connectError, Resources.CannotOpenIfDevicePortIfFunctionFailed + nodeName + Resources.ConnectPortFailedSuffix, Resources.CreateDevicesFunc, true);
+						Globals.LogError(connectError, Resources.CannotOpenIfDevicePortIfFunctionFailed + nodeName + Resources.ConnectPortFailedSuffix, Resources.CreateDevicesFunc, true);
 					}
 					else
 					{
-						Globals.Trace(string.Format(Resources.OpenedDevicePortTemplate, pi.Handle, nodeName));
+						Globals.LogMessage(string.Format(Resources.OpenedDevicePortTemplate, pi.Handle, nodeName));
 					}
 				}
 				else if (FeatureKind.Category != node.Kind)
@@ -256,7 +256,7 @@ internal sealed class NodeMap : System.IDisposable
 		}
 		catch (System.Exception e)
 		{
-			Globals.TraceException(e, Resources.CreateDevicesFunc);
+			Globals.LogException(e, Resources.CreateDevicesFunc);
 		}
 	}
 
@@ -297,13 +297,13 @@ internal sealed class NodeMap : System.IDisposable
 
 				if (genApiError != GenApiStatus.Success)
 				{
-					Globals.HandleError(genApiError, Resources.FreeingTheProducerPortInstanceFailed, Resources.DisposeWithFlagFunc, true);
+					Globals.LogError(genApiError, Resources.FreeingTheProducerPortInstanceFailed, Resources.DisposeWithFlagFunc, true);
 				}
 				return;
 			}
 			catch (System.Exception e)
 			{
-				Globals.TraceException(e, Resources.DisposeWithFlagFunc);
+				Globals.LogException(e, Resources.DisposeWithFlagFunc);
 				return;
 			}
 			finally
@@ -318,7 +318,7 @@ internal sealed class NodeMap : System.IDisposable
 	/// </summary>
 	private unsafe bool ReadConfiguration()
 	{
-		Globals.Trace(Resources.ReadConfigurationFunc, new object[] { Handle });
+		Globals.LogCall(Resources.ReadConfigurationFunc, new object[] { Handle });
 
 		try
 		{
@@ -341,7 +341,7 @@ internal sealed class NodeMap : System.IDisposable
 
 				var type = source.ToLowerInvariant();
 
-				Globals.TraceVerbose(Resources.Entering + source + Resources.EllipsisCharacter);
+				Globals.LogMessage(Resources.Entering + source + Resources.EllipsisCharacter);
 
 				// read the file from producer port.
 				byte[] bytes;
@@ -354,13 +354,13 @@ internal sealed class NodeMap : System.IDisposable
 
 					if (!ParseRaw(source, out ext, out address, out nLength))
 					{
-						Globals.TraceVerbose(Resources.IgnoringTheUnfathomableSource + source + Resources.EllipsisCharacter);
+						Globals.LogMessage(Resources.IgnoringTheUnfathomableSource + source + Resources.EllipsisCharacter);
 						continue;
 					}
 
 					if (nLength <= 0)
 					{
-						Globals.TraceVerbose(string.Format(Resources.SizeWasSpecifiedIncorrectly, nLength));
+						Globals.LogMessage(string.Format(Resources.SizeWasSpecifiedIncorrectly, nLength));
 						continue;
 					}
 
@@ -372,13 +372,13 @@ internal sealed class NodeMap : System.IDisposable
 
 					fixed (byte* ptrBuffer = bytes)
 					{
-						Globals.Trace(Resources.ReadFillFunc, new object[] { Handle, address });
+						Globals.LogCall(Resources.ReadFillFunc, new object[] { Handle, address });
 
 						ErrorCode error = Api.ReadPort(Handle, address, (System.IntPtr)ptrBuffer, ref nSize);
 
 						if (ErrorCode.None != error)
 						{
-							Globals.HandleError(error, Resources.DeviceRegisterReadFailed, Resources.ReadConfigurationFunc);
+							Globals.LogError(error, Resources.DeviceRegisterReadFailed, Resources.ReadConfigurationFunc);
 							continue;
 						}
 					}
@@ -390,7 +390,7 @@ internal sealed class NodeMap : System.IDisposable
 					// gets the file path.
 					if (!Parse(source, out filePath, out ext))
 					{
-						Globals.TraceVerbose(Resources.IgnoringTheUnfathomableSource + source + Resources.EllipsisCharacter);
+						Globals.LogMessage(Resources.IgnoringTheUnfathomableSource + source + Resources.EllipsisCharacter);
 						continue;
 					}
 
@@ -401,18 +401,18 @@ internal sealed class NodeMap : System.IDisposable
 					}
 					catch
 					{
-						Globals.TraceVerbose(Resources.XmlFailedToRead + filePath + Resources.EllipsisCharacter);
+						Globals.LogMessage(Resources.XmlFailedToRead + filePath + Resources.EllipsisCharacter);
 						continue;
 					}
 				}
 				else if (type.StartsWith(Resources.Local))
 				{
-					Globals.TraceVerbose(Resources.XmlPointedToLocalMemory + type + Resources.EllipsisCharacter);
+					Globals.LogMessage(Resources.XmlPointedToLocalMemory + type + Resources.EllipsisCharacter);
 					continue;
 				}
 				else
 				{
-					Globals.TraceVerbose(Resources.IgnoringTheUnfathomableSource + type + Resources.EllipsisCharacter);
+					Globals.LogMessage(Resources.IgnoringTheUnfathomableSource + type + Resources.EllipsisCharacter);
 					continue;
 				}
 
@@ -434,7 +434,7 @@ internal sealed class NodeMap : System.IDisposable
 
 						if (GenApiStatus.Success != iRet)
 						{
-							Globals.HandleError(iRet, Resources.CreateNodeMapFailed, Resources.ReadConfigurationFunc, true);
+							Globals.LogError(iRet, Resources.CreateNodeMapFailed, Resources.ReadConfigurationFunc, true);
 							return false;
 						}
 					}
@@ -480,7 +480,7 @@ internal sealed class NodeMap : System.IDisposable
 
 						if (GenApiStatus.Success != iRet)
 						{
-							Globals.HandleError(iRet, Resources.CreateNodeMapFailed, Resources.ReadConfigurationFunc, true);
+							Globals.LogError(iRet, Resources.CreateNodeMapFailed, Resources.ReadConfigurationFunc, true);
 							return false;
 						}
 					}
@@ -491,7 +491,7 @@ internal sealed class NodeMap : System.IDisposable
 		}
 		catch (System.Exception e)
 		{
-			Globals.TraceException(e, Resources.ReadConfigurationFunc);
+			Globals.LogException(e, Resources.ReadConfigurationFunc);
 			return false;
 		}
 	}
@@ -598,13 +598,13 @@ internal sealed class NodeMap : System.IDisposable
 		    AccessMode property = AccessMode.String;
 
 			// get the size of the information from the port.
-			Globals.Trace(Resources.ProducerPortInfoFunc, new object[] { Handle, EnumTextExtensions.ToLevelText(Level.PortName), 0 });
+			Globals.LogCall(Resources.ProducerPortInfoFunc, new object[] { Handle, EnumTextExtensions.ToLevelText(Level.PortName), 0 });
 
 			ErrorCode error = Api.GetPortInfo(Handle, Level.PortName, ref property, System.IntPtr.Zero, ref size);
 
 			if (ErrorCode.None != error)
 			{
-				Globals.HandleError(error, Resources.TLConfigurationInformationRetrievalFailed, Resources.RetrieveDescriptionFunc);
+				Globals.LogError(error, Resources.TLConfigurationInformationRetrievalFailed, Resources.RetrieveDescriptionFunc);
 				return string.Empty;
 			}
 
@@ -612,26 +612,26 @@ internal sealed class NodeMap : System.IDisposable
 			using (NativeBuffer information = new NativeBuffer(size))
 			{
 				// get the information from the port.
-				Globals.Trace(Resources.ProducerPortInfoFunc, new object[] { Handle, EnumTextExtensions.ToLevelText(Level.PortName) });
+				Globals.LogCall(Resources.ProducerPortInfoFunc, new object[] { Handle, EnumTextExtensions.ToLevelText(Level.PortName) });
 
 				error = Api.GetPortInfo(Handle, Level.PortName, ref property, information.Pointer, ref size);
 
 				if (ErrorCode.None != error)
 				{
-					Globals.HandleError(error, Resources.TLConfigurationInformationRetrievalFailed, Resources.RetrieveDescriptionFunc);
+					Globals.LogError(error, Resources.TLConfigurationInformationRetrievalFailed, Resources.RetrieveDescriptionFunc);
 					return string.Empty;
 				}
 	
 				var description = Api.ReadString(information.Pointer, (int)(uint)size, true);
 
-			    Globals.Trace(Resources.FoundProducerPropertyTemplate1 + description + Resources.Template2);
+			    Globals.LogMessage(Resources.FoundProducerPropertyTemplate1 + description + Resources.Template2);
 
 				return description;
 			}
 		}
 		catch (System.Exception e)
 		{
-			Globals.TraceException(e, Resources.RetrieveDescriptionFunc);
+			Globals.LogException(e, Resources.RetrieveDescriptionFunc);
 			return string.Empty;
 		}
 	}
@@ -655,17 +655,17 @@ internal sealed class NodeMap : System.IDisposable
 		    uint count = 0;
 
 		    // query the number of urls.
-		    Globals.Trace(Resources.NumberOfUrlsFunc, new object[] { Handle });
+		    Globals.LogCall(Resources.NumberOfUrlsFunc, new object[] { Handle });
 
 		    error = Api.GetNumPortUrls(Handle, ref count);
 
 		    if (ErrorCode.None == error)
 		    {
-		        Globals.Trace(string.Format(Resources.TLConfigurationCount, count));
+		        Globals.LogMessage(string.Format(Resources.TLConfigurationCount, count));
 
 		        for (uint ii = 0; ii < count; ii++)
 		        {
-		            Globals.Trace(Resources.UrlInfoTlFunc, new object[] { Handle, ii, EnumTextExtensions.ToPhaseText(Phase.Url), 0 });
+		            Globals.LogCall(Resources.UrlInfoTlFunc, new object[] { Handle, ii, EnumTextExtensions.ToPhaseText(Phase.Url), 0 });
 
 		            error = Api.GetPortUrlInfo(Handle, ii, Phase.Url, ref dataType, System.IntPtr.Zero, ref size);
 
@@ -673,7 +673,7 @@ internal sealed class NodeMap : System.IDisposable
 		            {
 		                using (var information = new NativeBuffer(size))
 		                {
-		                    Globals.Trace(Resources.UrlInfoTlFunc, new object[] { Handle, ii, EnumTextExtensions.ToPhaseText(Phase.Url) });
+		                    Globals.LogCall(Resources.UrlInfoTlFunc, new object[] { Handle, ii, EnumTextExtensions.ToPhaseText(Phase.Url) });
 		                    error = Api.GetPortUrlInfo(Handle, ii, Phase.Url, ref dataType, information.Pointer, ref size);
 
 		                    if (ErrorCode.None == error)
@@ -681,7 +681,7 @@ internal sealed class NodeMap : System.IDisposable
 		                        var url = Api.ReadString(
 		                            information.Pointer, (int) (uint) size, true);
 
-		                        Globals.Trace(
+		                        Globals.LogMessage(
 		                            string.Format(Resources.FoundTheInterfaceUrlTemplate, ii, url));
 
 		                        if (url.Length > 0)
@@ -694,13 +694,13 @@ internal sealed class NodeMap : System.IDisposable
 
 		            if (ErrorCode.None != error)
 		            {
-		                Globals.HandleError(error, Resources.TLConfigurationInformationRetrievalFailed, Resources.RetrieveInterfaceIDsFunc);
+		                Globals.LogError(error, Resources.TLConfigurationInformationRetrievalFailed, Resources.RetrieveInterfaceIDsFunc);
 		            }
 		        }
 		    }
 		    else
 		    {
-		        Globals.HandleError(error, Resources.FailedToRetrieveTheNumberOfUrLs, Resources.RetrieveInterfaceIDsFunc);
+		        Globals.LogError(error, Resources.FailedToRetrieveTheNumberOfUrLs, Resources.RetrieveInterfaceIDsFunc);
 		    }
 		}
 
@@ -708,7 +708,7 @@ internal sealed class NodeMap : System.IDisposable
 		if (0 == addresses.Count)
 		{
 			// get the information from the port.
-			Globals.Trace(Resources.GetTlUrlFunc, new object[] { Handle, 0 });
+			Globals.LogCall(Resources.GetTlUrlFunc, new object[] { Handle, 0 });
 
 			error = Api.GetPortUrl(Handle, System.IntPtr.Zero, ref size);
 
@@ -718,7 +718,7 @@ internal sealed class NodeMap : System.IDisposable
 				using (var information = new NativeBuffer(size))
 				{
 					// get the information from the port.
-					Globals.Trace(Resources.GetTlUrlFunc, new object[] { Handle });
+					Globals.LogCall(Resources.GetTlUrlFunc, new object[] { Handle });
 
 					error = Api.GetPortUrl(Handle, information.Pointer, ref size);
 
@@ -726,7 +726,7 @@ internal sealed class NodeMap : System.IDisposable
 					{
 						var urls = Api.ReadString(information.Pointer, (int)(uint)size, false);
 
-						Globals.Trace(string.Format(Resources.FoundTheInterfaceUrlsTemplate, urls));
+						Globals.LogMessage(string.Format(Resources.FoundTheInterfaceUrlsTemplate, urls));
 
 						addresses.AddRange(urls.Split(TextConstants.UrlSeparators, System.StringSplitOptions.RemoveEmptyEntries));
 					}
@@ -734,7 +734,7 @@ internal sealed class NodeMap : System.IDisposable
 			}
 			else
 			{
-				Globals.HandleError(error, Resources.TLInformationRetrievalFailed, Resources.RetrieveInterfaceIDsFunc);
+				Globals.LogError(error, Resources.TLInformationRetrievalFailed, Resources.RetrieveInterfaceIDsFunc);
 			}
 		}
 

@@ -250,18 +250,18 @@ namespace EvvoVik
                     // If the call failed return default value
                     if (errorCode != ErrorCode.None)
                     {
-                        Globals.ReportGenTLError(errorCode, nameof(InfoCommand2.TL_MAJOR_VERSION), nameof(ReadMajorVersion));
+                        Globals.LogError(errorCode, nameof(InfoCommand2.TL_MAJOR_VERSION), nameof(ReadMajorVersion));
                         this.majorVersion = 1;
                     }
                     else
                     {
                         this.majorVersion = data;
-                        Globals.WriteToLog("Get major version: " + this.majorVersion);
+                        Globals.LogMessage("Get major version: " + this.majorVersion);
                     }
                 }
                 catch (Exception exc)
                 {
-                    Globals.HandleException(exc, nameof(ReadMajorVersion));
+                    Globals.LogException(exc, nameof(ReadMajorVersion));
                     this.majorVersion = 1;
                 }
             }
@@ -286,18 +286,18 @@ namespace EvvoVik
                     // If the call failed return default value
                     if (errorCode != ErrorCode.None)
                     {
-                        Globals.ReportGenTLError(errorCode, nameof(InfoCommand2.TL_MINOR_VERSION), nameof(ReadMinorVersion));
+                        Globals.LogError(errorCode, nameof(InfoCommand2.TL_MINOR_VERSION), nameof(ReadMinorVersion));
                         this.minorVersion = 0;
                     }
                     else
                     {
                         this.minorVersion = data;
-                        Globals.WriteToLog("Get minor version: " + this.minorVersion);
+                        Globals.LogMessage("Get minor version: " + this.minorVersion);
                     }
                 }
                 catch (Exception exc)
                 {
-                    Globals.HandleException(exc, nameof(ReadMinorVersion));
+                    Globals.LogException(exc, nameof(ReadMinorVersion));
                     this.minorVersion = 0;
                 }
             }
@@ -320,17 +320,17 @@ namespace EvvoVik
                 // If the call failed return default value
                 if (errorCode != ErrorCode.None)
                 {
-                    Globals.ReportGenTLError(errorCode, nameof(InfoCommand2.CHAR_ENCODING), nameof(OnGetStringEncoding));
+                    Globals.LogError(errorCode, nameof(InfoCommand2.CHAR_ENCODING), nameof(OnGetStringEncoding));
                 }
                 else
                 {
-                    Globals.WriteToLog("Get TLType: " + data);
+                    Globals.LogMessage("Get TLType: " + data);
                     encoding = (ToggleState)data;
                 }
             }
             catch (Exception exc)
             {
-                Globals.HandleException(exc, nameof(OnGetStringEncoding));
+                Globals.LogException(exc, nameof(OnGetStringEncoding));
             }
 
             return encoding;
@@ -349,17 +349,17 @@ namespace EvvoVik
                 // If the call failed return default value
                 if (errorCode != ErrorCode.None)
                 {
-                    Globals.ReportGenTLError(errorCode, nameof(InfoCommand2.DISPLAYNAME), nameof(OnGetDisplayName));
+                    Globals.LogError(errorCode, nameof(InfoCommand2.DISPLAYNAME), nameof(OnGetDisplayName));
                 }
                 else
                 {
-                    Globals.WriteVerboseToLog(string.Format("GetDisplayName: \"{0}\"", data));
+                    Globals.LogMessage(string.Format("GetDisplayName: \"{0}\"", data));
                     return data;
                 }
             }
             catch (Exception exc)
             {
-                Globals.HandleException(exc, nameof(OnGetDisplayName));
+                Globals.LogException(exc, nameof(OnGetDisplayName));
             }
 
             return String.Empty;
@@ -379,17 +379,17 @@ namespace EvvoVik
                 // If the call failed return default value
                 if (errorCode != ErrorCode.None)
                 {
-                    Globals.ReportGenTLError(errorCode, nameof(InfoCommand2.ID), nameof(OnGetID));
+                    Globals.LogError(errorCode, nameof(InfoCommand2.ID), nameof(OnGetID));
                 }
                 else
                 {
-                    Globals.WriteVerboseToLog(string.Format("GetID: \"{0}\"", data));
+                    Globals.LogMessage(string.Format("GetID: \"{0}\"", data));
                     return data;
                 }
             }
             catch (Exception exc)
             {
-                Globals.HandleException(exc, nameof(OnGetID));
+                Globals.LogException(exc, nameof(OnGetID));
             }
 
             return String.Empty;
@@ -409,17 +409,17 @@ namespace EvvoVik
                 // If the call failed return default value
                 if (errorCode != ErrorCode.None)
                 {
-                    Globals.ReportGenTLError(errorCode, nameof(InfoCommand2.MODEL), nameof(OnGetModel));
+                    Globals.LogError(errorCode, nameof(InfoCommand2.MODEL), nameof(OnGetModel));
                 }
                 else
                 {
-                    Globals.WriteVerboseToLog(string.Format("GetModel: \"{0}\"", data));
+                    Globals.LogMessage(string.Format("GetModel: \"{0}\"", data));
                     return data;
                 }
             }
             catch (Exception exc)
             {
-                Globals.HandleException(exc, nameof(OnGetModel));
+                Globals.LogException(exc, nameof(OnGetModel));
             }
 
             return String.Empty;
@@ -439,17 +439,17 @@ namespace EvvoVik
                 // If the call failed return default value
                 if (errorCode != ErrorCode.None)
                 {
-                    Globals.ReportGenTLError(errorCode, nameof(InfoCommand2.PATHNAME), nameof(OnGetPath));
+                    Globals.LogError(errorCode, nameof(InfoCommand2.PATHNAME), nameof(OnGetPath));
                 }
                 else
                 {
-                    Globals.WriteVerboseToLog(string.Format("GetPath: \"{0}\"", data));
+                    Globals.LogMessage(string.Format("GetPath: \"{0}\"", data));
                     return data;
                 }
             }
             catch (Exception exc)
             {
-                Globals.HandleException(exc, nameof(OnGetPath));
+                Globals.LogException(exc, nameof(OnGetPath));
             }
 
             return String.Empty;
@@ -469,17 +469,17 @@ namespace EvvoVik
                 // If the call failed return default value
                 if (errorCode != ErrorCode.None)
                 {
-                    Globals.ReportGenTLError(errorCode, nameof(InfoCommand2.TLTYPE), nameof(OnGetType));
+                    Globals.LogError(errorCode, nameof(InfoCommand2.TLTYPE), nameof(OnGetType));
                 }
                 else
                 {
-                    Globals.WriteVerboseToLog(string.Format("GetType: \"{0}\"", data));
+                    Globals.LogMessage(string.Format("GetType: \"{0}\"", data));
                     return data;
                 }
             }
             catch (Exception exc)
             {
-                Globals.HandleException(exc, nameof(OnGetType));
+                Globals.LogException(exc, nameof(OnGetType));
             }
 
             return String.Empty;
@@ -499,17 +499,17 @@ namespace EvvoVik
                 // If the call failed return default value
                 if (errorCode != ErrorCode.None)
                 {
-                    Globals.ReportGenTLError(errorCode, nameof(InfoCommand2.VENDOR), nameof(OnGetVendorName));
+                    Globals.LogError(errorCode, nameof(InfoCommand2.VENDOR), nameof(OnGetVendorName));
                 }
                 else
                 {
-                    Globals.WriteVerboseToLog(string.Format("GetVendorName: \"{0}\"", data));
+                    Globals.LogMessage(string.Format("GetVendorName: \"{0}\"", data));
                     return data;
                 }
             }
             catch (Exception exc)
             {
-                Globals.HandleException(exc, nameof(OnGetVendorName));
+                Globals.LogException(exc, nameof(OnGetVendorName));
             }
 
             return String.Empty;
@@ -529,18 +529,18 @@ namespace EvvoVik
                 // If the call failed return default value
                 if (errorCode != ErrorCode.None)
                 {
-                    Globals.ReportGenTLError(errorCode, nameof(InfoCommand2.VERSION), nameof(OnGetTLVersion));
+                    Globals.LogError(errorCode, nameof(InfoCommand2.VERSION), nameof(OnGetTLVersion));
                     return String.Empty;
                 }
                 else
                 {
-                    Globals.WriteVerboseToLog(string.Format("GetTLVersion: \"{0}\"", data));
+                    Globals.LogMessage(string.Format("GetTLVersion: \"{0}\"", data));
                     return data;
                 }
             }
             catch (Exception exc)
             {
-                Globals.HandleException(exc, nameof(OnGetTLVersion));
+                Globals.LogException(exc, nameof(OnGetTLVersion));
             }
 
             return null;
@@ -567,21 +567,21 @@ namespace EvvoVik
         {
             try
             {
-                Globals.WriteToLog("Closing GenTL Producer - " + this.CTIFileName);
-                Globals.WriteTraceToLog("GCCloseLib");
+                Globals.LogMessage("Closing GenTL Producer - " + this.CTIFileName);
+                Globals.LogFormat("GCCloseLib");
                 var gcError = this.library.CloseLib.Invoke();
                 if (gcError != ErrorCode.None)
                 {
-                    Globals.ReportGenTLError(gcError, nameof(this.library.CloseLib), nameof(UnloadGenTLLibrary));
+                    Globals.LogError(gcError, nameof(this.library.CloseLib), nameof(UnloadGenTLLibrary));
                     return gcError;
                 }
 
                 this.library.Close();
-                Globals.WriteToLog("GenTL Producer closed - " + this.CTIFileName);
+                Globals.LogMessage("GenTL Producer closed - " + this.CTIFileName);
             }
             catch (Exception exc)
             {
-                Globals.HandleException(exc, nameof(UnloadGenTLLibrary));
+                Globals.LogException(exc, nameof(UnloadGenTLLibrary));
                 return ErrorCode.InvalidParameter;
             }
             finally
@@ -608,14 +608,14 @@ namespace EvvoVik
                 // Dispose all interfaces and clear the list of interfaces.
                 this.RemoveAllInterfaces();
 
-                Globals.WriteTraceToLog("Closing {0}", this.handle);
+                Globals.LogFormat("Closing {0}", this.handle);
 
                 // Close the GenTLProducer.
                 this.FeatureMap?.Dispose();
                 var gcError = this.library.TlClose.Invoke(this.handle);
                 if (gcError != ErrorCode.None)
                 {
-                    Globals.ReportGenTLError(gcError, nameof(this.library.TlClose), nameof(CloseGenTLSystem));
+                    Globals.LogError(gcError, nameof(this.library.TlClose), nameof(CloseGenTLSystem));
                     return gcError;
                 }
 
@@ -624,7 +624,7 @@ namespace EvvoVik
             catch (Exception exc)
             {
                 var getReturn = ErrorCode.InvalidParameter;
-                Globals.HandleException(exc, nameof(CloseGenTLSystem));
+                Globals.LogException(exc, nameof(CloseGenTLSystem));
                 return getReturn;
             }
             finally
@@ -671,7 +671,7 @@ namespace EvvoVik
         {
             if (!Globals.IsLicenseValid)
             {
-                Globals.WriteErrorToLog("License isn't valid");
+                Globals.LogMessage("License isn't valid");
                 tlError = ErrorCode.Timeout;
                 return false;
             }
@@ -704,7 +704,7 @@ namespace EvvoVik
             ErrorCode gcError;
             try
             {
-                Globals.WriteToLog("Loading GenTL Producer - " + this.CTIFileName);
+                Globals.LogMessage("Loading GenTL Producer - " + this.CTIFileName);
 
                 // Closing the producer releases it, so a new open loads it again.
                 this.library = this.library ?? new GenTlProducer(this.CTIFileName);
@@ -712,25 +712,25 @@ namespace EvvoVik
                 if (!this.library.Open())
                 {
                     gcError = ErrorCode.InvalidParameter;
-                    Globals.WriteErrorToLog(string.Format(Resources.LibraryLoad, this.CTIFileName));
+                    Globals.LogMessage(string.Format(Resources.LibraryLoad, this.CTIFileName));
                     return gcError;
                 }
 
-                Globals.WriteTraceToLog("GCInitLib");
+                Globals.LogFormat("GCInitLib");
                 gcError = this.library.InitLib.Invoke();
                 if (gcError != ErrorCode.None)
                 {
-                    Globals.ReportGenTLError(gcError, nameof(this.library.InitLib), "Initializing " + this.CTIFileName);
+                    Globals.LogError(gcError, nameof(this.library.InitLib), "Initializing " + this.CTIFileName);
                     this.library.Close();
                 }
 
-                Globals.WriteToLog("GenTL Producer library initialized - " + this.CTIFileName);
+                Globals.LogMessage("GenTL Producer library initialized - " + this.CTIFileName);
                 return gcError;
             }
             catch (Exception exc)
             {
                 gcError = ErrorCode.InvalidParameter;
-                Globals.HandleException(exc, nameof(LoadGenTLLibrary));
+                Globals.LogException(exc, nameof(LoadGenTLLibrary));
                 this.library.Close();
                 return gcError;
             }
@@ -748,17 +748,17 @@ namespace EvvoVik
                 var systemHandle = IntPtr.Zero;
 
                 // Open the transmission layer to handle interfaces discovery and events
-                Globals.WriteTraceToLog("TLOpen");
+                Globals.LogFormat("TLOpen");
                 gcError = this.library.TlOpen.Invoke(ref systemHandle);
 
                 if (gcError != ErrorCode.None)
                 {
-                    Globals.ReportGenTLError(gcError, nameof(this.library.TlOpen), nameof(InitializeGenTLProducer));
+                    Globals.LogError(gcError, nameof(this.library.TlOpen), nameof(InitializeGenTLProducer));
                     return gcError;
                 }
                 else
                 {
-                    Globals.WriteVerboseToLog(string.Format("TLOpen: {0}", systemHandle));
+                    Globals.LogMessage(string.Format("TLOpen: {0}", systemHandle));
                 }
 
                 this.handle = systemHandle;
@@ -766,7 +766,7 @@ namespace EvvoVik
             catch (Exception exc)
             {
                 gcError = ErrorCode.InvalidParameter;
-                Globals.HandleException(exc, nameof(InitializeGenTLProducer));
+                Globals.LogException(exc, nameof(InitializeGenTLProducer));
                 return gcError;
             }
 
@@ -778,7 +778,7 @@ namespace EvvoVik
 
                 if (features?.Constants.Count == 0)
                 {
-                    Globals.WriteToLog(string.Format(Resources.FindNoFeatures, "TLPORT_GENICAM_XML"));
+                    Globals.LogMessage(string.Format(Resources.FindNoFeatures, "TLPORT_GENICAM_XML"));
                 }
 
                 this.FeatureMap = new FeatureMap(features);
@@ -788,7 +788,7 @@ namespace EvvoVik
             catch (Exception exc)
             {
                 gcError = ErrorCode.InvalidParameter;
-                Globals.HandleException(exc, nameof(InitializeGenTLProducer));
+                Globals.LogException(exc, nameof(InitializeGenTLProducer));
                 this.CloseGenTLSystem();
                 return gcError;
             }
@@ -812,27 +812,27 @@ namespace EvvoVik
                     byte changed = 1;
 
                     // Start to get all interfaces discovered at time
-                    Globals.WriteTraceToLog("TLUpdateInterfaceList timeout: {1} x pointer {0}", this.handle, timeout);
+                    Globals.LogFormat("TLUpdateInterfaceList timeout: {1} x pointer {0}", this.handle, timeout);
                     gcError = this.library.TlUpdateInterfaceList.Invoke(
                         this.handle, ref changed, timeout);
                     if (gcError != ErrorCode.None)
                     {
-                        Globals.ReportGenTLError(gcError, nameof(this.library.TlUpdateInterfaceList), nameof(OnUpdateInterfaces));
+                        Globals.LogError(gcError, nameof(this.library.TlUpdateInterfaceList), nameof(OnUpdateInterfaces));
                         return false;
                     }
 
                     uint interfaceCount = 0;
 
-                    Globals.WriteTraceToLog("TLGetNumInterfaces x pointer {0}", this.handle);
+                    Globals.LogFormat("TLGetNumInterfaces x pointer {0}", this.handle);
                     gcError = this.library.TlGetNumInterfaces.Invoke(
                         this.handle, ref interfaceCount);
                     if (gcError != ErrorCode.None)
                     {
-                        Globals.ReportGenTLError(gcError, nameof(this.library.TlGetNumInterfaces), nameof(OnUpdateInterfaces));
+                        Globals.LogError(gcError, nameof(this.library.TlGetNumInterfaces), nameof(OnUpdateInterfaces));
                         return false;
                     }
 
-                    Globals.WriteVerboseToLog(String.Format("GetNumInterfaces {0} returned: {1} updated: {2}", this.handle, interfaceCount, changed));
+                    Globals.LogMessage(String.Format("GetNumInterfaces {0} returned: {1} updated: {2}", this.handle, interfaceCount, changed));
 
                     if (changed != 0 || this.Interfaces.Count != interfaceCount)
                     {
@@ -845,29 +845,29 @@ namespace EvvoVik
                             var size = UIntPtr.Zero;
 
                             // Get sizes of id buffer
-                            Globals.WriteTraceToLog("TLGetInterfaceID interfacePointer: {0} index: {1} bufSize: {2}", this.handle, i, 0);
+                            Globals.LogFormat("TLGetInterfaceID interfacePointer: {0} index: {1} bufSize: {2}", this.handle, i, 0);
                             gcError = this.library.TlGetInterfaceId.Invoke(
                                 this.handle, i, IntPtr.Zero, ref size);
                             if (gcError != ErrorCode.None)
                             {
-                                Globals.ReportGenTLError(gcError, nameof(this.library.TlGetInterfaceId), nameof(OnUpdateInterfaces));
+                                Globals.LogError(gcError, nameof(this.library.TlGetInterfaceId), nameof(OnUpdateInterfaces));
                                 return false;
                             }
 
                             String interfaceID;
                             using (var marshalToNativeOperation = new NativeBuffer(size))
                             {
-                                Globals.WriteTraceToLog("TLGetInterfaceID interfacePointer: {0} index: {1} bufSize: {2}", this.handle, i);
+                                Globals.LogFormat("TLGetInterfaceID interfacePointer: {0} index: {1} bufSize: {2}", this.handle, i);
                                 gcError = this.library.TlGetInterfaceId.Invoke(
                                     this.handle, i, marshalToNativeOperation.Buffer, ref size);
                                 if (gcError != ErrorCode.None)
                                 {
-                                    Globals.ReportGenTLError(gcError, nameof(this.library.TlGetInterfaceId), nameof(OnUpdateInterfaces));
+                                    Globals.LogError(gcError, nameof(this.library.TlGetInterfaceId), nameof(OnUpdateInterfaces));
                                     return false;
                                 }
                                 interfaceID = this.library.ReadAnsiString(marshalToNativeOperation.Buffer);
                             }
-                            Globals.WriteVerboseToLog(String.Format("GetInterfaceID {0}: \"{1}\"", i, interfaceID));
+                            Globals.LogMessage(String.Format("GetInterfaceID {0}: \"{1}\"", i, interfaceID));
 
                             Interface currentInterface;
 
@@ -908,7 +908,7 @@ namespace EvvoVik
             }
             catch (Exception exc)
             {
-                Globals.HandleException(exc, nameof(OnUpdateInterfaces));
+                Globals.LogException(exc, nameof(OnUpdateInterfaces));
                 return false;
             }
         }
@@ -929,7 +929,7 @@ namespace EvvoVik
                 var size = (UIntPtr)(ulong)sizeof(T);
                 readBuffer = default;
                 T* retBuffer = &readBuffer;
-                Globals.WriteTraceToLog("SysGetInfo - {0} with BufferSize: {1}", EnumTextExtensions.ToModeText(cmd), 0);
+                Globals.LogFormat("SysGetInfo - {0} with BufferSize: {1}", EnumTextExtensions.ToModeText(cmd), 0);
                 var retValue = this.library.GetInfo.Invoke(cmd, ref type, (IntPtr)retBuffer, ref size);
                 buffer = readBuffer;
                 return retValue;
@@ -947,7 +947,7 @@ namespace EvvoVik
             result = String.Empty;
             var type = AccessMode.Unknown;
             var size = UIntPtr.Zero;
-            Globals.WriteTraceToLog("SysGetInfo - {0} with BufferSize: {1}", EnumTextExtensions.ToModeText(cmd), 0);
+            Globals.LogFormat("SysGetInfo - {0} with BufferSize: {1}", EnumTextExtensions.ToModeText(cmd), 0);
             var retVal = this.library.GetInfo.Invoke(cmd, ref type, IntPtr.Zero, ref size);
 
             if (retVal != ErrorCode.None)
@@ -957,7 +957,7 @@ namespace EvvoVik
 
             using (var intent = new NativeBuffer(size))
             {
-                Globals.WriteTraceToLog("SysGetInfo - {0} with BufferSize: {1}", EnumTextExtensions.ToModeText(cmd));
+                Globals.LogFormat("SysGetInfo - {0} with BufferSize: {1}", EnumTextExtensions.ToModeText(cmd));
                 retVal = this.library.GetInfo.Invoke(cmd, ref type, intent.Buffer, ref size);
 
                 if (retVal != ErrorCode.None)

@@ -158,7 +158,7 @@ internal static class GenApiNative
         IntPtr library = NativeLoader.LoadLibrary("GenApi");
         if (library == IntPtr.Zero)
         {
-            Globals.LogFailure("Cannot load the GenApi library");
+            Globals.LogMessage("Cannot load the GenApi library");
             return;
         }
 
@@ -195,7 +195,7 @@ internal static class GenApiNative
         GenApiStatus status = getNodeNames(map, IntPtr.Zero, ref size);
         if (status != GenApiStatus.Success)
         {
-            Globals.j(status, "GenApiGetNodeNames", "GenApiNative.GetNodeNames", true);
+            Globals.LogError(status, "GenApiGetNodeNames", "GenApiNative.GetNodeNames", true);
             return Array.Empty<string>();
         }
 
@@ -204,7 +204,7 @@ internal static class GenApiNative
             status = getNodeNames(map, names.Pointer, ref size);
             if (status != GenApiStatus.Success)
             {
-                Globals.j(status, "GenApiGetNodeNames", "GenApiNative.GetNodeNames", true);
+                Globals.LogError(status, "GenApiGetNodeNames", "GenApiNative.GetNodeNames", true);
                 return Array.Empty<string>();
             }
 
