@@ -245,7 +245,7 @@ namespace EvvoVik
             {
                 String strfeatureName = Convert.ToString(name);
                 String strValue = Convert.ToString(value);
-                Globals.LogMessage(StringDecoder.a("", 60129) + strfeatureName + StringDecoder.a("", 58842) + strValue + StringDecoder.a("", 63481));
+                Globals.LogMessage(StringDecoder.Decode("", 60129) + strfeatureName + StringDecoder.Decode("", 58842) + strValue + StringDecoder.Decode("", 63481));
                 if (this.RemoteFeatureMap.Contains(strfeatureName))
                 {
                     BaseFeature bf = this.RemoteFeatureMap[strfeatureName];
@@ -274,7 +274,7 @@ namespace EvvoVik
             }
             catch (Exception ex)
             {
-                Globals.LogMessage(StringDecoder.a("", 63311) + ex.Message);
+                Globals.LogMessage(StringDecoder.Decode("", 63311) + ex.Message);
             }
         }
 
@@ -283,7 +283,7 @@ namespace EvvoVik
             try
             {
                 String strfeatureName = Convert.ToString(name);
-                Globals.LogMessage(StringDecoder.a("", 58665) + strfeatureName + StringDecoder.a("", 63709));
+                Globals.LogMessage(StringDecoder.Decode("", 58665) + strfeatureName + StringDecoder.Decode("", 63709));
                 if (this.RemoteFeatureMap.Contains(strfeatureName))
                 {
                     this.RemoteFeatureMap[strfeatureName].Invalidate();
@@ -291,7 +291,7 @@ namespace EvvoVik
             }
             catch (Exception ex)
             {
-                Globals.LogMessage(StringDecoder.a("", 61885) + ex.Message);
+                Globals.LogMessage(StringDecoder.Decode("", 61885) + ex.Message);
             }
         }
 
@@ -310,16 +310,16 @@ namespace EvvoVik
                 ErrorCode result = this.QueryInfoValue<Int32>(DeviceInfoCommand.AccessStatus, out accessStatus);
                 if (result != ErrorCode.None)
                 {
-                    Globals.LogError(result, StringDecoder.a("", 61482), StringDecoder.a("", 58999));
+                    Globals.LogError(result, StringDecoder.Decode("", 61482), StringDecoder.Decode("", 58999));
                     return 0;
                 }
 
-                Globals.LogMessage(String.Format(StringDecoder.a("", 57804), accessStatus));
+                Globals.LogMessage(String.Format(StringDecoder.Decode("", 57804), accessStatus));
                 return accessStatus;
             }
             catch (Exception egx)
             {
-                Globals.LogException(egx, StringDecoder.a("", 58999));
+                Globals.LogException(egx, StringDecoder.Decode("", 58999));
                 return 0;
             }
         }
@@ -331,16 +331,16 @@ namespace EvvoVik
                 ErrorCode result = this.ReadInfoString(DeviceInfoCommand.DisplayName, out String strDisplayName);
                 if (result != ErrorCode.None)
                 {
-                    Globals.LogError(result, StringDecoder.a("", 57493), StringDecoder.a("", 59484));
+                    Globals.LogError(result, StringDecoder.Decode("", 57493), StringDecoder.Decode("", 59484));
                     return String.Empty;
                 }
 
-                Globals.LogMessage(String.Format(StringDecoder.a("", 60244), strDisplayName));
+                Globals.LogMessage(String.Format(StringDecoder.Decode("", 60244), strDisplayName));
                 return strDisplayName;
             }
             catch (Exception egx)
             {
-                Globals.LogException(egx, StringDecoder.a("", 59484));
+                Globals.LogException(egx, StringDecoder.Decode("", 59484));
                 return String.Empty;
             }
         }
@@ -352,16 +352,16 @@ namespace EvvoVik
                 ErrorCode result = this.ReadInfoString(DeviceInfoCommand.Model, out String strDisplayName);
                 if (result != ErrorCode.None)
                 {
-                    Globals.LogError(result, StringDecoder.a("", 61905), StringDecoder.a("", 62545));
+                    Globals.LogError(result, StringDecoder.Decode("", 61905), StringDecoder.Decode("", 62545));
                     return String.Empty;
                 }
 
-                Globals.LogMessage(String.Format(StringDecoder.a("", 59684), strDisplayName));
+                Globals.LogMessage(String.Format(StringDecoder.Decode("", 59684), strDisplayName));
                 return strDisplayName;
             }
             catch (Exception egx)
             {
-                Globals.LogException(egx, StringDecoder.a("", 62545));
+                Globals.LogException(egx, StringDecoder.Decode("", 62545));
                 return String.Empty;
             }
         }
@@ -373,16 +373,16 @@ namespace EvvoVik
                 ErrorCode result = this.ReadInfoString(DeviceInfoCommand.SerialNumber, out String strDisplayName);
                 if (result != ErrorCode.None)
                 {
-                    Globals.LogError(result, StringDecoder.a("", 59224), StringDecoder.a("", 58656));
+                    Globals.LogError(result, StringDecoder.Decode("", 59224), StringDecoder.Decode("", 58656));
                     return String.Empty;
                 }
 
-                Globals.LogMessage(String.Format(StringDecoder.a("", 61716), strDisplayName));
+                Globals.LogMessage(String.Format(StringDecoder.Decode("", 61716), strDisplayName));
                 return strDisplayName;
             }
             catch (Exception egx)
             {
-                Globals.LogException(egx, StringDecoder.a("", 58656));
+                Globals.LogException(egx, StringDecoder.Decode("", 58656));
                 return String.Empty;
             }
         }
@@ -394,16 +394,16 @@ namespace EvvoVik
                 ErrorCode result = this.ReadInfoString(DeviceInfoCommand.TlType, out String strDisplayName);
                 if (result != ErrorCode.None)
                 {
-                    Globals.LogError(result, StringDecoder.a("", 61576), StringDecoder.a("", 61647));
+                    Globals.LogError(result, StringDecoder.Decode("", 61576), StringDecoder.Decode("", 61647));
                     return String.Empty;
                 }
 
-                Globals.LogMessage(String.Format(StringDecoder.a("", 59286), strDisplayName));
+                Globals.LogMessage(String.Format(StringDecoder.Decode("", 59286), strDisplayName));
                 return strDisplayName;
             }
             catch (Exception egx)
             {
-                Globals.LogException(egx, StringDecoder.a("", 61647));
+                Globals.LogException(egx, StringDecoder.Decode("", 61647));
                 return String.Empty;
             }
         }
@@ -423,16 +423,16 @@ namespace EvvoVik
                 ErrorCode result = this.ReadInfoString(DeviceInfoCommand.UserDefinedName, out strDisplayName);
                 if (result != ErrorCode.None)
                 {
-                    Globals.LogError(result, StringDecoder.a("", 59582), StringDecoder.a("", 62223));
+                    Globals.LogError(result, StringDecoder.Decode("", 59582), StringDecoder.Decode("", 62223));
                     return String.Empty;
                 }
 
-                Globals.LogMessage(String.Format(StringDecoder.a("", 57510), strDisplayName));
+                Globals.LogMessage(String.Format(StringDecoder.Decode("", 57510), strDisplayName));
                 return strDisplayName;
             }
             catch (Exception ex)
             {
-                Globals.LogException(ex, StringDecoder.a("", 62223));
+                Globals.LogException(ex, StringDecoder.Decode("", 62223));
                 return String.Empty;
             }
         }
@@ -444,16 +444,16 @@ namespace EvvoVik
                 ErrorCode result = this.ReadInfoString(DeviceInfoCommand.Vendor, out String strDisplayName);
                 if (result != ErrorCode.None)
                 {
-                    Globals.LogError(result, StringDecoder.a("", 62642), StringDecoder.a("", 60794));
+                    Globals.LogError(result, StringDecoder.Decode("", 62642), StringDecoder.Decode("", 60794));
                     return String.Empty;
                 }
 
-                Globals.LogMessage(String.Format(StringDecoder.a("", 61456), strDisplayName));
+                Globals.LogMessage(String.Format(StringDecoder.Decode("", 61456), strDisplayName));
                 return strDisplayName;
             }
             catch (Exception egx)
             {
-                Globals.LogException(egx, StringDecoder.a("", 60794));
+                Globals.LogException(egx, StringDecoder.Decode("", 60794));
                 return String.Empty;
             }
         }
@@ -473,16 +473,16 @@ namespace EvvoVik
                 ErrorCode result = this.ReadInfoString(DeviceInfoCommand.Version, out strDisplayName);
                 if (result != ErrorCode.None)
                 {
-                    Globals.LogError(result, StringDecoder.a("", 57401), StringDecoder.a("", 60220));
+                    Globals.LogError(result, StringDecoder.Decode("", 57401), StringDecoder.Decode("", 60220));
                     return String.Empty;
                 }
 
-                Globals.LogMessage(String.Format(StringDecoder.a("", 62391), strDisplayName));
+                Globals.LogMessage(String.Format(StringDecoder.Decode("", 62391), strDisplayName));
                 return strDisplayName;
             }
             catch (Exception egx)
             {
-                Globals.LogException(egx, StringDecoder.a("", 60220));
+                Globals.LogException(egx, StringDecoder.Decode("", 60220));
                 return String.Empty;
             }
         }
@@ -497,25 +497,25 @@ namespace EvvoVik
                 }
 
                 this.DisposeDataStreams();
-                Globals.LogMessage(StringDecoder.a("", 62461) + this.DeviceId);
+                Globals.LogMessage(StringDecoder.Decode("", 62461) + this.DeviceId);
                 this.RemoteFeatureMap?.Dispose();
 
                 this.FeatureMap?.Dispose();
 
-                Globals.LogCall(StringDecoder.a("", 57669), new Object[] { this.Handle });
+                Globals.LogCall(StringDecoder.Decode("", 57669), new Object[] { this.Handle });
                 ErrorCode result = this.Functions.DeviceClose(this.Handle);
                 if (result != ErrorCode.None)
                 {
-                    Globals.LogError(result, StringDecoder.a("", 61644), StringDecoder.a("", 60902));
+                    Globals.LogError(result, StringDecoder.Decode("", 61644), StringDecoder.Decode("", 60902));
                     return false;
                 }
 
-                Globals.LogMessage(StringDecoder.a("", 60374) + this.DeviceId);
+                Globals.LogMessage(StringDecoder.Decode("", 60374) + this.DeviceId);
                 return true;
             }
             catch (Exception ex)
             {
-                Globals.LogException(ex, StringDecoder.a("", 60902));
+                Globals.LogException(ex, StringDecoder.Decode("", 60902));
                 return false;
             }
             finally
@@ -550,49 +550,49 @@ namespace EvvoVik
             {
                 this.DataStreams.Clear();
                 UInt32 numStreams = 0;
-                Globals.LogCall(StringDecoder.a("", 60137), new Object[] { this.Handle });
+                Globals.LogCall(StringDecoder.Decode("", 60137), new Object[] { this.Handle });
                 ErrorCode result_error = this.Functions.DeviceGetNumDataStreams(this.Handle, ref numStreams);
                 if (result_error != ErrorCode.None)
                 {
-                    Globals.LogError(result_error, StringDecoder.a("", 60607), StringDecoder.a("", 61610));
+                    Globals.LogError(result_error, StringDecoder.Decode("", 60607), StringDecoder.Decode("", 61610));
                     return;
                 }
 
-                Globals.LogMessage(String.Format(StringDecoder.a("", 60687), this.Handle, numStreams));
+                Globals.LogMessage(String.Format(StringDecoder.Decode("", 60687), this.Handle, numStreams));
 
                 for (UInt32 index = 0; index < numStreams; index++)
                 {
                     UIntPtr sizeStreamID = UIntPtr.Zero;
-                    Globals.LogCall(StringDecoder.a("", 59510), new Object[] { this.Handle, index, 0 });
+                    Globals.LogCall(StringDecoder.Decode("", 59510), new Object[] { this.Handle, index, 0 });
                     result_error = this.Functions.DeviceGetDataStreamId(this.Handle, index, IntPtr.Zero, ref sizeStreamID);
                     if (result_error != ErrorCode.None)
                     {
-                        Globals.LogError(result_error, StringDecoder.a("", 61625), StringDecoder.a("", 61610));
+                        Globals.LogError(result_error, StringDecoder.Decode("", 61625), StringDecoder.Decode("", 61610));
                         return;
                     }
 
-                    Globals.LogCall(StringDecoder.a("", 59510), new Object[] { this.Handle, index });
+                    Globals.LogCall(StringDecoder.Decode("", 59510), new Object[] { this.Handle, index });
                     String strStreamId;
                     using (NativeBuffer streamIdBuffer = new NativeBuffer(sizeStreamID))
                     {
                         result_error = this.Functions.DeviceGetDataStreamId(this.Handle, index, streamIdBuffer.c, ref sizeStreamID);
                         if (result_error != ErrorCode.None)
                         {
-                            Globals.LogError(result_error, StringDecoder.a("", 61625), StringDecoder.a("", 61610));
+                            Globals.LogError(result_error, StringDecoder.Decode("", 61625), StringDecoder.Decode("", 61610));
                             return;
                         }
 
                         strStreamId = this.Functions.ReadAnsiString(streamIdBuffer.c);
                     }
 
-                    Globals.LogMessage(String.Format(StringDecoder.a("", 57810), index, strStreamId));
+                    Globals.LogMessage(String.Format(StringDecoder.Decode("", 57810), index, strStreamId));
                     DataStream datStream = new DataStream(strStreamId, this, this.Functions);
                     this.DataStreams.Add(datStream);
                 }
             }
             catch (Exception egx)
             {
-                Globals.LogException(egx, StringDecoder.a("", 61279));
+                Globals.LogException(egx, StringDecoder.Decode("", 61279));
             }
         }
 
@@ -602,11 +602,11 @@ namespace EvvoVik
 
             try
             {
-                Globals.LogMessage(StringDecoder.a("", 62524) + this.DeviceId);
+                Globals.LogMessage(StringDecoder.Decode("", 62524) + this.DeviceId);
                 IntPtr Sp_apNewDevice = IntPtr.Zero;
                 NodeSetValue nativeAccessMode = (NodeSetValue)accessMode;
 
-                Globals.LogCall(StringDecoder.a("", 58669), new Object[]
+                Globals.LogCall(StringDecoder.Decode("", 58669), new Object[]
                 {
                     this.ParentInterface.handle,
                     this.DeviceId,
@@ -616,11 +616,11 @@ namespace EvvoVik
                 errorCode = this.Functions.InterfaceOpenDevice(this.ParentInterface.handle, this.DeviceId, nativeAccessMode, ref Sp_apNewDevice);
                 if (errorCode != ErrorCode.None)
                 {
-                    Globals.LogError(errorCode, StringDecoder.a("", 61872), StringDecoder.a("", 60989));
+                    Globals.LogError(errorCode, StringDecoder.Decode("", 61872), StringDecoder.Decode("", 60989));
                     return false;
                 }
 
-                Globals.LogMessage(String.Format(StringDecoder.a("", 59426), this.DeviceId, Sp_apNewDevice));
+                Globals.LogMessage(String.Format(StringDecoder.Decode("", 59426), this.DeviceId, Sp_apNewDevice));
                 this.Handle = Sp_apNewDevice;
                 this.EnumerateDataStreams();
                 Thread.Sleep(10);
@@ -628,22 +628,22 @@ namespace EvvoVik
 
                 if (f?.Constants.Count == 0)
                 {
-                    Globals.LogMessage(String.Format(Properties.Resources.m, StringDecoder.a("", 63309)));
+                    Globals.LogMessage(String.Format(Properties.Resources.m, StringDecoder.Decode("", 63309)));
                 }
 
                 this.FeatureMap = new FeatureMap(f);
 
-                if (this.ReadTlType() == StringDecoder.a("", 57408))
+                if (this.ReadTlType() == StringDecoder.Decode("", 57408))
                 {
                     this.SelectDefaultEnumerationEntry();
                 }
 
                 IntPtr Sp_apRemoteDevice = IntPtr.Zero;
-                Globals.LogCall(StringDecoder.a("", 58269), new Object[] { this.Handle });
+                Globals.LogCall(StringDecoder.Decode("", 58269), new Object[] { this.Handle });
                 errorCode = this.Functions.DeviceGetPort(this.Handle, ref Sp_apRemoteDevice);
                 if (errorCode != ErrorCode.None)
                 {
-                    Globals.LogError(errorCode, StringDecoder.a("", 62574), StringDecoder.a("", 60989));
+                    Globals.LogError(errorCode, StringDecoder.Decode("", 62574), StringDecoder.Decode("", 60989));
                     return false;
                 }
 
@@ -653,18 +653,18 @@ namespace EvvoVik
 
                 if (f2?.Constants.Count == 0)
                 {
-                    Globals.LogMessage(String.Format(Properties.Resources.m, StringDecoder.a("", 62522)));
+                    Globals.LogMessage(String.Format(Properties.Resources.m, StringDecoder.Decode("", 62522)));
                 }
 
                 this.RemoteFeatureMap = new FeatureMap(f2);
-                Globals.LogMessage(StringDecoder.a("", 61909) + this.DeviceId);
+                Globals.LogMessage(StringDecoder.Decode("", 61909) + this.DeviceId);
                 errorCode = ErrorCode.None;
                 return true;
             }
             catch (Exception egx)
             {
                 errorCode = ErrorCode.InvalidParameter;
-                Globals.LogException(egx, StringDecoder.a("", 60989));
+                Globals.LogException(egx, StringDecoder.Decode("", 60989));
                 return false;
             }
         }
@@ -672,24 +672,24 @@ namespace EvvoVik
         private void SelectDefaultEnumerationEntry()
         {
             EnumerationFeature ef;
-            ef = this.FeatureMap[StringDecoder.a("", 59763)] as EnumerationFeature;
+            ef = this.FeatureMap[StringDecoder.Decode("", 59763)] as EnumerationFeature;
 
             if (ef == null)
             {
                 return;
             }
 
-            Globals.LogMessage(String.Format(StringDecoder.a("", 58352), StringDecoder.a("", 60049)));
+            Globals.LogMessage(String.Format(StringDecoder.Decode("", 58352), StringDecoder.Decode("", 60049)));
             try
             {
-                if (!ef.SetValue(StringDecoder.a("", 60049), false))
+                if (!ef.SetValue(StringDecoder.Decode("", 60049), false))
                 {
-                    Globals.LogMessage(String.Format(Properties.Resources.f, StringDecoder.a("", 60049)));
+                    Globals.LogMessage(String.Format(Properties.Resources.f, StringDecoder.Decode("", 60049)));
                 }
             }
             catch
             {
-                Globals.LogMessage(String.Format(Properties.Resources.f, StringDecoder.a("", 60049)));
+                Globals.LogMessage(String.Format(Properties.Resources.f, StringDecoder.Decode("", 60049)));
             }
         }
 
@@ -702,7 +702,7 @@ namespace EvvoVik
             item = default(T);
             T* ptrValue = &item;
 
-            Globals.LogCall(StringDecoder.a("", 63431), new Object[]
+            Globals.LogCall(StringDecoder.Decode("", 63431), new Object[]
             {
                 this.ParentInterface.handle,
                 this.DeviceId,
@@ -721,7 +721,7 @@ namespace EvvoVik
             AccessMode byIsType = AccessMode.Unknown;
             UIntPtr Sp_sizelInfoSize = UIntPtr.Zero;
 
-            Globals.LogCall(StringDecoder.a("", 57523), new Object[]
+            Globals.LogCall(StringDecoder.Decode("", 57523), new Object[]
             {
                 this.ParentInterface.handle,
                 this.DeviceId,
@@ -737,7 +737,7 @@ namespace EvvoVik
 
             using (NativeBuffer infoBuffer = new NativeBuffer(Sp_sizelInfoSize))
             {
-                Globals.LogCall(StringDecoder.a("", 57523), new Object[]
+                Globals.LogCall(StringDecoder.Decode("", 57523), new Object[]
                 {
                     this.ParentInterface.handle,
                     this.DeviceId,

@@ -97,13 +97,13 @@ internal sealed class FeatureNode : IDisposable
 
     public bool Execute()
     {
-        Globals.LogCall(StringDecoder.a("", 59931), new object[]{DisplayName});
+        Globals.LogCall(StringDecoder.Decode("", 59931), new object[]{DisplayName});
         return isCommand && WriteInteger(1L);
     }
 
     public bool TryGetBoolean(out bool a, bool b)
     {
-        Globals.LogCall(StringDecoder.a("", 62661), new object[]{DisplayName, b});
+        Globals.LogCall(StringDecoder.Decode("", 62661), new object[]{DisplayName, b});
 
         if (isBoolean)
         {
@@ -118,7 +118,7 @@ internal sealed class FeatureNode : IDisposable
 
     public bool SetBoolean(bool a)
     {
-        Globals.LogCall(StringDecoder.a("", 58210), new object[]{DisplayName, a});
+        Globals.LogCall(StringDecoder.Decode("", 58210), new object[]{DisplayName, a});
 
         if (isBoolean)
         {
@@ -131,7 +131,7 @@ internal sealed class FeatureNode : IDisposable
 
     public bool TryGetRegisterString(out string a, bool b)
     {
-        Globals.LogCall(StringDecoder.a("", 59845), new object[]{DisplayName, b});
+        Globals.LogCall(StringDecoder.Decode("", 59845), new object[]{DisplayName, b});
 
         if (isRegister)
         {
@@ -144,13 +144,13 @@ internal sealed class FeatureNode : IDisposable
 
     public bool SetRegisterString(string a)
     {
-        Globals.LogCall(StringDecoder.a("", 63275), new object[]{DisplayName, a});
+        Globals.LogCall(StringDecoder.Decode("", 63275), new object[]{DisplayName, a});
         return isRegister && WriteString(a);
     }
 
     public double GetIncrement()
     {
-        Globals.LogCall(StringDecoder.a("", 60986), new object[]{DisplayName});
+        Globals.LogCall(StringDecoder.Decode("", 60986), new object[]{DisplayName});
 
         if (isFloat)
         {
@@ -162,7 +162,7 @@ internal sealed class FeatureNode : IDisposable
 
     public double GetMaximum()
     {
-        Globals.LogCall(StringDecoder.a("", 59212), new object[]{DisplayName});
+        Globals.LogCall(StringDecoder.Decode("", 59212), new object[]{DisplayName});
 
         if (isFloat)
         {
@@ -174,7 +174,7 @@ internal sealed class FeatureNode : IDisposable
 
     public double GetMinimum()
     {
-        Globals.LogCall(StringDecoder.a("", 57753), new object[]{DisplayName});
+        Globals.LogCall(StringDecoder.Decode("", 57753), new object[]{DisplayName});
 
         if (isFloat)
         {
@@ -186,7 +186,7 @@ internal sealed class FeatureNode : IDisposable
 
     public bool TryGetFloat(out double a, bool b)
     {
-        Globals.LogCall(StringDecoder.a("", 58637), new object[]{DisplayName, b});
+        Globals.LogCall(StringDecoder.Decode("", 58637), new object[]{DisplayName, b});
 
         if (isFloat)
         {
@@ -199,13 +199,13 @@ internal sealed class FeatureNode : IDisposable
 
     public bool SetFloat(double a)
     {
-        Globals.LogCall(StringDecoder.a("", 60059), new object[]{DisplayName, a});
+        Globals.LogCall(StringDecoder.Decode("", 60059), new object[]{DisplayName, a});
         return isFloat && WriteFloat(a);
     }
 
     public long GetIntegerIncrement()
     {
-        Globals.LogCall(StringDecoder.a("", 63605), new object[]{DisplayName});
+        Globals.LogCall(StringDecoder.Decode("", 63605), new object[]{DisplayName});
 
         if (isInteger)
         {
@@ -217,7 +217,7 @@ internal sealed class FeatureNode : IDisposable
 
     public long GetIntegerMaximum()
     {
-        Globals.LogCall(StringDecoder.a("", 63179), new object[]{DisplayName});
+        Globals.LogCall(StringDecoder.Decode("", 63179), new object[]{DisplayName});
 
         if (isInteger)
         {
@@ -229,7 +229,7 @@ internal sealed class FeatureNode : IDisposable
 
     public long GetIntegerMinimum()
     {
-        Globals.LogCall(StringDecoder.a("", 60845), new object[]{DisplayName});
+        Globals.LogCall(StringDecoder.Decode("", 60845), new object[]{DisplayName});
 
         if (isInteger)
         {
@@ -241,7 +241,7 @@ internal sealed class FeatureNode : IDisposable
 
     public bool TryGetInteger(out long a, bool b)
     {
-        Globals.LogCall(StringDecoder.a("", 58663), new object[]{DisplayName, b});
+        Globals.LogCall(StringDecoder.Decode("", 58663), new object[]{DisplayName, b});
 
         if (isInteger)
         {
@@ -254,13 +254,13 @@ internal sealed class FeatureNode : IDisposable
 
     public bool SetInteger(long a)
     {
-        Globals.LogCall(StringDecoder.a("", 61937), new object[]{DisplayName, a});
+        Globals.LogCall(StringDecoder.Decode("", 61937), new object[]{DisplayName, a});
         return isInteger && WriteInteger(a);
     }
 
     public bool TryGetString(out string a, bool b)
     {
-        Globals.LogCall(StringDecoder.a("", 57988), new object[]{DisplayName, b});
+        Globals.LogCall(StringDecoder.Decode("", 57988), new object[]{DisplayName, b});
 
         if (isString)
         {
@@ -273,13 +273,13 @@ internal sealed class FeatureNode : IDisposable
 
     public bool SetString(string a)
     {
-        Globals.LogCall(StringDecoder.a("", 62222), new object[]{DisplayName, a});
+        Globals.LogCall(StringDecoder.Decode("", 62222), new object[]{DisplayName, a});
         return isString && WriteString(a);
     }
 
     public FeatureAccessModeInfo GetAccessMode()
     {
-        Globals.LogCall(StringDecoder.a("", 63593), new object[]{DisplayName});
+        Globals.LogCall(StringDecoder.Decode("", 63593), new object[]{DisplayName});
         int a = (int)GetIntegerInfo(Feature.b);
 
         switch (a)
@@ -301,19 +301,19 @@ internal sealed class FeatureNode : IDisposable
 
     public string GetDescription()
     {
-        Globals.LogCall(StringDecoder.a("", 61194), new object[]{DisplayName});
+        Globals.LogCall(StringDecoder.Decode("", 61194), new object[]{DisplayName});
         return GetStringInfo(Feature.i);
     }
 
     public string GetTooltip()
     {
-        Globals.LogCall(StringDecoder.a("", 58380), new object[]{DisplayName});
+        Globals.LogCall(StringDecoder.Decode("", 58380), new object[]{DisplayName});
         return GetStringInfo(Feature.o);
     }
 
     public string GetStringValue()
     {
-        Globals.LogCall(StringDecoder.a("", 57973), new object[]{DisplayName});
+        Globals.LogCall(StringDecoder.Decode("", 57973), new object[]{DisplayName});
 
         if (hasStringValue)
         {
@@ -328,25 +328,25 @@ internal sealed class FeatureNode : IDisposable
 
     public bool HasDescription()
     {
-        Globals.LogCall(StringDecoder.a("", 61438), new object[]{DisplayName});
+        Globals.LogCall(StringDecoder.Decode("", 61438), new object[]{DisplayName});
         return !string.IsNullOrEmpty(GetStringInfo(Feature.i));
     }
 
     public int GetLength()
     {
-        Globals.LogCall(StringDecoder.a("", 58929), new object[]{DisplayName});
+        Globals.LogCall(StringDecoder.Decode("", 58929), new object[]{DisplayName});
         return (int)GetIntegerInfo(Feature.u);
     }
 
     public bool IsStreamable()
     {
-        Globals.LogCall(StringDecoder.a("", 60160), new object[]{DisplayName});
+        Globals.LogCall(StringDecoder.Decode("", 60160), new object[]{DisplayName});
         return false;
     }
 
     public FeatureRepresentationInfo GetRepresentation()
     {
-        Globals.LogCall(StringDecoder.a("", 59961), new object[]{DisplayName});
+        Globals.LogCall(StringDecoder.Decode("", 59961), new object[]{DisplayName});
 
         if (isInteger || isFloat)
         {
@@ -358,19 +358,19 @@ internal sealed class FeatureNode : IDisposable
 
     public string GetUnit()
     {
-        Globals.LogCall(StringDecoder.a("", 57788), new object[]{DisplayName});
+        Globals.LogCall(StringDecoder.Decode("", 57788), new object[]{DisplayName});
         return GetStringInfo(Feature.j);
     }
 
     public string GetCategory()
     {
-        Globals.LogCall(StringDecoder.a("", 60397), new object[]{DisplayName});
+        Globals.LogCall(StringDecoder.Decode("", 60397), new object[]{DisplayName});
         return GetStringInfo(Feature.h);
     }
 
     public FeatureVisibilityInfo GetVisibility()
     {
-        Globals.LogCall(StringDecoder.a("", 63706), new object[]{DisplayName});
+        Globals.LogCall(StringDecoder.Decode("", 63706), new object[]{DisplayName});
 
         switch ((int)GetIntegerInfo(Feature.d))
         {
@@ -389,13 +389,13 @@ internal sealed class FeatureNode : IDisposable
 
     internal string GetSelectedName()
     {
-        Globals.LogCall(StringDecoder.a("", 63044), new object[]{DisplayName});
+        Globals.LogCall(StringDecoder.Decode("", 63044), new object[]{DisplayName});
         return GetStringInfo(Feature.ae);
     }
 
     internal string GetInternalName()
     {
-        Globals.LogCall(StringDecoder.a("", 62756), new object[]{DisplayName});
+        Globals.LogCall(StringDecoder.Decode("", 62756), new object[]{DisplayName});
         return GetStringInfo(Feature.r);
     }
 
@@ -418,7 +418,7 @@ internal sealed class FeatureNode : IDisposable
             }
         }
 
-        Globals.LogCall(StringDecoder.a("", 61898), new object[]{DisplayName});
+        Globals.LogCall(StringDecoder.Decode("", 61898), new object[]{DisplayName});
 
         return (GetIntegerInfo(Feature.ab) != 0L);
     }
@@ -438,7 +438,7 @@ internal sealed class FeatureNode : IDisposable
 
     public FeatureNode[] GetAllChildren()
     {
-        Globals.LogCall(StringDecoder.a("", 63685), new object[]{DisplayName});
+        Globals.LogCall(StringDecoder.Decode("", 63685), new object[]{DisplayName});
         return GetNodes(ListSelector.i);
     }
 
@@ -446,7 +446,7 @@ internal sealed class FeatureNode : IDisposable
     {
         if (cachedChildren == null)
         {
-            Globals.LogCall(StringDecoder.a("", 57801), new object[]{DisplayName});
+            Globals.LogCall(StringDecoder.Decode("", 57801), new object[]{DisplayName});
             cachedChildren = GetNodes(ListSelector.b);
         }
 
@@ -455,7 +455,7 @@ internal sealed class FeatureNode : IDisposable
 
     public FeatureNode[] GetEnumEntries()
     {
-        Globals.LogCall(StringDecoder.a("", 61997), new object[]{DisplayName});
+        Globals.LogCall(StringDecoder.Decode("", 61997), new object[]{DisplayName});
 
         if (isEnumeration)
         {
@@ -467,13 +467,13 @@ internal sealed class FeatureNode : IDisposable
 
     public FeatureNode[] GetListedChildren()
     {
-        Globals.LogCall(StringDecoder.a("", 59261), new object[]{DisplayName});
+        Globals.LogCall(StringDecoder.Decode("", 59261), new object[]{DisplayName});
         return GetNodes(ListSelector.l);
     }
 
     public FeatureNode[] GetSelectorChildren()
     {
-        Globals.LogCall(StringDecoder.a("", 62348), new object[]{DisplayName});
+        Globals.LogCall(StringDecoder.Decode("", 62348), new object[]{DisplayName});
 
         if (isSelector)
         {
@@ -485,13 +485,13 @@ internal sealed class FeatureNode : IDisposable
 
     public FeatureNode[] GetDependents()
     {
-        Globals.LogCall(StringDecoder.a("", 63647), new object[]{DisplayName});
+        Globals.LogCall(StringDecoder.Decode("", 63647), new object[]{DisplayName});
         return GetNodes(ListSelector.d);
     }
 
     public void RegisterCallback(Action a)
     {
-        Globals.LogCall(StringDecoder.a("", 57558), new object[]{DisplayName});
+        Globals.LogCall(StringDecoder.Decode("", 57558), new object[]{DisplayName});
 
         if (callback != null)
         {
@@ -514,13 +514,13 @@ internal sealed class FeatureNode : IDisposable
         }
         catch (Exception hm)
         {
-            Globals.LogException(hm, string.Format(StringDecoder.a("", 63157), DisplayName));
+            Globals.LogException(hm, string.Format(StringDecoder.Decode("", 63157), DisplayName));
         }
     }
 
     public void UnregisterCallback()
     {
-        Globals.LogCall(StringDecoder.a("", 61801), new object[]{DisplayName});
+        Globals.LogCall(StringDecoder.Decode("", 61801), new object[]{DisplayName});
 
         try
         {
@@ -532,7 +532,7 @@ internal sealed class FeatureNode : IDisposable
         }
         catch (Exception a)
         {
-            Globals.LogException(a, string.Format(StringDecoder.a("", 59272), DisplayName));
+            Globals.LogException(a, string.Format(StringDecoder.Decode("", 59272), DisplayName));
         }
     }
 
@@ -552,7 +552,7 @@ internal sealed class FeatureNode : IDisposable
 
     public void Invalidate()
     {
-        Globals.LogCall(StringDecoder.a("", 61025), new object[]{DisplayName});
+        Globals.LogCall(StringDecoder.Decode("", 61025), new object[]{DisplayName});
 
         if (GenApiNative.x == null)
         {
@@ -565,12 +565,12 @@ internal sealed class FeatureNode : IDisposable
 
             if (a != GenApiStatus.Success)
             {
-                Globals.LogError(a, StringDecoder.a("", 63654), StringDecoder.a("", 58751) + DisplayName + StringDecoder.a("", 61806), true);
+                Globals.LogError(a, StringDecoder.Decode("", 63654), StringDecoder.Decode("", 58751) + DisplayName + StringDecoder.Decode("", 61806), true);
             }
         }
         catch (Exception b)
         {
-            Globals.LogException(b, StringDecoder.a("", 58751) + DisplayName + StringDecoder.a("", 61806));
+            Globals.LogException(b, StringDecoder.Decode("", 58751) + DisplayName + StringDecoder.Decode("", 61806));
         }
     }
 
@@ -582,7 +582,7 @@ internal sealed class FeatureNode : IDisposable
         }
         catch (Exception hm)
         {
-            Globals.LogException(hm, string.Format(StringDecoder.a("", 57376), DisplayName));
+            Globals.LogException(hm, string.Format(StringDecoder.Decode("", 57376), DisplayName));
             return Array.Empty<FeatureNode>();
         }
     }
@@ -598,7 +598,7 @@ internal sealed class FeatureNode : IDisposable
 
             if (c != GenApiStatus.Success)
             {
-                Globals.LogError(c, StringDecoder.a("", 59512), StringDecoder.a("", 63657) + DisplayName + StringDecoder.a("", 62213) + EnumTextExtensions.ToMarkText(a) + StringDecoder.a("", 62566), true);
+                Globals.LogError(c, StringDecoder.Decode("", 59512), StringDecoder.Decode("", 63657) + DisplayName + StringDecoder.Decode("", 62213) + EnumTextExtensions.ToMarkText(a) + StringDecoder.Decode("", 62566), true);
                 return Array.Empty<string>();
             }
 
@@ -608,7 +608,7 @@ internal sealed class FeatureNode : IDisposable
 
                 if (c != GenApiStatus.Success)
                 {
-                    Globals.LogError(c, StringDecoder.a("", 59512), StringDecoder.a("", 63657) + DisplayName + StringDecoder.a("", 62213) + EnumTextExtensions.ToMarkText(a) + StringDecoder.a("", 62566), true);
+                    Globals.LogError(c, StringDecoder.Decode("", 59512), StringDecoder.Decode("", 63657) + DisplayName + StringDecoder.Decode("", 62213) + EnumTextExtensions.ToMarkText(a) + StringDecoder.Decode("", 62566), true);
                     return Array.Empty<string>();
                 }
 
@@ -618,7 +618,7 @@ internal sealed class FeatureNode : IDisposable
         }
         catch (Exception hm)
         {
-            Globals.LogException(hm, StringDecoder.a("", 63657) + DisplayName + StringDecoder.a("", 62213) + EnumTextExtensions.ToMarkText(a) + StringDecoder.a("", 62566));
+            Globals.LogException(hm, StringDecoder.Decode("", 63657) + DisplayName + StringDecoder.Decode("", 62213) + EnumTextExtensions.ToMarkText(a) + StringDecoder.Decode("", 62566));
             return Array.Empty<string>();
         }
     }
@@ -631,12 +631,12 @@ internal sealed class FeatureNode : IDisposable
 
             if (b != GenApiStatus.Success)
             {
-                Globals.LogError(b, StringDecoder.a("", 61316), StringDecoder.a("", 61284) + DisplayName + StringDecoder.a("", 57831), true);
+                Globals.LogError(b, StringDecoder.Decode("", 61316), StringDecoder.Decode("", 61284) + DisplayName + StringDecoder.Decode("", 57831), true);
             }
         }
         catch (Exception c)
         {
-            Globals.LogException(c, StringDecoder.a("", 61284) + DisplayName + StringDecoder.a("", 57831));
+            Globals.LogException(c, StringDecoder.Decode("", 61284) + DisplayName + StringDecoder.Decode("", 57831));
         }
     }
 
@@ -650,7 +650,7 @@ internal sealed class FeatureNode : IDisposable
 
             if (c != GenApiStatus.Success)
             {
-                Globals.LogError(c, StringDecoder.a("", 57366), StringDecoder.a("", 62915) + DisplayName + StringDecoder.a("", 63422), true);
+                Globals.LogError(c, StringDecoder.Decode("", 57366), StringDecoder.Decode("", 62915) + DisplayName + StringDecoder.Decode("", 63422), true);
                 return 0L;
             }
 
@@ -658,7 +658,7 @@ internal sealed class FeatureNode : IDisposable
         }
         catch (Exception d)
         {
-            Globals.LogException(d, StringDecoder.a("", 62915) + DisplayName + StringDecoder.a("", 63422));
+            Globals.LogException(d, StringDecoder.Decode("", 62915) + DisplayName + StringDecoder.Decode("", 63422));
             return 0L;
         }
     }
@@ -676,7 +676,7 @@ internal sealed class FeatureNode : IDisposable
             
             if (d != GenApiStatus.Success)
             {
-                Globals.LogError(d, StringDecoder.a("", 61900), StringDecoder.a("", 63437) + DisplayName + StringDecoder.a("", 63222) + EnumTextExtensions.ToFeatureText(a) + StringDecoder.a("", 58139), true);
+                Globals.LogError(d, StringDecoder.Decode("", 61900), StringDecoder.Decode("", 63437) + DisplayName + StringDecoder.Decode("", 63222) + EnumTextExtensions.ToFeatureText(a) + StringDecoder.Decode("", 58139), true);
                 return 0.0;
             }
             
@@ -684,7 +684,7 @@ internal sealed class FeatureNode : IDisposable
         }
         catch (Exception e)
         {
-            Globals.LogException(e, StringDecoder.a("", 63437) + DisplayName + StringDecoder.a("", 63222) + EnumTextExtensions.ToFeatureText(a) + StringDecoder.a("", 58139));
+            Globals.LogException(e, StringDecoder.Decode("", 63437) + DisplayName + StringDecoder.Decode("", 63222) + EnumTextExtensions.ToFeatureText(a) + StringDecoder.Decode("", 58139));
             return 0.0;
         }
     }
@@ -702,7 +702,7 @@ internal sealed class FeatureNode : IDisposable
             
             if (d != GenApiStatus.Success)
             {
-                Globals.LogError(d, StringDecoder.a("", 58759), StringDecoder.a("", 59010) + DisplayName + StringDecoder.a("", 57464) + EnumTextExtensions.ToFeatureText(a) + StringDecoder.a("", 60301), true);
+                Globals.LogError(d, StringDecoder.Decode("", 58759), StringDecoder.Decode("", 59010) + DisplayName + StringDecoder.Decode("", 57464) + EnumTextExtensions.ToFeatureText(a) + StringDecoder.Decode("", 60301), true);
                 return 0L;
             }
             
@@ -710,7 +710,7 @@ internal sealed class FeatureNode : IDisposable
         }
         catch (Exception e)
         {
-            Globals.LogException(e, StringDecoder.a("", 59010) + DisplayName + StringDecoder.a("", 57464) + EnumTextExtensions.ToFeatureText(a) + StringDecoder.a("", 60301));
+            Globals.LogException(e, StringDecoder.Decode("", 59010) + DisplayName + StringDecoder.Decode("", 57464) + EnumTextExtensions.ToFeatureText(a) + StringDecoder.Decode("", 60301));
             return 0L;
         }
     }
@@ -727,7 +727,7 @@ internal sealed class FeatureNode : IDisposable
 
             if (d != GenApiStatus.Success)
             {
-                Globals.LogError(d, StringDecoder.a("", 57696), StringDecoder.a("", 58879) + DisplayName + StringDecoder.a("", 62041) + EnumTextExtensions.ToFeatureText(a) + StringDecoder.a("", 61032), true);
+                Globals.LogError(d, StringDecoder.Decode("", 57696), StringDecoder.Decode("", 58879) + DisplayName + StringDecoder.Decode("", 62041) + EnumTextExtensions.ToFeatureText(a) + StringDecoder.Decode("", 61032), true);
                 return string.Empty;
             }
 
@@ -737,7 +737,7 @@ internal sealed class FeatureNode : IDisposable
 
                 if (d != GenApiStatus.Success)
                 {
-                    Globals.LogError(d, StringDecoder.a("", 57696), StringDecoder.a("", 58879) + DisplayName + StringDecoder.a("", 62041) + EnumTextExtensions.ToFeatureText(a) + StringDecoder.a("", 61032), true);
+                    Globals.LogError(d, StringDecoder.Decode("", 57696), StringDecoder.Decode("", 58879) + DisplayName + StringDecoder.Decode("", 62041) + EnumTextExtensions.ToFeatureText(a) + StringDecoder.Decode("", 61032), true);
                     return string.Empty;
                 }
 
@@ -747,7 +747,7 @@ internal sealed class FeatureNode : IDisposable
         }
         catch (Exception hm)
         {
-            Globals.LogException(hm, StringDecoder.a("", 58879) + DisplayName + StringDecoder.a("", 62041) + EnumTextExtensions.ToFeatureText(a));
+            Globals.LogException(hm, StringDecoder.Decode("", 58879) + DisplayName + StringDecoder.Decode("", 62041) + EnumTextExtensions.ToFeatureText(a));
             return string.Empty;
         }
     }
@@ -767,18 +767,18 @@ internal sealed class FeatureNode : IDisposable
 
             if (g != GenApiStatus.Success)
             {
-                Globals.LogError(g, StringDecoder.a("", 63710), StringDecoder.a("", 58192) + DisplayName + StringDecoder.a("", 62670), true);
+                Globals.LogError(g, StringDecoder.Decode("", 63710), StringDecoder.Decode("", 58192) + DisplayName + StringDecoder.Decode("", 62670), true);
                 return false;
             }
 
             a = f;
-            Globals.LogMessage(string.Format(StringDecoder.a("", 58146), DisplayName, a));
+            Globals.LogMessage(string.Format(StringDecoder.Decode("", 58146), DisplayName, a));
             
             return true;
         }
         catch (Exception hm)
         {
-            Globals.LogException(hm, StringDecoder.a("", 58192) + DisplayName + StringDecoder.a("", 62670));
+            Globals.LogException(hm, StringDecoder.Decode("", 58192) + DisplayName + StringDecoder.Decode("", 62670));
             return false;
         }
     }
@@ -798,18 +798,18 @@ internal sealed class FeatureNode : IDisposable
 
             if (g != GenApiStatus.Success)
             {
-                Globals.LogError(g, StringDecoder.a("", 58831), StringDecoder.a("", 61442) + DisplayName + StringDecoder.a("", 61222), true);
+                Globals.LogError(g, StringDecoder.Decode("", 58831), StringDecoder.Decode("", 61442) + DisplayName + StringDecoder.Decode("", 61222), true);
                 return false;
             }
 
             a = f;
-            Globals.LogMessage(string.Format(StringDecoder.a("", 57787), DisplayName, a));
+            Globals.LogMessage(string.Format(StringDecoder.Decode("", 57787), DisplayName, a));
             
             return true;
         }
         catch (Exception hm)
         {
-            Globals.LogException(hm, StringDecoder.a("", 61442) + DisplayName + StringDecoder.a("", 61222));
+            Globals.LogException(hm, StringDecoder.Decode("", 61442) + DisplayName + StringDecoder.Decode("", 61222));
             return false;
         }
     }
@@ -827,7 +827,7 @@ internal sealed class FeatureNode : IDisposable
 
             if (f != GenApiStatus.Success)
             {
-                Globals.LogError(f, StringDecoder.a("", 63465), StringDecoder.a("", 59740) + DisplayName + StringDecoder.a("", 61707), true);
+                Globals.LogError(f, StringDecoder.Decode("", 63465), StringDecoder.Decode("", 59740) + DisplayName + StringDecoder.Decode("", 61707), true);
                 return false;
             }
 
@@ -838,7 +838,7 @@ internal sealed class FeatureNode : IDisposable
 
                 if (f != GenApiStatus.Success)
                 {
-                    Globals.LogError(f, StringDecoder.a("", 63465), StringDecoder.a("", 59740) + DisplayName + StringDecoder.a("", 61707), true);
+                    Globals.LogError(f, StringDecoder.Decode("", 63465), StringDecoder.Decode("", 59740) + DisplayName + StringDecoder.Decode("", 61707), true);
                     return false;
                 }
 
@@ -849,7 +849,7 @@ internal sealed class FeatureNode : IDisposable
 
                     if (f != GenApiStatus.Success)
                     {
-                        Globals.LogError(f, StringDecoder.a("", 63465), StringDecoder.a("", 59740) + DisplayName + StringDecoder.a("", 61707), true);
+                        Globals.LogError(f, StringDecoder.Decode("", 63465), StringDecoder.Decode("", 59740) + DisplayName + StringDecoder.Decode("", 61707), true);
                         return false;
                     }
 
@@ -861,12 +861,12 @@ internal sealed class FeatureNode : IDisposable
                 a = nodeMap.Api.ReadString(buffer.c, (int)e, true);
             }
 
-            Globals.LogMessage(string.Format(StringDecoder.a("", 59816), DisplayName, a));
+            Globals.LogMessage(string.Format(StringDecoder.Decode("", 59816), DisplayName, a));
             return true;
         }
         catch (Exception hm)
         {
-            Globals.LogException(hm, StringDecoder.a("", 59740) + DisplayName + StringDecoder.a("", 61707));
+            Globals.LogException(hm, StringDecoder.Decode("", 59740) + DisplayName + StringDecoder.Decode("", 61707));
             return false;
         }
     }
@@ -881,7 +881,7 @@ internal sealed class FeatureNode : IDisposable
 
             if (c != GenApiStatus.Success)
             {
-                Globals.LogError(c, StringDecoder.a("", 60205), StringDecoder.a("", 60768) + DisplayName + StringDecoder.a("", 60463), true);
+                Globals.LogError(c, StringDecoder.Decode("", 60205), StringDecoder.Decode("", 60768) + DisplayName + StringDecoder.Decode("", 60463), true);
                 return false;
             }
             
@@ -889,7 +889,7 @@ internal sealed class FeatureNode : IDisposable
         }
         catch (Exception d)
         {
-            Globals.LogException(d, StringDecoder.a("", 60768) + DisplayName + StringDecoder.a("", 60463));
+            Globals.LogException(d, StringDecoder.Decode("", 60768) + DisplayName + StringDecoder.Decode("", 60463));
             return false;
         }
     }
@@ -904,7 +904,7 @@ internal sealed class FeatureNode : IDisposable
 
             if (c != GenApiStatus.Success)
             {
-                Globals.LogError(c, StringDecoder.a("", 62194), StringDecoder.a("", 57873) + DisplayName + StringDecoder.a("", 59875), true);
+                Globals.LogError(c, StringDecoder.Decode("", 62194), StringDecoder.Decode("", 57873) + DisplayName + StringDecoder.Decode("", 59875), true);
                 return false;
             }
             
@@ -912,7 +912,7 @@ internal sealed class FeatureNode : IDisposable
         }
         catch (Exception d)
         {
-            Globals.LogException(d, StringDecoder.a("", 57873) + DisplayName + StringDecoder.a("", 59875));
+            Globals.LogException(d, StringDecoder.Decode("", 57873) + DisplayName + StringDecoder.Decode("", 59875));
             return false;
         }
     }
@@ -938,7 +938,7 @@ internal sealed class FeatureNode : IDisposable
 
                 if (d != GenApiStatus.Success)
                 {
-                    Globals.LogError(d, StringDecoder.a("", 60210), StringDecoder.a("", 58628) + DisplayName + StringDecoder.a("", 58637), true);
+                    Globals.LogError(d, StringDecoder.Decode("", 60210), StringDecoder.Decode("", 58628) + DisplayName + StringDecoder.Decode("", 58637), true);
                     return false;
                 }
             }
@@ -947,7 +947,7 @@ internal sealed class FeatureNode : IDisposable
         }
         catch (Exception e)
         {
-            Globals.LogException(e, StringDecoder.a("", 58628) + DisplayName + StringDecoder.a("", 58637));
+            Globals.LogException(e, StringDecoder.Decode("", 58628) + DisplayName + StringDecoder.Decode("", 58637));
             return false;
         }
     }

@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 
 /// <summary>
-/// The string table of the library: every text used in the code through <c>StringDecoder.a</c> or
-/// <c>StringDecoder.Decode</c> is looked up here by its number.
+/// The string table of the library: every text used in the code through <c>StringDecoder.Decode</c> is
+/// looked up here by its number.
 /// </summary>
 internal static class StringDecoder
 {
@@ -525,17 +525,6 @@ internal static class StringDecoder
         { 63728, "STREAM_NUM_UNDERRUN" },
         { 63736, "PART_DATATYPE_3D_PLANE_QUADPLANAR" },
     };
-
-    /// <summary>
-    /// Returns the text with the number <paramref name="id"/>.
-    /// </summary>
-    /// <param name="key">Not used.</param>
-    /// <param name="id">The number of the text.</param>
-    /// <returns>The text, or <see cref="string.Empty"/> if the number is unknown.</returns>
-    internal static string a(string key, int id)
-    {
-        return Decode(key, id);
-    }
 
     /// <summary>
     /// Returns the text with the number <paramref name="id"/>.
