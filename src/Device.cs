@@ -575,14 +575,14 @@ namespace EvvoVik
                     String strStreamId;
                     using (NativeBuffer streamIdBuffer = new NativeBuffer(sizeStreamID))
                     {
-                        result_error = this.Functions.DeviceGetDataStreamId(this.Handle, index, streamIdBuffer.c, ref sizeStreamID);
+                        result_error = this.Functions.DeviceGetDataStreamId(this.Handle, index, streamIdBuffer.Pointer, ref sizeStreamID);
                         if (result_error != ErrorCode.None)
                         {
                             Globals.LogError(result_error, StringDecoder.Decode("", 61625), StringDecoder.Decode("", 61610));
                             return;
                         }
 
-                        strStreamId = this.Functions.ReadAnsiString(streamIdBuffer.c);
+                        strStreamId = this.Functions.ReadAnsiString(streamIdBuffer.Pointer);
                     }
 
                     Globals.LogMessage(String.Format(StringDecoder.Decode("", 57810), index, strStreamId));
@@ -744,14 +744,14 @@ namespace EvvoVik
                     EnumTextExtensions.ToOptionText(command)
                 });
 
-                errorCode = this.Functions.InterfaceGetDeviceInfo(this.ParentInterface.handle, this.DeviceId, command, ref byIsType, infoBuffer.c, ref Sp_sizelInfoSize);
+                errorCode = this.Functions.InterfaceGetDeviceInfo(this.ParentInterface.handle, this.DeviceId, command, ref byIsType, infoBuffer.Pointer, ref Sp_sizelInfoSize);
 
                 if (errorCode != ErrorCode.None)
                 {
                     return errorCode;
                 }
 
-                result = this.Functions.ReadAnsiString(infoBuffer.c);
+                result = this.Functions.ReadAnsiString(infoBuffer.Pointer);
                 return errorCode;
             }
         }

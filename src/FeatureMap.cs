@@ -65,21 +65,21 @@ namespace EvvoVik
         {
             switch (node.Kind)
             {
-                case FeatureKind.f:
+                case FeatureKind.Integer:
                     return new IntegerFeature(node);
-                case FeatureKind.e:
+                case FeatureKind.Float:
                     return new FloatFeature(node);
-                case FeatureKind.a:
+                case FeatureKind.Boolean:
                     return new BooleanFeature(node);
-                case FeatureKind.b:
+                case FeatureKind.Command:
                     return new CommandFeature(node);
-                case FeatureKind.g:
+                case FeatureKind.String:
                     return new StringFeature(node);
-                case FeatureKind.c:
+                case FeatureKind.Enumeration:
                     return new EnumerationFeature(node);
-                case FeatureKind.h:
+                case FeatureKind.Category:
                     return new CategoryFeature(node);
-                case FeatureKind.d:
+                case FeatureKind.EnumEntry:
                     return new BaseFeature(node);
                 default:
                     return new InvalidFeature(node);

@@ -14,10 +14,10 @@ internal sealed class FeatureNode : IDisposable
     private FeatureNode[] cachedChildren = null;
     private NativeBuffer buffer = null!;
     private readonly bool isBoolean = false;
-    private readonly bool isEnumeration = false;
+    private readonly bool isCategory = false;
     private readonly bool isCommand = false;
-    private readonly bool isRegister = false;
-    private readonly bool hasStringValue = false;
+    private readonly bool isEnumeration = false;
+    private readonly bool isEnumEntry = false;
     private readonly bool isFloat = false;
     private readonly bool isInteger = false;
     private readonly bool isSelector = false;
@@ -31,48 +31,48 @@ internal sealed class FeatureNode : IDisposable
         nodeMap = c;
         name = b;
 
-        switch (handle.Capabilities)
+        switch (handle.Type)
         {
-            case Capabilities.Polling:
-            case Capabilities.PollingAll:
-                kind = FeatureKind.g;
+            case NodeType.String:
+            case NodeType.StringReg:
+                kind = FeatureKind.String;
                 buffer = new NativeBuffer(1024);
                 isString = true;
                 break;
-            case Capabilities.ReadWriteFull:
-            case Capabilities.ReadWriteAll:
-                kind = FeatureKind.f;
+            case NodeType.Integer:
+            case NodeType.IntReg:
+                kind = FeatureKind.Integer;
                 isInteger = true;
                 break;
-            case Capabilities.Events:
-                kind = FeatureKind.a;
+            case NodeType.Boolean:
+                kind = FeatureKind.Boolean;
                 isBoolean = true;
                 break;
-            case Capabilities.EventsAll:
-                kind = FeatureKind.b;
+            case NodeType.Command:
+                kind = FeatureKind.Command;
                 isCommand = true;
                 break;
-            case Capabilities.Streaming:
-            case Capabilities.StreamingAll:
-                kind = FeatureKind.e;
+            case NodeType.Float:
+            case NodeType.FloatReg:
+                kind = FeatureKind.Float;
                 isFloat = true;
                 break;
-            case Capabilities.Chunks:
-                kind = FeatureKind.c;
+            case NodeType.Enumeration:
+                kind = FeatureKind.Enumeration;
                 buffer = new NativeBuffer(1024);
-                isRegister = true;
-                break;
-            case Capabilities.ChunksAll:
-                kind = FeatureKind.d;
-                buffer = new NativeBuffer(1024);
-                hasStringValue = true;
-                break;
-            case Capabilities.Callbacks:
-                kind = FeatureKind.h;
                 isEnumeration = true;
                 break;
+            case NodeType.EnumEntry:
+                kind = FeatureKind.EnumEntry;
+                buffer = new NativeBuffer(1024);
+                isEnumEntry = true;
+                break;
+            case NodeType.Category:
+                kind = FeatureKind.Category;
+                isCategory = true;
+                break;
             default:
-                kind = FeatureKind.i;
+                kind = FeatureKind.Unknown;
                 break;
         }
 
@@ -133,7 +133,7 @@ internal sealed class FeatureNode : IDisposable
     {
         Globals.LogCall(StringDecoder.Decode("", 59845), new object[]{DisplayName, b});
 
-        if (isRegister)
+        if (isEnumeration)
         {
             return ReadString(out a, b);
         }
@@ -145,7 +145,7 @@ internal sealed class FeatureNode : IDisposable
     public bool SetRegisterString(string a)
     {
         Globals.LogCall(StringDecoder.Decode("", 63275), new object[]{DisplayName, a});
-        return isRegister && WriteString(a);
+        return isEnumeration && WriteString(a);
     }
 
     public double GetIncrement()
@@ -154,7 +154,7 @@ internal sealed class FeatureNode : IDisposable
 
         if (isFloat)
         {
-            return GetFloatInfo(Feature.g);
+            return GetFloatInfo(Feature.Increment);
         }
 
         return double.Epsilon;
@@ -166,7 +166,7 @@ internal sealed class FeatureNode : IDisposable
 
         if (isFloat)
         {
-            return GetFloatInfo(Feature.e);
+            return GetFloatInfo(Feature.Maximum);
         }
 
         return double.MaxValue;
@@ -178,7 +178,7 @@ internal sealed class FeatureNode : IDisposable
 
         if (isFloat)
         {
-            return GetFloatInfo(Feature.f);
+            return GetFloatInfo(Feature.Minimum);
         }
 
         return double.MinValue;
@@ -209,7 +209,7 @@ internal sealed class FeatureNode : IDisposable
 
         if (isInteger)
         {
-            return GetIntegerInfo(Feature.g);
+            return GetIntegerInfo(Feature.Increment);
         }
 
         return 1L;
@@ -221,7 +221,7 @@ internal sealed class FeatureNode : IDisposable
 
         if (isInteger)
         {
-            return GetIntegerInfo(Feature.e);
+            return GetIntegerInfo(Feature.Maximum);
         }
 
         return long.MaxValue;
@@ -233,7 +233,7 @@ internal sealed class FeatureNode : IDisposable
 
         if (isInteger)
         {
-            return GetIntegerInfo(Feature.f);
+            return GetIntegerInfo(Feature.Minimum);
         }
 
         return long.MinValue;
@@ -280,7 +280,7 @@ internal sealed class FeatureNode : IDisposable
     public FeatureAccessModeInfo GetAccessMode()
     {
         Globals.LogCall(StringDecoder.Decode("", 63593), new object[]{DisplayName});
-        int a = (int)GetIntegerInfo(Feature.b);
+        int a = (int)GetIntegerInfo(Feature.AccessMode);
 
         switch (a)
         {
@@ -302,20 +302,20 @@ internal sealed class FeatureNode : IDisposable
     public string GetDescription()
     {
         Globals.LogCall(StringDecoder.Decode("", 61194), new object[]{DisplayName});
-        return GetStringInfo(Feature.i);
+        return GetStringInfo(Feature.Description);
     }
 
     public string GetTooltip()
     {
         Globals.LogCall(StringDecoder.Decode("", 58380), new object[]{DisplayName});
-        return GetStringInfo(Feature.o);
+        return GetStringInfo(Feature.DisplayName);
     }
 
     public string GetStringValue()
     {
         Globals.LogCall(StringDecoder.Decode("", 57973), new object[]{DisplayName});
 
-        if (hasStringValue)
+        if (isEnumEntry)
         {
             if (ReadString(out string a, false))
             {
@@ -329,13 +329,13 @@ internal sealed class FeatureNode : IDisposable
     public bool HasDescription()
     {
         Globals.LogCall(StringDecoder.Decode("", 61438), new object[]{DisplayName});
-        return !string.IsNullOrEmpty(GetStringInfo(Feature.i));
+        return !string.IsNullOrEmpty(GetStringInfo(Feature.Description));
     }
 
     public int GetLength()
     {
         Globals.LogCall(StringDecoder.Decode("", 58929), new object[]{DisplayName});
-        return (int)GetIntegerInfo(Feature.u);
+        return (int)GetIntegerInfo(Feature.PrincipalInterface);
     }
 
     public bool IsStreamable()
@@ -350,7 +350,7 @@ internal sealed class FeatureNode : IDisposable
 
         if (isInteger || isFloat)
         {
-            return (FeatureRepresentationInfo)(int)GetIntegerInfo(Feature.k);
+            return (FeatureRepresentationInfo)(int)GetIntegerInfo(Feature.Representation);
         }
 
         return FeatureRepresentationInfo.Linear;
@@ -359,20 +359,20 @@ internal sealed class FeatureNode : IDisposable
     public string GetUnit()
     {
         Globals.LogCall(StringDecoder.Decode("", 57788), new object[]{DisplayName});
-        return GetStringInfo(Feature.j);
+        return GetStringInfo(Feature.ToolTip);
     }
 
     public string GetCategory()
     {
         Globals.LogCall(StringDecoder.Decode("", 60397), new object[]{DisplayName});
-        return GetStringInfo(Feature.h);
+        return GetStringInfo(Feature.Unit);
     }
 
     public FeatureVisibilityInfo GetVisibility()
     {
         Globals.LogCall(StringDecoder.Decode("", 63706), new object[]{DisplayName});
 
-        switch ((int)GetIntegerInfo(Feature.d))
+        switch ((int)GetIntegerInfo(Feature.Visibility))
         {
             case 0:
                 return FeatureVisibilityInfo.Invisible;
@@ -390,18 +390,18 @@ internal sealed class FeatureNode : IDisposable
     internal string GetSelectedName()
     {
         Globals.LogCall(StringDecoder.Decode("", 63044), new object[]{DisplayName});
-        return GetStringInfo(Feature.ae);
+        return GetStringInfo(Feature.ChunkId);
     }
 
     internal string GetInternalName()
     {
         Globals.LogCall(StringDecoder.Decode("", 62756), new object[]{DisplayName});
-        return GetStringInfo(Feature.r);
+        return GetStringInfo(Feature.EventId);
     }
 
     private bool QueryIsSelector()
     {
-        if (!isRegister)
+        if (!isEnumeration)
         {
             if (!isBoolean)
             {
@@ -420,12 +420,12 @@ internal sealed class FeatureNode : IDisposable
 
         Globals.LogCall(StringDecoder.Decode("", 61898), new object[]{DisplayName});
 
-        return (GetIntegerInfo(Feature.ab) != 0L);
+        return (GetIntegerInfo(Feature.IsSelector) != 0L);
     }
 
     private string ReadDisplayName()
     {
-        string allbit = GetStringInfo(Feature.a);
+        string allbit = GetStringInfo(Feature.Name);
         int plus = allbit.IndexOf(NodeMap.NodePrefix);
 
         if (plus != -1)
@@ -439,7 +439,7 @@ internal sealed class FeatureNode : IDisposable
     public FeatureNode[] GetAllChildren()
     {
         Globals.LogCall(StringDecoder.Decode("", 63685), new object[]{DisplayName});
-        return GetNodes(ListSelector.i);
+        return GetNodes(ListSelector.Depending);
     }
 
     public FeatureNode[] GetCachedChildren()
@@ -447,7 +447,7 @@ internal sealed class FeatureNode : IDisposable
         if (cachedChildren == null)
         {
             Globals.LogCall(StringDecoder.Decode("", 57801), new object[]{DisplayName});
-            cachedChildren = GetNodes(ListSelector.b);
+            cachedChildren = GetNodes(ListSelector.Entries);
         }
 
         return cachedChildren;
@@ -457,9 +457,9 @@ internal sealed class FeatureNode : IDisposable
     {
         Globals.LogCall(StringDecoder.Decode("", 61997), new object[]{DisplayName});
 
-        if (isEnumeration)
+        if (isCategory)
         {
-            return GetNodes(ListSelector.a);
+            return GetNodes(ListSelector.Features);
         }
         
         return Array.Empty<FeatureNode>();
@@ -468,7 +468,7 @@ internal sealed class FeatureNode : IDisposable
     public FeatureNode[] GetListedChildren()
     {
         Globals.LogCall(StringDecoder.Decode("", 59261), new object[]{DisplayName});
-        return GetNodes(ListSelector.l);
+        return GetNodes(ListSelector.Parents);
     }
 
     public FeatureNode[] GetSelectorChildren()
@@ -477,7 +477,7 @@ internal sealed class FeatureNode : IDisposable
 
         if (isSelector)
         {
-            return GetNodes(ListSelector.e);
+            return GetNodes(ListSelector.Selected);
         }
         
         return Array.Empty<FeatureNode>();
@@ -486,7 +486,7 @@ internal sealed class FeatureNode : IDisposable
     public FeatureNode[] GetDependents()
     {
         Globals.LogCall(StringDecoder.Decode("", 63647), new object[]{DisplayName});
-        return GetNodes(ListSelector.d);
+        return GetNodes(ListSelector.Selecting);
     }
 
     public void RegisterCallback(Action a)
@@ -554,14 +554,14 @@ internal sealed class FeatureNode : IDisposable
     {
         Globals.LogCall(StringDecoder.Decode("", 61025), new object[]{DisplayName});
 
-        if (GenApiNative.x == null)
+        if (GenApiNative.NodeInvalidate == null)
         {
             return;
         }
 
         try
         {
-            GenApiStatus a = GenApiNative.x(handle);
+            GenApiStatus a = GenApiNative.NodeInvalidate(handle);
 
             if (a != GenApiStatus.Success)
             {
@@ -594,7 +594,7 @@ internal sealed class FeatureNode : IDisposable
             nuint b = new nuint();
             GenApiStatus c;
 
-            c = GenApiNative.u(handle, a, IntPtr.Zero, ref b);
+            c = GenApiNative.NodeGetList(handle, a, IntPtr.Zero, ref b);
 
             if (c != GenApiStatus.Success)
             {
@@ -604,7 +604,7 @@ internal sealed class FeatureNode : IDisposable
 
             using (NativeBuffer d = new NativeBuffer(b))
             {
-                c = GenApiNative.u(handle, a, d.c, ref b);
+                c = GenApiNative.NodeGetList(handle, a, d.Pointer, ref b);
 
                 if (c != GenApiStatus.Success)
                 {
@@ -612,8 +612,8 @@ internal sealed class FeatureNode : IDisposable
                     return Array.Empty<string>();
                 }
 
-                string e = Marshal.PtrToStringAnsi(d.c, (int)b);
-                return e.Split(k.gs, StringSplitOptions.RemoveEmptyEntries);
+                string e = Marshal.PtrToStringAnsi(d.Pointer, (int)b);
+                return e.Split(NodeList.Separators, StringSplitOptions.RemoveEmptyEntries);
             }
         }
         catch (Exception hm)
@@ -627,7 +627,7 @@ internal sealed class FeatureNode : IDisposable
     {
         try
         {
-            GenApiStatus b = GenApiNative.w(handle, a);
+            GenApiStatus b = GenApiNative.NodeDeregisterCallback(handle, a);
 
             if (b != GenApiStatus.Success)
             {
@@ -646,7 +646,7 @@ internal sealed class FeatureNode : IDisposable
         {
             long b = 0L;
 
-            var c = GenApiNative.v(handle, SingleValue.Default, a, IntPtr.Zero, ref b);
+            var c = GenApiNative.NodeRegisterCallback(handle, SingleValue.Default, a, IntPtr.Zero, ref b);
 
             if (c != GenApiStatus.Success)
             {
@@ -672,7 +672,7 @@ internal sealed class FeatureNode : IDisposable
             nuint c = (UIntPtr)sizeof(double);
             ParameterKind g = ParameterKind.Output;
 
-            var d = GenApiNative.t(handle, a, ref g, (IntPtr)(&b), ref c);
+            var d = GenApiNative.NodeGetInfo(handle, a, ref g, (IntPtr)(&b), ref c);
             
             if (d != GenApiStatus.Success)
             {
@@ -698,7 +698,7 @@ internal sealed class FeatureNode : IDisposable
             nuint c = (UIntPtr)sizeof(long);
             ParameterKind g = ParameterKind.Input;
 
-            var d = GenApiNative.t(handle, a, ref g, (IntPtr)(&b), ref c);
+            var d = GenApiNative.NodeGetInfo(handle, a, ref g, (IntPtr)(&b), ref c);
             
             if (d != GenApiStatus.Success)
             {
@@ -723,7 +723,7 @@ internal sealed class FeatureNode : IDisposable
             ParameterKind c = ParameterKind.None;
             GenApiStatus d;
 
-            d = GenApiNative.t(handle, a, ref c, IntPtr.Zero, ref b);
+            d = GenApiNative.NodeGetInfo(handle, a, ref c, IntPtr.Zero, ref b);
 
             if (d != GenApiStatus.Success)
             {
@@ -733,7 +733,7 @@ internal sealed class FeatureNode : IDisposable
 
             using (NativeBuffer e = new NativeBuffer(b))
             {
-                d = GenApiNative.t(handle, a, ref c, e.c, ref b);
+                d = GenApiNative.NodeGetInfo(handle, a, ref c, e.Pointer, ref b);
 
                 if (d != GenApiStatus.Success)
                 {
@@ -741,7 +741,7 @@ internal sealed class FeatureNode : IDisposable
                     return string.Empty;
                 }
 
-                string f = Marshal.PtrToStringAnsi(e.c, (int)b);
+                string f = Marshal.PtrToStringAnsi(e.Pointer, (int)b);
                 return f.TrimEnd('\0');
             }
         }
@@ -763,7 +763,7 @@ internal sealed class FeatureNode : IDisposable
             OptionFlags e = (b ? OptionFlags.Writable : OptionFlags.None);
             double f = 0.0;
 
-            GenApiStatus g = GenApiNative.r(handle, e, ref d, (IntPtr)(&f), ref c);
+            GenApiStatus g = GenApiNative.NodeGetValue(handle, e, ref d, (IntPtr)(&f), ref c);
 
             if (g != GenApiStatus.Success)
             {
@@ -794,7 +794,7 @@ internal sealed class FeatureNode : IDisposable
             OptionFlags e = (b ? OptionFlags.Writable : OptionFlags.None);
             long f = 0L;
 
-            GenApiStatus g = GenApiNative.r(handle, e, ref d, (IntPtr)(&f), ref c);
+            GenApiStatus g = GenApiNative.NodeGetValue(handle, e, ref d, (IntPtr)(&f), ref c);
 
             if (g != GenApiStatus.Success)
             {
@@ -822,8 +822,8 @@ internal sealed class FeatureNode : IDisposable
         {
             ParameterKind c = ParameterKind.None;
             OptionFlags d = (b ? OptionFlags.Writable : OptionFlags.None);
-            nuint e = buffer.d;
-            GenApiStatus f = GenApiNative.r(handle, d, ref c, buffer.c, ref e);
+            nuint e = buffer.Size;
+            GenApiStatus f = GenApiNative.NodeGetValue(handle, d, ref c, buffer.Pointer, ref e);
 
             if (f != GenApiStatus.Success)
             {
@@ -831,10 +831,10 @@ internal sealed class FeatureNode : IDisposable
                 return false;
             }
 
-            if ((uint)e >= (uint)buffer.d)
+            if ((uint)e >= (uint)buffer.Size)
             {
                 e = UIntPtr.Zero;
-                f = GenApiNative.r(handle, d, ref c, IntPtr.Zero, ref e);
+                f = GenApiNative.NodeGetValue(handle, d, ref c, IntPtr.Zero, ref e);
 
                 if (f != GenApiStatus.Success)
                 {
@@ -845,7 +845,7 @@ internal sealed class FeatureNode : IDisposable
                 using (NativeBuffer g = new NativeBuffer(e))
                 {
                     d = OptionFlags.None;
-                    f = GenApiNative.r(handle, d, ref c, g.c, ref e);
+                    f = GenApiNative.NodeGetValue(handle, d, ref c, g.Pointer, ref e);
 
                     if (f != GenApiStatus.Success)
                     {
@@ -853,12 +853,12 @@ internal sealed class FeatureNode : IDisposable
                         return false;
                     }
 
-                    a = nodeMap.Api.ReadString(g.c, (int)e, true);
+                    a = nodeMap.Api.ReadString(g.Pointer, (int)e, true);
                 }
             }
             else
             {
-                a = nodeMap.Api.ReadString(buffer.c, (int)e, true);
+                a = nodeMap.Api.ReadString(buffer.Pointer, (int)e, true);
             }
 
             Globals.LogMessage(string.Format(StringDecoder.Decode("", 59816), DisplayName, a));
@@ -877,7 +877,7 @@ internal sealed class FeatureNode : IDisposable
         {
             nuint b = (UIntPtr)sizeof(double);
 
-            var c = GenApiNative.s(handle, OptionFlags.Readable, ParameterKind.Output, (IntPtr)(&a), b);
+            var c = GenApiNative.NodeSetValue(handle, OptionFlags.Readable, ParameterKind.Output, (IntPtr)(&a), b);
 
             if (c != GenApiStatus.Success)
             {
@@ -900,7 +900,7 @@ internal sealed class FeatureNode : IDisposable
         {
             nuint b = (UIntPtr)sizeof(long);
 
-            var c = GenApiNative.s(handle, OptionFlags.Readable, ParameterKind.Input, (IntPtr)(&a), b);
+            var c = GenApiNative.NodeSetValue(handle, OptionFlags.Readable, ParameterKind.Input, (IntPtr)(&a), b);
 
             if (c != GenApiStatus.Success)
             {
@@ -934,7 +934,7 @@ internal sealed class FeatureNode : IDisposable
 
             fixed (byte* c = b)
             {
-                var d = GenApiNative.s(handle, OptionFlags.Readable, ParameterKind.None, (IntPtr)(c), (nuint)b.Length);
+                var d = GenApiNative.NodeSetValue(handle, OptionFlags.Readable, ParameterKind.None, (IntPtr)(c), (nuint)b.Length);
 
                 if (d != GenApiStatus.Success)
                 {

@@ -55,26 +55,22 @@ internal static class NativeLoader
 /// </summary>
 internal sealed unsafe class NativeBuffer : IDisposable
 {
-    public nuint d;
+    public nuint Size;
 
-    public IntPtr c;
+    public IntPtr Pointer;
 
     public NativeBuffer(nuint size)
     {
-        d = size;
-        c = (IntPtr)NativeMemory.AllocZeroed(size == 0 ? 1 : size);
+        Size = size;
+        Pointer = (IntPtr)NativeMemory.AllocZeroed(size == 0 ? 1 : size);
     }
-
-    public IntPtr Pointer => c;
-
-    public IntPtr Buffer => c;
 
     public void Dispose()
     {
-        if (c != IntPtr.Zero)
+        if (Pointer != IntPtr.Zero)
         {
-            NativeMemory.Free((void*)c);
-            c = IntPtr.Zero;
+            NativeMemory.Free((void*)Pointer);
+            Pointer = IntPtr.Zero;
         }
     }
 }

@@ -247,7 +247,7 @@ internal sealed class NodeMap : System.IDisposable
 						Globals.LogMessage(string.Format(Resources.OpenedDevicePortTemplate, pi.Handle, nodeName));
 					}
 				}
-				else if (FeatureKind.Category != node.Kind)
+				else if (FeatureKind.Unknown != node.Kind)
 				{
 					Constants.Add(node);
 					NodesByName[id] = node;

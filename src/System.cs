@@ -859,13 +859,13 @@ namespace EvvoVik
                             {
                                 Globals.LogFormat("TLGetInterfaceID interfacePointer: {0} index: {1} bufSize: {2}", this.handle, i);
                                 gcError = this.library.TlGetInterfaceId.Invoke(
-                                    this.handle, i, marshalToNativeOperation.Buffer, ref size);
+                                    this.handle, i, marshalToNativeOperation.Pointer, ref size);
                                 if (gcError != ErrorCode.None)
                                 {
                                     Globals.LogError(gcError, nameof(this.library.TlGetInterfaceId), nameof(OnUpdateInterfaces));
                                     return false;
                                 }
-                                interfaceID = this.library.ReadAnsiString(marshalToNativeOperation.Buffer);
+                                interfaceID = this.library.ReadAnsiString(marshalToNativeOperation.Pointer);
                             }
                             Globals.LogMessage(String.Format("GetInterfaceID {0}: \"{1}\"", i, interfaceID));
 
@@ -958,14 +958,14 @@ namespace EvvoVik
             using (var intent = new NativeBuffer(size))
             {
                 Globals.LogFormat("SysGetInfo - {0} with BufferSize: {1}", EnumTextExtensions.ToModeText(cmd));
-                retVal = this.library.GetInfo.Invoke(cmd, ref type, intent.Buffer, ref size);
+                retVal = this.library.GetInfo.Invoke(cmd, ref type, intent.Pointer, ref size);
 
                 if (retVal != ErrorCode.None)
                 {
                     return retVal;
                 }
 
-                result = this.library.ReadAnsiString(intent.Buffer);
+                result = this.library.ReadAnsiString(intent.Pointer);
             }
 
             return retVal;

@@ -20,10 +20,7 @@ internal enum GenApiStatus
 }
 
 /// <summary>
-/// Node information that can be queried from the GenApi library. The letters FeatureNode reads:
-/// a name, b access mode, d visibility, e maximum, f minimum, g increment, h unit, i description,
-/// j tooltip, k representation, o display name, r event id, u interface type, ab is-selector,
-/// ae chunk id.
+/// Node information that can be queried from the GenApi library.
 /// </summary>
 internal enum Feature
 {
@@ -31,7 +28,9 @@ internal enum Feature
     Value10 = 9, Value11 = 10, Value12 = 11, Value13 = 12, Value14 = 13, Value15 = 14, Value16 = 15, Value17 = 16,
     Value18 = 17, Value19 = 18, Value20 = 19, Value21 = 20, Value22 = 21, Value23 = 22, Value24 = 23, Value25 = 24,
     Value26 = 25, Value27 = 26, Value28 = 27, Value29 = 28, Value30 = 29,
-    a = 0, b = 1, d = 3, e = 4, f = 5, g = 6, h = 7, i = 8, j = 9, k = 10, o = 14, r = 17, u = 20, ab = 27, ae = 29
+    Name = 0, AccessMode = 1, Visibility = 3, Maximum = 4, Minimum = 5, Increment = 6, Unit = 7, Description = 8,
+    ToolTip = 9, Representation = 10, DisplayName = 14, EventId = 17, PrincipalInterface = 20, IsSelector = 27,
+    ChunkId = 29
 }
 
 /// <summary>
@@ -41,7 +40,7 @@ internal enum ListSelector
 {
     Value1 = 0, Value2 = 1, Value3 = 2, Value4 = 3, Value5 = 4, Value6 = 5, Value7 = 6, Value8 = 7, Value9 = 8,
     Value10 = 9, Value11 = 10, Value12 = 11,
-    a = 0, b = 1, d = 3, e = 4, i = 8, l = 11
+    Features = 0, Entries = 1, Selecting = 3, Selected = 4, Depending = 8, Parents = 11
 }
 
 /// <summary>
@@ -49,29 +48,28 @@ internal enum ListSelector
 /// </summary>
 internal enum FeatureKind
 {
-    a, b, c, d, e, f, g, h, i,
-    Enumeration = c,
-    // The kind that NodeMap leaves out: a node that is no feature. Category nodes are h.
-    Category = i
+    Boolean, Command, Enumeration, EnumEntry, Float, Integer, String, Category,
+    // The kind that NodeMap leaves out: a node that is no feature.
+    Unknown
 }
 
 /// <summary>
 /// Type of a GenApi node.
 /// </summary>
-internal enum Capabilities
+internal enum NodeType
 {
-    None = 0,
-    Polling = 1,
-    PollingAll = 2,
-    ReadWriteFull = 3,
-    ReadWriteAll = 4,
-    Events = 5,
-    EventsAll = 6,
-    Streaming = 7,
-    StreamingAll = 8,
-    Chunks = 9,
-    ChunksAll = 10,
-    Callbacks = 11
+    Other = 0,
+    String = 1,
+    StringReg = 2,
+    Integer = 3,
+    IntReg = 4,
+    Boolean = 5,
+    Command = 6,
+    Float = 7,
+    FloatReg = 8,
+    Enumeration = 9,
+    EnumEntry = 10,
+    Category = 11
 }
 
 /// <summary>
@@ -109,7 +107,7 @@ internal enum Switch
 internal struct NodeHandle
 {
     public IntPtr Handle;
-    public Capabilities Capabilities;
+    public NodeType Type;
 }
 
 [StructLayout(LayoutKind.Sequential)]
@@ -127,9 +125,9 @@ internal struct PortHandle
 /// <summary>
 /// Separator of the node lists returned by the GenApi library.
 /// </summary>
-internal static class k
+internal static class NodeList
 {
-    internal static readonly char[] gs = { '\n', '\0' };
+    internal static readonly char[] Separators = { '\n', '\0' };
 }
 
 /// <summary>
@@ -137,13 +135,13 @@ internal static class k
 /// </summary>
 internal static class GenApiNative
 {
-    internal static readonly PGenApiNodeGetValue r;
-    internal static readonly PGenApiNodeSetValue s;
-    internal static readonly PGenApiNodeGetInfo t;
-    internal static readonly PGenApiNodeGetList u;
-    internal static readonly PGenApiNodeRegisterCallback v;
-    internal static readonly PGenApiNodeDeregisterCallback w;
-    internal static readonly PGenApiNodeInvalidate x;
+    internal static readonly PGenApiNodeGetValue NodeGetValue;
+    internal static readonly PGenApiNodeSetValue NodeSetValue;
+    internal static readonly PGenApiNodeGetInfo NodeGetInfo;
+    internal static readonly PGenApiNodeGetList NodeGetList;
+    internal static readonly PGenApiNodeRegisterCallback NodeRegisterCallback;
+    internal static readonly PGenApiNodeDeregisterCallback NodeDeregisterCallback;
+    internal static readonly PGenApiNodeInvalidate NodeInvalidate;
     private static readonly PGenApiCreateNodeMapFromMemory createNodeMap;
     private static readonly PGenApiDestroyNodeMap destroyNodeMap;
     private static readonly PGenApiGetNodeNames getNodeNames;
@@ -162,13 +160,13 @@ internal static class GenApiNative
             return;
         }
 
-        r = NativeLoader.GetFunction<PGenApiNodeGetValue>(library, false);
-        s = NativeLoader.GetFunction<PGenApiNodeSetValue>(library, false);
-        t = NativeLoader.GetFunction<PGenApiNodeGetInfo>(library, false);
-        u = NativeLoader.GetFunction<PGenApiNodeGetList>(library, false);
-        v = NativeLoader.GetFunction<PGenApiNodeRegisterCallback>(library, false);
-        w = NativeLoader.GetFunction<PGenApiNodeDeregisterCallback>(library, false);
-        x = NativeLoader.GetFunction<PGenApiNodeInvalidate>(library, false);
+        NodeGetValue = NativeLoader.GetFunction<PGenApiNodeGetValue>(library, false);
+        NodeSetValue = NativeLoader.GetFunction<PGenApiNodeSetValue>(library, false);
+        NodeGetInfo = NativeLoader.GetFunction<PGenApiNodeGetInfo>(library, false);
+        NodeGetList = NativeLoader.GetFunction<PGenApiNodeGetList>(library, false);
+        NodeRegisterCallback = NativeLoader.GetFunction<PGenApiNodeRegisterCallback>(library, false);
+        NodeDeregisterCallback = NativeLoader.GetFunction<PGenApiNodeDeregisterCallback>(library, false);
+        NodeInvalidate = NativeLoader.GetFunction<PGenApiNodeInvalidate>(library, false);
         createNodeMap = NativeLoader.GetFunction<PGenApiCreateNodeMapFromMemory>(library, false);
         destroyNodeMap = NativeLoader.GetFunction<PGenApiDestroyNodeMap>(library, false);
         getNodeNames = NativeLoader.GetFunction<PGenApiGetNodeNames>(library, false);
@@ -208,7 +206,7 @@ internal static class GenApiNative
                 return Array.Empty<string>();
             }
 
-            return Marshal.PtrToStringAnsi(names.Pointer).Split(k.gs, StringSplitOptions.RemoveEmptyEntries);
+            return Marshal.PtrToStringAnsi(names.Pointer).Split(NodeList.Separators, StringSplitOptions.RemoveEmptyEntries);
         }
     }
 
