@@ -23,13 +23,13 @@ internal sealed class FeatureNode : IDisposable
     private readonly bool isSelector = false;
     private readonly bool isString = false;
     private readonly FeatureKind kind;
-    private readonly string displayName;
+    private readonly string featureName;
 
-    internal FeatureNode(NodeHandle a, string b, NodeMap c)
+    internal FeatureNode(NodeHandle nodeHandle, string nodeName, NodeMap owner)
     {
-        handle = a;
-        nodeMap = c;
-        name = b;
+        handle = nodeHandle;
+        nodeMap = owner;
+        name = nodeName;
 
         switch (handle.Type)
         {
@@ -76,7 +76,7 @@ internal sealed class FeatureNode : IDisposable
                 break;
         }
 
-        displayName = ReadDisplayName();
+        featureName = ReadFeatureName();
         isSelector = QueryIsSelector();
     }
 
@@ -90,67 +90,67 @@ internal sealed class FeatureNode : IDisposable
         get { return isSelector; }
     }
 
-    public string DisplayName
+    public string Name
     {
-        get { return displayName; }
+        get { return featureName; }
     }
 
     public bool Execute()
     {
-        Globals.LogCall(StringDecoder.Decode("", 59931), new object[]{DisplayName});
+        Globals.LogCall(StringDecoder.Decode("", 59931), new object[]{Name});
         return isCommand && WriteInteger(1L);
     }
 
-    public bool TryGetBoolean(out bool a, bool b)
+    public bool TryGetBoolean(out bool value, bool noVerify)
     {
-        Globals.LogCall(StringDecoder.Decode("", 62661), new object[]{DisplayName, b});
+        Globals.LogCall(StringDecoder.Decode("", 62661), new object[]{Name, noVerify});
 
         if (isBoolean)
         {
-            var c = ReadInteger(out long d, b);
-            a = (d != 0L);
-            return c;
+            var result = ReadInteger(out long number, noVerify);
+            value = (number != 0L);
+            return result;
         }
 
-        a = false;
+        value = false;
         return false;
     }
 
-    public bool SetBoolean(bool a)
+    public bool SetBoolean(bool value)
     {
-        Globals.LogCall(StringDecoder.Decode("", 58210), new object[]{DisplayName, a});
+        Globals.LogCall(StringDecoder.Decode("", 58210), new object[]{Name, value});
 
         if (isBoolean)
         {
-            long b = a?1L:0L;
-            return WriteInteger(b);
+            long number = value?1L:0L;
+            return WriteInteger(number);
         }
 
         return false;
     }
 
-    public bool TryGetRegisterString(out string a, bool b)
+    public bool TryGetEnumValue(out string value, bool noVerify)
     {
-        Globals.LogCall(StringDecoder.Decode("", 59845), new object[]{DisplayName, b});
+        Globals.LogCall(StringDecoder.Decode("", 59845), new object[]{Name, noVerify});
 
         if (isEnumeration)
         {
-            return ReadString(out a, b);
+            return ReadString(out value, noVerify);
         }
 
-        a = string.Empty;
+        value = string.Empty;
         return false;
     }
 
-    public bool SetRegisterString(string a)
+    public bool SetEnumValue(string value)
     {
-        Globals.LogCall(StringDecoder.Decode("", 63275), new object[]{DisplayName, a});
-        return isEnumeration && WriteString(a);
+        Globals.LogCall(StringDecoder.Decode("", 63275), new object[]{Name, value});
+        return isEnumeration && WriteString(value);
     }
 
     public double GetIncrement()
     {
-        Globals.LogCall(StringDecoder.Decode("", 60986), new object[]{DisplayName});
+        Globals.LogCall(StringDecoder.Decode("", 60986), new object[]{Name});
 
         if (isFloat)
         {
@@ -162,7 +162,7 @@ internal sealed class FeatureNode : IDisposable
 
     public double GetMaximum()
     {
-        Globals.LogCall(StringDecoder.Decode("", 59212), new object[]{DisplayName});
+        Globals.LogCall(StringDecoder.Decode("", 59212), new object[]{Name});
 
         if (isFloat)
         {
@@ -174,7 +174,7 @@ internal sealed class FeatureNode : IDisposable
 
     public double GetMinimum()
     {
-        Globals.LogCall(StringDecoder.Decode("", 57753), new object[]{DisplayName});
+        Globals.LogCall(StringDecoder.Decode("", 57753), new object[]{Name});
 
         if (isFloat)
         {
@@ -184,28 +184,28 @@ internal sealed class FeatureNode : IDisposable
         return double.MinValue;
     }
 
-    public bool TryGetFloat(out double a, bool b)
+    public bool TryGetFloat(out double value, bool noVerify)
     {
-        Globals.LogCall(StringDecoder.Decode("", 58637), new object[]{DisplayName, b});
+        Globals.LogCall(StringDecoder.Decode("", 58637), new object[]{Name, noVerify});
 
         if (isFloat)
         {
-            return ReadFloat(out a, b);
+            return ReadFloat(out value, noVerify);
         }
 
-        a = 0.0;
+        value = 0.0;
         return false;
     }
 
-    public bool SetFloat(double a)
+    public bool SetFloat(double value)
     {
-        Globals.LogCall(StringDecoder.Decode("", 60059), new object[]{DisplayName, a});
-        return isFloat && WriteFloat(a);
+        Globals.LogCall(StringDecoder.Decode("", 60059), new object[]{Name, value});
+        return isFloat && WriteFloat(value);
     }
 
     public long GetIntegerIncrement()
     {
-        Globals.LogCall(StringDecoder.Decode("", 63605), new object[]{DisplayName});
+        Globals.LogCall(StringDecoder.Decode("", 63605), new object[]{Name});
 
         if (isInteger)
         {
@@ -217,7 +217,7 @@ internal sealed class FeatureNode : IDisposable
 
     public long GetIntegerMaximum()
     {
-        Globals.LogCall(StringDecoder.Decode("", 63179), new object[]{DisplayName});
+        Globals.LogCall(StringDecoder.Decode("", 63179), new object[]{Name});
 
         if (isInteger)
         {
@@ -229,7 +229,7 @@ internal sealed class FeatureNode : IDisposable
 
     public long GetIntegerMinimum()
     {
-        Globals.LogCall(StringDecoder.Decode("", 60845), new object[]{DisplayName});
+        Globals.LogCall(StringDecoder.Decode("", 60845), new object[]{Name});
 
         if (isInteger)
         {
@@ -239,50 +239,50 @@ internal sealed class FeatureNode : IDisposable
         return long.MinValue;
     }
 
-    public bool TryGetInteger(out long a, bool b)
+    public bool TryGetInteger(out long value, bool noVerify)
     {
-        Globals.LogCall(StringDecoder.Decode("", 58663), new object[]{DisplayName, b});
+        Globals.LogCall(StringDecoder.Decode("", 58663), new object[]{Name, noVerify});
 
         if (isInteger)
         {
-            return ReadInteger(out a, b);
+            return ReadInteger(out value, noVerify);
         }
 
-        a = 0L;
+        value = 0L;
         return false;
     }
 
-    public bool SetInteger(long a)
+    public bool SetInteger(long value)
     {
-        Globals.LogCall(StringDecoder.Decode("", 61937), new object[]{DisplayName, a});
-        return isInteger && WriteInteger(a);
+        Globals.LogCall(StringDecoder.Decode("", 61937), new object[]{Name, value});
+        return isInteger && WriteInteger(value);
     }
 
-    public bool TryGetString(out string a, bool b)
+    public bool TryGetString(out string value, bool noVerify)
     {
-        Globals.LogCall(StringDecoder.Decode("", 57988), new object[]{DisplayName, b});
+        Globals.LogCall(StringDecoder.Decode("", 57988), new object[]{Name, noVerify});
 
         if (isString)
         {
-            return ReadString(out a, b);
+            return ReadString(out value, noVerify);
         }
 
-        a = string.Empty;
+        value = string.Empty;
         return false;
     }
 
-    public bool SetString(string a)
+    public bool SetString(string value)
     {
-        Globals.LogCall(StringDecoder.Decode("", 62222), new object[]{DisplayName, a});
-        return isString && WriteString(a);
+        Globals.LogCall(StringDecoder.Decode("", 62222), new object[]{Name, value});
+        return isString && WriteString(value);
     }
 
     public FeatureAccessModeInfo GetAccessMode()
     {
-        Globals.LogCall(StringDecoder.Decode("", 63593), new object[]{DisplayName});
-        int a = (int)GetIntegerInfo(Feature.AccessMode);
+        Globals.LogCall(StringDecoder.Decode("", 63593), new object[]{Name});
+        int accessMode = (int)GetIntegerInfo(Feature.AccessMode);
 
-        switch (a)
+        switch (accessMode)
         {
             case 0:
                 return FeatureAccessModeInfo.NotAvailable;
@@ -301,25 +301,25 @@ internal sealed class FeatureNode : IDisposable
 
     public string GetDescription()
     {
-        Globals.LogCall(StringDecoder.Decode("", 61194), new object[]{DisplayName});
+        Globals.LogCall(StringDecoder.Decode("", 61194), new object[]{Name});
         return GetStringInfo(Feature.Description);
     }
 
-    public string GetTooltip()
+    public string GetDisplayName()
     {
-        Globals.LogCall(StringDecoder.Decode("", 58380), new object[]{DisplayName});
+        Globals.LogCall(StringDecoder.Decode("", 58380), new object[]{Name});
         return GetStringInfo(Feature.DisplayName);
     }
 
     public string GetStringValue()
     {
-        Globals.LogCall(StringDecoder.Decode("", 57973), new object[]{DisplayName});
+        Globals.LogCall(StringDecoder.Decode("", 57973), new object[]{Name});
 
         if (isEnumEntry)
         {
-            if (ReadString(out string a, false))
+            if (ReadString(out string value, false))
             {
-                return a;
+                return value;
             }
         }
 
@@ -328,25 +328,25 @@ internal sealed class FeatureNode : IDisposable
 
     public bool HasDescription()
     {
-        Globals.LogCall(StringDecoder.Decode("", 61438), new object[]{DisplayName});
+        Globals.LogCall(StringDecoder.Decode("", 61438), new object[]{Name});
         return !string.IsNullOrEmpty(GetStringInfo(Feature.Description));
     }
 
-    public int GetLength()
+    public int GetPrincipalInterface()
     {
-        Globals.LogCall(StringDecoder.Decode("", 58929), new object[]{DisplayName});
+        Globals.LogCall(StringDecoder.Decode("", 58929), new object[]{Name});
         return (int)GetIntegerInfo(Feature.PrincipalInterface);
     }
 
-    public bool IsStreamable()
+    public bool IsLocked()
     {
-        Globals.LogCall(StringDecoder.Decode("", 60160), new object[]{DisplayName});
+        Globals.LogCall(StringDecoder.Decode("", 60160), new object[]{Name});
         return false;
     }
 
     public FeatureRepresentationInfo GetRepresentation()
     {
-        Globals.LogCall(StringDecoder.Decode("", 59961), new object[]{DisplayName});
+        Globals.LogCall(StringDecoder.Decode("", 59961), new object[]{Name});
 
         if (isInteger || isFloat)
         {
@@ -356,21 +356,21 @@ internal sealed class FeatureNode : IDisposable
         return FeatureRepresentationInfo.Linear;
     }
 
-    public string GetUnit()
+    public string GetToolTip()
     {
-        Globals.LogCall(StringDecoder.Decode("", 57788), new object[]{DisplayName});
+        Globals.LogCall(StringDecoder.Decode("", 57788), new object[]{Name});
         return GetStringInfo(Feature.ToolTip);
     }
 
-    public string GetCategory()
+    public string GetUnit()
     {
-        Globals.LogCall(StringDecoder.Decode("", 60397), new object[]{DisplayName});
+        Globals.LogCall(StringDecoder.Decode("", 60397), new object[]{Name});
         return GetStringInfo(Feature.Unit);
     }
 
     public FeatureVisibilityInfo GetVisibility()
     {
-        Globals.LogCall(StringDecoder.Decode("", 63706), new object[]{DisplayName});
+        Globals.LogCall(StringDecoder.Decode("", 63706), new object[]{Name});
 
         switch ((int)GetIntegerInfo(Feature.Visibility))
         {
@@ -387,15 +387,15 @@ internal sealed class FeatureNode : IDisposable
         }
     }
 
-    internal string GetSelectedName()
+    internal string GetChunkId()
     {
-        Globals.LogCall(StringDecoder.Decode("", 63044), new object[]{DisplayName});
+        Globals.LogCall(StringDecoder.Decode("", 63044), new object[]{Name});
         return GetStringInfo(Feature.ChunkId);
     }
 
-    internal string GetInternalName()
+    internal string GetEventId()
     {
-        Globals.LogCall(StringDecoder.Decode("", 62756), new object[]{DisplayName});
+        Globals.LogCall(StringDecoder.Decode("", 62756), new object[]{Name});
         return GetStringInfo(Feature.EventId);
     }
 
@@ -418,44 +418,44 @@ internal sealed class FeatureNode : IDisposable
             }
         }
 
-        Globals.LogCall(StringDecoder.Decode("", 61898), new object[]{DisplayName});
+        Globals.LogCall(StringDecoder.Decode("", 61898), new object[]{Name});
 
         return (GetIntegerInfo(Feature.IsSelector) != 0L);
     }
 
-    private string ReadDisplayName()
+    private string ReadFeatureName()
     {
-        string allbit = GetStringInfo(Feature.Name);
-        int plus = allbit.IndexOf(NodeMap.NodePrefix);
+        string text = GetStringInfo(Feature.Name);
+        int prefixIndex = text.IndexOf(NodeMap.NodePrefix);
 
-        if (plus != -1)
+        if (prefixIndex != -1)
         {
-            allbit = allbit.Substring(plus + NodeMap.NodePrefix.Length);
+            text = text.Substring(prefixIndex + NodeMap.NodePrefix.Length);
         }
 
-        return allbit;
+        return text;
     }
 
-    public FeatureNode[] GetAllChildren()
+    public FeatureNode[] GetDependingNodes()
     {
-        Globals.LogCall(StringDecoder.Decode("", 63685), new object[]{DisplayName});
+        Globals.LogCall(StringDecoder.Decode("", 63685), new object[]{Name});
         return GetNodes(ListSelector.Depending);
     }
 
-    public FeatureNode[] GetCachedChildren()
+    public FeatureNode[] GetEnumEntries()
     {
         if (cachedChildren == null)
         {
-            Globals.LogCall(StringDecoder.Decode("", 57801), new object[]{DisplayName});
+            Globals.LogCall(StringDecoder.Decode("", 57801), new object[]{Name});
             cachedChildren = GetNodes(ListSelector.Entries);
         }
 
         return cachedChildren;
     }
 
-    public FeatureNode[] GetEnumEntries()
+    public FeatureNode[] GetFeatures()
     {
-        Globals.LogCall(StringDecoder.Decode("", 61997), new object[]{DisplayName});
+        Globals.LogCall(StringDecoder.Decode("", 61997), new object[]{Name});
 
         if (isCategory)
         {
@@ -465,15 +465,15 @@ internal sealed class FeatureNode : IDisposable
         return Array.Empty<FeatureNode>();
     }
 
-    public FeatureNode[] GetListedChildren()
+    public FeatureNode[] GetParents()
     {
-        Globals.LogCall(StringDecoder.Decode("", 59261), new object[]{DisplayName});
+        Globals.LogCall(StringDecoder.Decode("", 59261), new object[]{Name});
         return GetNodes(ListSelector.Parents);
     }
 
-    public FeatureNode[] GetSelectorChildren()
+    public FeatureNode[] GetSelectedNodes()
     {
-        Globals.LogCall(StringDecoder.Decode("", 62348), new object[]{DisplayName});
+        Globals.LogCall(StringDecoder.Decode("", 62348), new object[]{Name});
 
         if (isSelector)
         {
@@ -483,15 +483,15 @@ internal sealed class FeatureNode : IDisposable
         return Array.Empty<FeatureNode>();
     }
 
-    public FeatureNode[] GetDependents()
+    public FeatureNode[] GetSelectingNodes()
     {
-        Globals.LogCall(StringDecoder.Decode("", 63647), new object[]{DisplayName});
+        Globals.LogCall(StringDecoder.Decode("", 63647), new object[]{Name});
         return GetNodes(ListSelector.Selecting);
     }
 
-    public void RegisterCallback(Action a)
+    public void RegisterCallback(Action action)
     {
-        Globals.LogCall(StringDecoder.Decode("", 57558), new object[]{DisplayName});
+        Globals.LogCall(StringDecoder.Decode("", 57558), new object[]{Name});
 
         if (callback != null)
         {
@@ -500,27 +500,27 @@ internal sealed class FeatureNode : IDisposable
 
         try
         {
-            if (a != null)
+            if (action != null)
             {
-                CallbackAdapter b = new CallbackAdapter(a);
-                long c = RegisterNativeCallback(b.Callback);
+                CallbackAdapter adapter = new CallbackAdapter(action);
+                long context = RegisterNativeCallback(adapter.Callback);
 
-                if (c != 0L)
+                if (context != 0L)
                 {
-                    b.Context = c;
-                    callback = b;
+                    adapter.Context = context;
+                    callback = adapter;
                 }
             }
         }
-        catch (Exception hm)
+        catch (Exception ex)
         {
-            Globals.LogException(hm, string.Format(StringDecoder.Decode("", 63157), DisplayName));
+            Globals.LogException(ex, string.Format(StringDecoder.Decode("", 63157), Name));
         }
     }
 
     public void UnregisterCallback()
     {
-        Globals.LogCall(StringDecoder.Decode("", 61801), new object[]{DisplayName});
+        Globals.LogCall(StringDecoder.Decode("", 61801), new object[]{Name});
 
         try
         {
@@ -530,9 +530,9 @@ internal sealed class FeatureNode : IDisposable
                 callback = null;
             }
         }
-        catch (Exception a)
+        catch (Exception ex)
         {
-            Globals.LogException(a, string.Format(StringDecoder.Decode("", 59272), DisplayName));
+            Globals.LogException(ex, string.Format(StringDecoder.Decode("", 59272), Name));
         }
     }
 
@@ -552,7 +552,7 @@ internal sealed class FeatureNode : IDisposable
 
     public void Invalidate()
     {
-        Globals.LogCall(StringDecoder.Decode("", 61025), new object[]{DisplayName});
+        Globals.LogCall(StringDecoder.Decode("", 61025), new object[]{Name});
 
         if (GenApiNative.NodeInvalidate == null)
         {
@@ -561,399 +561,399 @@ internal sealed class FeatureNode : IDisposable
 
         try
         {
-            GenApiStatus a = GenApiNative.NodeInvalidate(handle);
+            GenApiStatus status = GenApiNative.NodeInvalidate(handle);
 
-            if (a != GenApiStatus.Success)
+            if (status != GenApiStatus.Success)
             {
-                Globals.LogError(a, StringDecoder.Decode("", 63654), StringDecoder.Decode("", 58751) + DisplayName + StringDecoder.Decode("", 61806), true);
+                Globals.LogError(status, StringDecoder.Decode("", 63654), StringDecoder.Decode("", 58751) + Name + StringDecoder.Decode("", 61806), true);
             }
         }
-        catch (Exception b)
+        catch (Exception ex)
         {
-            Globals.LogException(b, StringDecoder.Decode("", 58751) + DisplayName + StringDecoder.Decode("", 61806));
+            Globals.LogException(ex, StringDecoder.Decode("", 58751) + Name + StringDecoder.Decode("", 61806));
         }
     }
 
-    private FeatureNode[] GetNodes(ListSelector a)
+    private FeatureNode[] GetNodes(ListSelector list)
     {
         try
         {
-            return GetNodeNames(a).Where(nodeMap.NodesByName.ContainsKey).Select(LookupNode).ToArray();
+            return GetNodeNames(list).Where(nodeMap.NodesByName.ContainsKey).Select(LookupNode).ToArray();
         }
-        catch (Exception hm)
+        catch (Exception ex)
         {
-            Globals.LogException(hm, string.Format(StringDecoder.Decode("", 57376), DisplayName));
+            Globals.LogException(ex, string.Format(StringDecoder.Decode("", 57376), Name));
             return Array.Empty<FeatureNode>();
         }
     }
 
-    private string[] GetNodeNames(ListSelector a)
+    private string[] GetNodeNames(ListSelector list)
     {
         try
         {
-            nuint b = new nuint();
-            GenApiStatus c;
+            nuint size = new nuint();
+            GenApiStatus status;
 
-            c = GenApiNative.NodeGetList(handle, a, IntPtr.Zero, ref b);
+            status = GenApiNative.NodeGetList(handle, list, IntPtr.Zero, ref size);
 
-            if (c != GenApiStatus.Success)
+            if (status != GenApiStatus.Success)
             {
-                Globals.LogError(c, StringDecoder.Decode("", 59512), StringDecoder.Decode("", 63657) + DisplayName + StringDecoder.Decode("", 62213) + EnumTextExtensions.ToMarkText(a) + StringDecoder.Decode("", 62566), true);
+                Globals.LogError(status, StringDecoder.Decode("", 59512), StringDecoder.Decode("", 63657) + Name + StringDecoder.Decode("", 62213) + EnumTextExtensions.ToMarkText(list) + StringDecoder.Decode("", 62566), true);
                 return Array.Empty<string>();
             }
 
-            using (NativeBuffer d = new NativeBuffer(b))
+            using (NativeBuffer names = new NativeBuffer(size))
             {
-                c = GenApiNative.NodeGetList(handle, a, d.Pointer, ref b);
+                status = GenApiNative.NodeGetList(handle, list, names.Pointer, ref size);
 
-                if (c != GenApiStatus.Success)
+                if (status != GenApiStatus.Success)
                 {
-                    Globals.LogError(c, StringDecoder.Decode("", 59512), StringDecoder.Decode("", 63657) + DisplayName + StringDecoder.Decode("", 62213) + EnumTextExtensions.ToMarkText(a) + StringDecoder.Decode("", 62566), true);
+                    Globals.LogError(status, StringDecoder.Decode("", 59512), StringDecoder.Decode("", 63657) + Name + StringDecoder.Decode("", 62213) + EnumTextExtensions.ToMarkText(list) + StringDecoder.Decode("", 62566), true);
                     return Array.Empty<string>();
                 }
 
-                string e = Marshal.PtrToStringAnsi(d.Pointer, (int)b);
-                return e.Split(NodeList.Separators, StringSplitOptions.RemoveEmptyEntries);
+                string text = Marshal.PtrToStringAnsi(names.Pointer, (int)size);
+                return text.Split(NodeList.Separators, StringSplitOptions.RemoveEmptyEntries);
             }
         }
-        catch (Exception hm)
+        catch (Exception ex)
         {
-            Globals.LogException(hm, StringDecoder.Decode("", 63657) + DisplayName + StringDecoder.Decode("", 62213) + EnumTextExtensions.ToMarkText(a) + StringDecoder.Decode("", 62566));
+            Globals.LogException(ex, StringDecoder.Decode("", 63657) + Name + StringDecoder.Decode("", 62213) + EnumTextExtensions.ToMarkText(list) + StringDecoder.Decode("", 62566));
             return Array.Empty<string>();
         }
     }
 
-    private void DeregisterNativeCallback(long a)
+    private void DeregisterNativeCallback(long context)
     {
         try
         {
-            GenApiStatus b = GenApiNative.NodeDeregisterCallback(handle, a);
+            GenApiStatus status = GenApiNative.NodeDeregisterCallback(handle, context);
 
-            if (b != GenApiStatus.Success)
+            if (status != GenApiStatus.Success)
             {
-                Globals.LogError(b, StringDecoder.Decode("", 61316), StringDecoder.Decode("", 61284) + DisplayName + StringDecoder.Decode("", 57831), true);
+                Globals.LogError(status, StringDecoder.Decode("", 61316), StringDecoder.Decode("", 61284) + Name + StringDecoder.Decode("", 57831), true);
             }
         }
-        catch (Exception c)
+        catch (Exception ex)
         {
-            Globals.LogException(c, StringDecoder.Decode("", 61284) + DisplayName + StringDecoder.Decode("", 57831));
+            Globals.LogException(ex, StringDecoder.Decode("", 61284) + Name + StringDecoder.Decode("", 57831));
         }
     }
 
-    private long RegisterNativeCallback(PGenApiNodeCallback a)
+    private long RegisterNativeCallback(PGenApiNodeCallback nodeCallback)
     {
         try
         {
-            long b = 0L;
+            long context = 0L;
 
-            var c = GenApiNative.NodeRegisterCallback(handle, SingleValue.Default, a, IntPtr.Zero, ref b);
+            var status = GenApiNative.NodeRegisterCallback(handle, SingleValue.Default, nodeCallback, IntPtr.Zero, ref context);
 
-            if (c != GenApiStatus.Success)
+            if (status != GenApiStatus.Success)
             {
-                Globals.LogError(c, StringDecoder.Decode("", 57366), StringDecoder.Decode("", 62915) + DisplayName + StringDecoder.Decode("", 63422), true);
+                Globals.LogError(status, StringDecoder.Decode("", 57366), StringDecoder.Decode("", 62915) + Name + StringDecoder.Decode("", 63422), true);
                 return 0L;
             }
 
-            return b;
+            return context;
         }
-        catch (Exception d)
+        catch (Exception ex)
         {
-            Globals.LogException(d, StringDecoder.Decode("", 62915) + DisplayName + StringDecoder.Decode("", 63422));
+            Globals.LogException(ex, StringDecoder.Decode("", 62915) + Name + StringDecoder.Decode("", 63422));
             return 0L;
         }
     }
 
-    private unsafe double GetFloatInfo(Feature a)
+    private unsafe double GetFloatInfo(Feature info)
     {
         try
         {
-            double b = 0.0;
+            double value = 0.0;
 
-            nuint c = (UIntPtr)sizeof(double);
-            ParameterKind g = ParameterKind.Output;
+            nuint size = (UIntPtr)sizeof(double);
+            ParameterKind kind = ParameterKind.Output;
 
-            var d = GenApiNative.NodeGetInfo(handle, a, ref g, (IntPtr)(&b), ref c);
+            var status = GenApiNative.NodeGetInfo(handle, info, ref kind, (IntPtr)(&value), ref size);
             
-            if (d != GenApiStatus.Success)
+            if (status != GenApiStatus.Success)
             {
-                Globals.LogError(d, StringDecoder.Decode("", 61900), StringDecoder.Decode("", 63437) + DisplayName + StringDecoder.Decode("", 63222) + EnumTextExtensions.ToFeatureText(a) + StringDecoder.Decode("", 58139), true);
+                Globals.LogError(status, StringDecoder.Decode("", 61900), StringDecoder.Decode("", 63437) + Name + StringDecoder.Decode("", 63222) + EnumTextExtensions.ToFeatureText(info) + StringDecoder.Decode("", 58139), true);
                 return 0.0;
             }
             
-            return b;
+            return value;
         }
-        catch (Exception e)
+        catch (Exception ex)
         {
-            Globals.LogException(e, StringDecoder.Decode("", 63437) + DisplayName + StringDecoder.Decode("", 63222) + EnumTextExtensions.ToFeatureText(a) + StringDecoder.Decode("", 58139));
+            Globals.LogException(ex, StringDecoder.Decode("", 63437) + Name + StringDecoder.Decode("", 63222) + EnumTextExtensions.ToFeatureText(info) + StringDecoder.Decode("", 58139));
             return 0.0;
         }
     }
 
-    private unsafe long GetIntegerInfo(Feature a)
+    private unsafe long GetIntegerInfo(Feature info)
     {
         try
         {
-            long b = 0L;
+            long value = 0L;
 
-            nuint c = (UIntPtr)sizeof(long);
-            ParameterKind g = ParameterKind.Input;
+            nuint size = (UIntPtr)sizeof(long);
+            ParameterKind kind = ParameterKind.Input;
 
-            var d = GenApiNative.NodeGetInfo(handle, a, ref g, (IntPtr)(&b), ref c);
+            var status = GenApiNative.NodeGetInfo(handle, info, ref kind, (IntPtr)(&value), ref size);
             
-            if (d != GenApiStatus.Success)
+            if (status != GenApiStatus.Success)
             {
-                Globals.LogError(d, StringDecoder.Decode("", 58759), StringDecoder.Decode("", 59010) + DisplayName + StringDecoder.Decode("", 57464) + EnumTextExtensions.ToFeatureText(a) + StringDecoder.Decode("", 60301), true);
+                Globals.LogError(status, StringDecoder.Decode("", 58759), StringDecoder.Decode("", 59010) + Name + StringDecoder.Decode("", 57464) + EnumTextExtensions.ToFeatureText(info) + StringDecoder.Decode("", 60301), true);
                 return 0L;
             }
             
-            return b;
+            return value;
         }
-        catch (Exception e)
+        catch (Exception ex)
         {
-            Globals.LogException(e, StringDecoder.Decode("", 59010) + DisplayName + StringDecoder.Decode("", 57464) + EnumTextExtensions.ToFeatureText(a) + StringDecoder.Decode("", 60301));
+            Globals.LogException(ex, StringDecoder.Decode("", 59010) + Name + StringDecoder.Decode("", 57464) + EnumTextExtensions.ToFeatureText(info) + StringDecoder.Decode("", 60301));
             return 0L;
         }
     }
 
-    private string GetStringInfo(Feature a)
+    private string GetStringInfo(Feature info)
     {
         try
         {
-            nuint b = UIntPtr.Zero;
-            ParameterKind c = ParameterKind.None;
-            GenApiStatus d;
+            nuint size = UIntPtr.Zero;
+            ParameterKind kind = ParameterKind.None;
+            GenApiStatus status;
 
-            d = GenApiNative.NodeGetInfo(handle, a, ref c, IntPtr.Zero, ref b);
+            status = GenApiNative.NodeGetInfo(handle, info, ref kind, IntPtr.Zero, ref size);
 
-            if (d != GenApiStatus.Success)
+            if (status != GenApiStatus.Success)
             {
-                Globals.LogError(d, StringDecoder.Decode("", 57696), StringDecoder.Decode("", 58879) + DisplayName + StringDecoder.Decode("", 62041) + EnumTextExtensions.ToFeatureText(a) + StringDecoder.Decode("", 61032), true);
+                Globals.LogError(status, StringDecoder.Decode("", 57696), StringDecoder.Decode("", 58879) + Name + StringDecoder.Decode("", 62041) + EnumTextExtensions.ToFeatureText(info) + StringDecoder.Decode("", 61032), true);
                 return string.Empty;
             }
 
-            using (NativeBuffer e = new NativeBuffer(b))
+            using (NativeBuffer textBuffer = new NativeBuffer(size))
             {
-                d = GenApiNative.NodeGetInfo(handle, a, ref c, e.Pointer, ref b);
+                status = GenApiNative.NodeGetInfo(handle, info, ref kind, textBuffer.Pointer, ref size);
 
-                if (d != GenApiStatus.Success)
+                if (status != GenApiStatus.Success)
                 {
-                    Globals.LogError(d, StringDecoder.Decode("", 57696), StringDecoder.Decode("", 58879) + DisplayName + StringDecoder.Decode("", 62041) + EnumTextExtensions.ToFeatureText(a) + StringDecoder.Decode("", 61032), true);
+                    Globals.LogError(status, StringDecoder.Decode("", 57696), StringDecoder.Decode("", 58879) + Name + StringDecoder.Decode("", 62041) + EnumTextExtensions.ToFeatureText(info) + StringDecoder.Decode("", 61032), true);
                     return string.Empty;
                 }
 
-                string f = Marshal.PtrToStringAnsi(e.Pointer, (int)b);
-                return f.TrimEnd('\0');
+                string text = Marshal.PtrToStringAnsi(textBuffer.Pointer, (int)size);
+                return text.TrimEnd('\0');
             }
         }
-        catch (Exception hm)
+        catch (Exception ex)
         {
-            Globals.LogException(hm, StringDecoder.Decode("", 58879) + DisplayName + StringDecoder.Decode("", 62041) + EnumTextExtensions.ToFeatureText(a));
+            Globals.LogException(ex, StringDecoder.Decode("", 58879) + Name + StringDecoder.Decode("", 62041) + EnumTextExtensions.ToFeatureText(info));
             return string.Empty;
         }
     }
 
-    private unsafe bool ReadFloat(out double a, bool b)
+    private unsafe bool ReadFloat(out double value, bool noVerify)
     {
-        a = 0.0;
+        value = 0.0;
 
         try
         {
-            nuint c = (UIntPtr)sizeof(double);
-            ParameterKind d = ParameterKind.Output;
-            OptionFlags e = (b ? OptionFlags.Writable : OptionFlags.None);
-            double f = 0.0;
+            nuint size = (UIntPtr)sizeof(double);
+            ParameterKind kind = ParameterKind.Output;
+            OptionFlags flags = (noVerify ? OptionFlags.Writable : OptionFlags.None);
+            double number = 0.0;
 
-            GenApiStatus g = GenApiNative.NodeGetValue(handle, e, ref d, (IntPtr)(&f), ref c);
+            GenApiStatus status = GenApiNative.NodeGetValue(handle, flags, ref kind, (IntPtr)(&number), ref size);
 
-            if (g != GenApiStatus.Success)
+            if (status != GenApiStatus.Success)
             {
-                Globals.LogError(g, StringDecoder.Decode("", 63710), StringDecoder.Decode("", 58192) + DisplayName + StringDecoder.Decode("", 62670), true);
+                Globals.LogError(status, StringDecoder.Decode("", 63710), StringDecoder.Decode("", 58192) + Name + StringDecoder.Decode("", 62670), true);
                 return false;
             }
 
-            a = f;
-            Globals.LogMessage(string.Format(StringDecoder.Decode("", 58146), DisplayName, a));
+            value = number;
+            Globals.LogMessage(string.Format(StringDecoder.Decode("", 58146), Name, value));
             
             return true;
         }
-        catch (Exception hm)
+        catch (Exception ex)
         {
-            Globals.LogException(hm, StringDecoder.Decode("", 58192) + DisplayName + StringDecoder.Decode("", 62670));
+            Globals.LogException(ex, StringDecoder.Decode("", 58192) + Name + StringDecoder.Decode("", 62670));
             return false;
         }
     }
 
-    private unsafe bool ReadInteger(out long a, bool b)
+    private unsafe bool ReadInteger(out long value, bool noVerify)
     {
-        a = 0L;
+        value = 0L;
 
         try
         {
-            nuint c = (UIntPtr)sizeof(long);
-            ParameterKind d = ParameterKind.Input;
-            OptionFlags e = (b ? OptionFlags.Writable : OptionFlags.None);
-            long f = 0L;
+            nuint size = (UIntPtr)sizeof(long);
+            ParameterKind kind = ParameterKind.Input;
+            OptionFlags flags = (noVerify ? OptionFlags.Writable : OptionFlags.None);
+            long number = 0L;
 
-            GenApiStatus g = GenApiNative.NodeGetValue(handle, e, ref d, (IntPtr)(&f), ref c);
+            GenApiStatus status = GenApiNative.NodeGetValue(handle, flags, ref kind, (IntPtr)(&number), ref size);
 
-            if (g != GenApiStatus.Success)
+            if (status != GenApiStatus.Success)
             {
-                Globals.LogError(g, StringDecoder.Decode("", 58831), StringDecoder.Decode("", 61442) + DisplayName + StringDecoder.Decode("", 61222), true);
+                Globals.LogError(status, StringDecoder.Decode("", 58831), StringDecoder.Decode("", 61442) + Name + StringDecoder.Decode("", 61222), true);
                 return false;
             }
 
-            a = f;
-            Globals.LogMessage(string.Format(StringDecoder.Decode("", 57787), DisplayName, a));
+            value = number;
+            Globals.LogMessage(string.Format(StringDecoder.Decode("", 57787), Name, value));
             
             return true;
         }
-        catch (Exception hm)
+        catch (Exception ex)
         {
-            Globals.LogException(hm, StringDecoder.Decode("", 61442) + DisplayName + StringDecoder.Decode("", 61222));
+            Globals.LogException(ex, StringDecoder.Decode("", 61442) + Name + StringDecoder.Decode("", 61222));
             return false;
         }
     }
 
-    private bool ReadString(out string a, bool b)
+    private bool ReadString(out string value, bool noVerify)
     {
-        a = string.Empty;
+        value = string.Empty;
 
         try
         {
-            ParameterKind c = ParameterKind.None;
-            OptionFlags d = (b ? OptionFlags.Writable : OptionFlags.None);
-            nuint e = buffer.Size;
-            GenApiStatus f = GenApiNative.NodeGetValue(handle, d, ref c, buffer.Pointer, ref e);
+            ParameterKind kind = ParameterKind.None;
+            OptionFlags flags = (noVerify ? OptionFlags.Writable : OptionFlags.None);
+            nuint size = buffer.Size;
+            GenApiStatus status = GenApiNative.NodeGetValue(handle, flags, ref kind, buffer.Pointer, ref size);
 
-            if (f != GenApiStatus.Success)
+            if (status != GenApiStatus.Success)
             {
-                Globals.LogError(f, StringDecoder.Decode("", 63465), StringDecoder.Decode("", 59740) + DisplayName + StringDecoder.Decode("", 61707), true);
+                Globals.LogError(status, StringDecoder.Decode("", 63465), StringDecoder.Decode("", 59740) + Name + StringDecoder.Decode("", 61707), true);
                 return false;
             }
 
-            if ((uint)e >= (uint)buffer.Size)
+            if ((uint)size >= (uint)buffer.Size)
             {
-                e = UIntPtr.Zero;
-                f = GenApiNative.NodeGetValue(handle, d, ref c, IntPtr.Zero, ref e);
+                size = UIntPtr.Zero;
+                status = GenApiNative.NodeGetValue(handle, flags, ref kind, IntPtr.Zero, ref size);
 
-                if (f != GenApiStatus.Success)
+                if (status != GenApiStatus.Success)
                 {
-                    Globals.LogError(f, StringDecoder.Decode("", 63465), StringDecoder.Decode("", 59740) + DisplayName + StringDecoder.Decode("", 61707), true);
+                    Globals.LogError(status, StringDecoder.Decode("", 63465), StringDecoder.Decode("", 59740) + Name + StringDecoder.Decode("", 61707), true);
                     return false;
                 }
 
-                using (NativeBuffer g = new NativeBuffer(e))
+                using (NativeBuffer largeBuffer = new NativeBuffer(size))
                 {
-                    d = OptionFlags.None;
-                    f = GenApiNative.NodeGetValue(handle, d, ref c, g.Pointer, ref e);
+                    flags = OptionFlags.None;
+                    status = GenApiNative.NodeGetValue(handle, flags, ref kind, largeBuffer.Pointer, ref size);
 
-                    if (f != GenApiStatus.Success)
+                    if (status != GenApiStatus.Success)
                     {
-                        Globals.LogError(f, StringDecoder.Decode("", 63465), StringDecoder.Decode("", 59740) + DisplayName + StringDecoder.Decode("", 61707), true);
+                        Globals.LogError(status, StringDecoder.Decode("", 63465), StringDecoder.Decode("", 59740) + Name + StringDecoder.Decode("", 61707), true);
                         return false;
                     }
 
-                    a = nodeMap.Api.ReadString(g.Pointer, (int)e, true);
+                    value = nodeMap.Api.ReadString(largeBuffer.Pointer, (int)size, true);
                 }
             }
             else
             {
-                a = nodeMap.Api.ReadString(buffer.Pointer, (int)e, true);
+                value = nodeMap.Api.ReadString(buffer.Pointer, (int)size, true);
             }
 
-            Globals.LogMessage(string.Format(StringDecoder.Decode("", 59816), DisplayName, a));
+            Globals.LogMessage(string.Format(StringDecoder.Decode("", 59816), Name, value));
             return true;
         }
-        catch (Exception hm)
+        catch (Exception ex)
         {
-            Globals.LogException(hm, StringDecoder.Decode("", 59740) + DisplayName + StringDecoder.Decode("", 61707));
+            Globals.LogException(ex, StringDecoder.Decode("", 59740) + Name + StringDecoder.Decode("", 61707));
             return false;
         }
     }
 
-    private unsafe bool WriteFloat(double a)
+    private unsafe bool WriteFloat(double value)
     {
         try
         {
-            nuint b = (UIntPtr)sizeof(double);
+            nuint size = (UIntPtr)sizeof(double);
 
-            var c = GenApiNative.NodeSetValue(handle, OptionFlags.Readable, ParameterKind.Output, (IntPtr)(&a), b);
+            var status = GenApiNative.NodeSetValue(handle, OptionFlags.Readable, ParameterKind.Output, (IntPtr)(&value), size);
 
-            if (c != GenApiStatus.Success)
+            if (status != GenApiStatus.Success)
             {
-                Globals.LogError(c, StringDecoder.Decode("", 60205), StringDecoder.Decode("", 60768) + DisplayName + StringDecoder.Decode("", 60463), true);
+                Globals.LogError(status, StringDecoder.Decode("", 60205), StringDecoder.Decode("", 60768) + Name + StringDecoder.Decode("", 60463), true);
                 return false;
             }
             
             return true;
         }
-        catch (Exception d)
+        catch (Exception ex)
         {
-            Globals.LogException(d, StringDecoder.Decode("", 60768) + DisplayName + StringDecoder.Decode("", 60463));
+            Globals.LogException(ex, StringDecoder.Decode("", 60768) + Name + StringDecoder.Decode("", 60463));
             return false;
         }
     }
 
-    private unsafe bool WriteInteger(long a)
+    private unsafe bool WriteInteger(long value)
     {
         try
         {
-            nuint b = (UIntPtr)sizeof(long);
+            nuint size = (UIntPtr)sizeof(long);
 
-            var c = GenApiNative.NodeSetValue(handle, OptionFlags.Readable, ParameterKind.Input, (IntPtr)(&a), b);
+            var status = GenApiNative.NodeSetValue(handle, OptionFlags.Readable, ParameterKind.Input, (IntPtr)(&value), size);
 
-            if (c != GenApiStatus.Success)
+            if (status != GenApiStatus.Success)
             {
-                Globals.LogError(c, StringDecoder.Decode("", 62194), StringDecoder.Decode("", 57873) + DisplayName + StringDecoder.Decode("", 59875), true);
+                Globals.LogError(status, StringDecoder.Decode("", 62194), StringDecoder.Decode("", 57873) + Name + StringDecoder.Decode("", 59875), true);
                 return false;
             }
             
             return true;
         }
-        catch (Exception d)
+        catch (Exception ex)
         {
-            Globals.LogException(d, StringDecoder.Decode("", 57873) + DisplayName + StringDecoder.Decode("", 59875));
+            Globals.LogException(ex, StringDecoder.Decode("", 57873) + Name + StringDecoder.Decode("", 59875));
             return false;
         }
     }
 
-    private unsafe bool WriteString(string a)
+    private unsafe bool WriteString(string value)
     {
         try
         {
-            byte[] b = null!;
+            byte[] bytes = null!;
 
             if (nodeMap.Api.StringEncoding == ToggleState.On)
             {
-                b = Encoding.UTF8.GetBytes(a);
+                bytes = Encoding.UTF8.GetBytes(value);
             }
             else
             {
-                b = Encoding.ASCII.GetBytes(a);
+                bytes = Encoding.ASCII.GetBytes(value);
             }
 
-            fixed (byte* c = b)
+            fixed (byte* pointer = bytes)
             {
-                var d = GenApiNative.NodeSetValue(handle, OptionFlags.Readable, ParameterKind.None, (IntPtr)(c), (nuint)b.Length);
+                var status = GenApiNative.NodeSetValue(handle, OptionFlags.Readable, ParameterKind.None, (IntPtr)(pointer), (nuint)bytes.Length);
 
-                if (d != GenApiStatus.Success)
+                if (status != GenApiStatus.Success)
                 {
-                    Globals.LogError(d, StringDecoder.Decode("", 60210), StringDecoder.Decode("", 58628) + DisplayName + StringDecoder.Decode("", 58637), true);
+                    Globals.LogError(status, StringDecoder.Decode("", 60210), StringDecoder.Decode("", 58628) + Name + StringDecoder.Decode("", 58637), true);
                     return false;
                 }
             }
 
             return true;
         }
-        catch (Exception e)
+        catch (Exception ex)
         {
-            Globals.LogException(e, StringDecoder.Decode("", 58628) + DisplayName + StringDecoder.Decode("", 58637));
+            Globals.LogException(ex, StringDecoder.Decode("", 58628) + Name + StringDecoder.Decode("", 58637));
             return false;
         }
     }
 
-    private FeatureNode LookupNode(string a)
+    private FeatureNode LookupNode(string nodeName)
     {
-        return nodeMap.NodesByName[a];
+        return nodeMap.NodesByName[nodeName];
     }
 }

@@ -200,27 +200,27 @@ internal sealed class NodeMap : System.IDisposable
 
 				var node = new FeatureNode(nodeHandle, id, this);
 
-				if (node.GetLength() == 11)
+				if (node.GetPrincipalInterface() == 11)
 				{
 				    if (string.IsNullOrEmpty(portName))
 				    {
-				        if (!string.IsNullOrEmpty(node.GetSelectedName()))
+				        if (!string.IsNullOrEmpty(node.GetChunkId()))
 				        {
 				            canAttachBuffers = true;
 				        
 				            continue;
 				        }
 
-				        if (!string.IsNullOrEmpty(node.GetInternalName()))
+				        if (!string.IsNullOrEmpty(node.GetEventId()))
 				        {
 				            continue;
 				        }
 				    }
 				    else
 				    {
-				        if (portName != node.DisplayName)
+				        if (portName != node.Name)
 				        {
-				            if (string.IsNullOrEmpty(node.GetSelectedName()))
+				            if (string.IsNullOrEmpty(node.GetChunkId()))
 				            {
 				                continue;
 				            }

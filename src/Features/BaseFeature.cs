@@ -295,12 +295,12 @@ namespace EvvoVik
             }
 
             Parents.Clear();
-            var ancestors = DeviceBinding.Node.GetListedChildren();
+            var ancestors = DeviceBinding.Node.GetParents();
             if (ancestors != null)
             {
                 foreach (var ancestorPort in ancestors)
                 {
-                    var ancestorName = ancestorPort.DisplayName;
+                    var ancestorName = ancestorPort.Name;
                     if (map.Contains(ancestorName))
                     {
                         Parents.Add(map[ancestorName]);
@@ -309,12 +309,12 @@ namespace EvvoVik
             }
 
             Children.Clear();
-            var children = DeviceBinding.Node.GetEnumEntries();
+            var children = DeviceBinding.Node.GetFeatures();
             if (children != null)
             {
                 foreach (var childPort in children)
                 {
-                    var childName = childPort.DisplayName;
+                    var childName = childPort.Name;
                     if (map.Contains(childName))
                     {
                         Children.Add(map[childName]);
@@ -323,12 +323,12 @@ namespace EvvoVik
             }
 
             DependingFeatures.Clear();
-            var dependingFeatures = DeviceBinding.Node.GetAllChildren();
+            var dependingFeatures = DeviceBinding.Node.GetDependingNodes();
             if (dependingFeatures != null)
             {
                 foreach (var dependingFeaturePort in dependingFeatures)
                 {
-                    var dependingFeatureName = dependingFeaturePort.DisplayName;
+                    var dependingFeatureName = dependingFeaturePort.Name;
                     if (map.Contains(dependingFeatureName))
                     {
                         DependingFeatures.Add(map[dependingFeatureName]);
@@ -339,12 +339,12 @@ namespace EvvoVik
             EnumNodes.Clear();
             if (DeviceBinding.Node.Kind == FeatureKind.Enumeration)
             {
-                var enumPorts = DeviceBinding.Node.GetCachedChildren();
+                var enumPorts = DeviceBinding.Node.GetEnumEntries();
                 if (enumPorts != null)
                 {
                     foreach (var enumNodePort in enumPorts)
                     {
-                        var enumNodePortName = enumNodePort.DisplayName;
+                        var enumNodePortName = enumNodePort.Name;
                         if (map.Contains(enumNodePortName))
                         {
                             EnumNodes.Add(map[enumNodePortName]);
@@ -358,12 +358,12 @@ namespace EvvoVik
             }
 
             SelectedFeatures.Clear();
-            var selectedFeatures = DeviceBinding.Node.GetSelectorChildren();
+            var selectedFeatures = DeviceBinding.Node.GetSelectedNodes();
             if (selectedFeatures != null)
             {
                 foreach (var selectedFeaturePort in selectedFeatures)
                 {
-                    var selectedFeaturePortName = selectedFeaturePort.DisplayName;
+                    var selectedFeaturePortName = selectedFeaturePort.Name;
                     if (map.Contains(selectedFeaturePortName))
                     {
                         SelectedFeatures.Add(map[selectedFeaturePortName]);
@@ -372,12 +372,12 @@ namespace EvvoVik
             }
 
             SelectingFeatures.Clear();
-            var selectingFeatures = DeviceBinding.Node.GetDependents();
+            var selectingFeatures = DeviceBinding.Node.GetSelectingNodes();
             if (selectingFeatures != null)
             {
                 foreach (var feature in selectingFeatures)
                 {
-                    var selectingFeaturePortName = feature.DisplayName;
+                    var selectingFeaturePortName = feature.Name;
                     if (map.Contains(selectingFeaturePortName))
                     {
                         SelectingFeatures.Add(map[selectingFeaturePortName]);

@@ -30,7 +30,7 @@ namespace EvvoVik
         {
             get
             {
-                return Node.GetTooltip();
+                return Node.GetDisplayName();
             }
         }
 
@@ -46,7 +46,7 @@ namespace EvvoVik
         {
             get
             {
-                return !String.IsNullOrEmpty(Node.GetCategory());
+                return !String.IsNullOrEmpty(Node.GetUnit());
             }
         }
 
@@ -54,7 +54,7 @@ namespace EvvoVik
         {
             get
             {
-                return Node.IsStreamable();
+                return Node.IsLocked();
             }
         }
 
@@ -70,7 +70,7 @@ namespace EvvoVik
         {
             get
             {
-                return Node.DisplayName;
+                return Node.Name;
             }
         }
 
@@ -86,7 +86,7 @@ namespace EvvoVik
         {
             get
             {
-                return Node.GetUnit();
+                return Node.GetToolTip();
             }
         }
 
@@ -94,7 +94,7 @@ namespace EvvoVik
         {
             get
             {
-                return Node.GetCategory();
+                return Node.GetUnit();
             }
         }
 

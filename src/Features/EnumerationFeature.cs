@@ -45,7 +45,7 @@ namespace EvvoVik
                 if (!IsCustomFeature)
                 {
                     string value;
-                    DeviceBinding.Node.TryGetRegisterString(out value, !VerifyOnAccess);
+                    DeviceBinding.Node.TryGetEnumValue(out value, !VerifyOnAccess);
                     return value;
                 }
                 return _value;
@@ -60,7 +60,7 @@ namespace EvvoVik
                 {
                     return true;
                 }
-                return DeviceBinding.Node.SetRegisterString(value);
+                return DeviceBinding.Node.SetEnumValue(value);
             }
             if (IsWriteable && EnumValues.Contains(value) || _value == value)
             {
