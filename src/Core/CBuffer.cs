@@ -8,7 +8,7 @@ namespace EvvoVik
 {
     public unsafe class CBuffer
     {
-        internal CBuffer(void* handle, CDataStream parentStream, g* interfaceBase)
+        internal CBuffer(void* handle, CDataStream parentStream, NativeObject* interfaceBase)
         {
             this.parentStream = parentStream;
             nativeBuffer = handle;
@@ -38,7 +38,7 @@ namespace EvvoVik
 
 
         internal void* nativeBuffer;
-        internal g* nativeBufferPointer;
+        internal NativeObject* nativeBufferPointer;
         internal HashSet<CFeatureMap> attachedFeatures;
         internal CDataStream parentStream;
     }

@@ -14,7 +14,7 @@ namespace EvvoVik
     /// </summary>
     public unsafe partial class CDataStream
     {
-        internal CDataStream(String id, CDevice parentDevice, g* featureMap)
+        internal CDataStream(String id, CDevice parentDevice, NativeObject* featureMap)
         {
             this.id = id;
             this.parentDevice = parentDevice;
@@ -116,7 +116,7 @@ namespace EvvoVik
 
 
         internal void* nativeHandle;
-        internal g* nativeStream;
+        internal NativeObject* nativeStream;
         internal String id;
         internal CDevice parentDevice;
         internal CFeatureMap featureMap;

@@ -12,7 +12,7 @@ namespace EvvoVik
     /// </summary>
     public unsafe class CDevice
     {
-        internal CDevice(String id, CInterface parentInterface, g* featureMap)
+        internal CDevice(String id, CInterface parentInterface, NativeObject* featureMap)
         {
             this.id = id;
             this.parentInterface = parentInterface;
@@ -48,7 +48,7 @@ namespace EvvoVik
 
         internal void* nativeHandle;
         internal void* nativeContext;
-        internal g* nativeDevice;
+        internal NativeObject* nativeDevice;
         internal String id;
         internal CInterface parentInterface;
     }

@@ -46,7 +46,7 @@ namespace EvvoVik
 
         #region "std::IDisposable"
 
-        protected virtual void Dispose2([MarshalAs(UnmanagedType.U1)] bool disposing)
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
             if (disposing)
             {
@@ -56,7 +56,7 @@ namespace EvvoVik
 
         public void Dispose()
         {
-            Dispose2(true);
+            Dispose(true);
             GC.SuppressFinalize(this);
         }
 

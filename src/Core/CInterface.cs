@@ -9,7 +9,7 @@ namespace EvvoVik
 {
     public unsafe class CInterface
     {
-        internal CInterface(String id, CSystem parentSystem, g* systemBase)
+        internal CInterface(String id, CSystem parentSystem, NativeObject* systemBase)
         {
             this.id = id;
             system = parentSystem;
@@ -33,7 +33,7 @@ namespace EvvoVik
 
         internal String id;
         internal void* nativeHandle;
-        internal g* nativeInterface;
+        internal NativeObject* nativeInterface;
         internal CSystem system;
     }
 }

@@ -374,14 +374,14 @@ namespace EvvoVik
             ExecuteTraceCommand(message);
         }
 
-        internal static unsafe void LogNativePointer(y* pointer)
+        internal static unsafe void LogNativePointer(NativeChar* pointer)
         {
             if (_traceEntries == null)
             {
                 return;
             }
 
-            ExecuteTraceCommand(Module1.aar(pointer));
+            ExecuteTraceCommand(NativeHelpers.ToManagedString(pointer));
         }
 
         internal static void LogText(String text)

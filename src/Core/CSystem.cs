@@ -31,8 +31,8 @@ namespace EvvoVik
 
             if (systemBaseHandle != null)
             {
-                Module1.a(systemBaseHandle);
-                Module1.a((void*)systemBaseHandle, 208u);
+                NativeHelpers.Release(systemBaseHandle);
+                NativeHelpers.Free((void*)systemBaseHandle, 208u);
             }
 
             nativeSystem = null;
@@ -62,12 +62,12 @@ namespace EvvoVik
 
 
         internal void* nativeHandle;
-        internal g* nativeSystem;
+        internal NativeObject* nativeSystem;
 
 
         #region "std::IDisposable"
 
-        protected virtual void Dispose3([MarshalAs(UnmanagedType.U1)] bool disposing)
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
             if (disposing)
             {
@@ -77,7 +77,7 @@ namespace EvvoVik
 
         public void Dispose()
         {
-            Dispose3(true);
+            Dispose(true);
             GC.SuppressFinalize(this);
         }
 

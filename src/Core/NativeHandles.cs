@@ -16,14 +16,14 @@ unsafe class NativeMemoryHandle : ResourceBase, IDisposable
 {
     private void Release()
     {
-        Module1.e((void*)_memoryPtr);
+        NativeHelpers.Free((void*)_memoryPtr);
     }
 
 
     #region "std::IDisposable"
 
     [HandleProcessCorruptedStateExceptions]
-    protected virtual void Dispose4([MarshalAs(UnmanagedType.U1)] bool disposing)
+    protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
     {
         if (disposing)
         {
@@ -37,7 +37,7 @@ unsafe class NativeMemoryHandle : ResourceBase, IDisposable
 
     public void Dispose()
     {
-        Dispose4(true);
+        Dispose(true);
         GC.SuppressFinalize(this);
     }
 
@@ -73,7 +73,7 @@ unsafe class NativeStringHandle : ResourceBase, IDisposable
     #region "std::IDisposable"
 
     [HandleProcessCorruptedStateExceptions]
-    protected virtual void Dispose5([MarshalAs(UnmanagedType.U1)] bool disposing)
+    protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
     {
         if (disposing)
         {
@@ -87,7 +87,7 @@ unsafe class NativeStringHandle : ResourceBase, IDisposable
 
     public void Dispose()
     {
-        Dispose5(true);
+        Dispose(true);
         GC.SuppressFinalize(this);
     }
 
@@ -121,7 +121,7 @@ class DisposableCollection : IDisposable
 
     #region "std::IDisposable"
 
-    protected virtual void Dispose6([MarshalAs(UnmanagedType.U1)] bool disposing)
+    protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
     {
         if (disposing)
         {
@@ -131,7 +131,7 @@ class DisposableCollection : IDisposable
 
     public void Dispose()
     {
-        Dispose6(true);
+        Dispose(true);
         GC.SuppressFinalize(this);
     }
 

@@ -24,7 +24,7 @@ namespace EvvoVik
 /// <summary>
 /// Native object of the core: holds a block of native memory
 /// </summary>
-internal unsafe struct g
+internal unsafe struct NativeObject
 {
     internal void* memory;
 }
@@ -33,35 +33,35 @@ internal unsafe struct g
 /// <summary>
 /// Native character of the core's strings
 /// </summary>
-internal struct y
+internal struct NativeChar
 {
     internal sbyte value;
 }
 
 
-internal static unsafe class Module1
+internal static unsafe class NativeHelpers
 {
     // Releases what a native object holds
-    internal static void a(g* nativeObject)
+    internal static void Release(NativeObject* nativeObject)
     {
         NativeMemory.Free(nativeObject->memory);
         nativeObject->memory = null;
     }
 
     // Frees native memory of the given size
-    internal static void a(void* memory, uint size)
+    internal static void Free(void* memory, uint size)
     {
         NativeMemory.Free(memory);
     }
 
     // Frees native memory
-    internal static void e(void* memory)
+    internal static void Free(void* memory)
     {
         NativeMemory.Free(memory);
     }
 
     // Turns a native string into a managed one
-    internal static String aar(y* text)
+    internal static String ToManagedString(NativeChar* text)
     {
         return Marshal.PtrToStringAnsi((IntPtr)text);
     }

@@ -21,7 +21,7 @@ namespace EvvoVik.Tests
         {
             var system = new CSystem();
             system.nativeHandle = (void*)1;
-            system.nativeSystem = (g*)NativeMemory.AllocZeroed(208);
+            system.nativeSystem = (NativeObject*)NativeMemory.AllocZeroed(208);
             system.nativeSystem->memory = NativeMemory.Alloc(16);
             system.Dispose();
             Assert.True(system.nativeHandle == null);
@@ -104,9 +104,9 @@ namespace EvvoVik.Tests
             collection.Dispose();
             Assert.Equal(1, first.Disposed);
 
-            y* native = (y*)Marshal.StringToHGlobalAnsi("GEV");
-            Assert.Equal("GEV", Module1.aar(native));
-            Module1.e(native);
+            NativeChar* native = (NativeChar*)Marshal.StringToHGlobalAnsi("GEV");
+            Assert.Equal("GEV", NativeHelpers.ToManagedString(native));
+            NativeHelpers.Free(native);
         }
     }
 }
