@@ -1003,7 +1003,7 @@ namespace EvvoVik
         // DSOpen
         private bool Alloc(out ErrorCode errInfo)
         {
-            errInfo = ErrorCode.InvalidParameter;
+            errInfo = ErrorCode.Error;
             try
             {
                 IntPtr dshDSTemp = IntPtr.Zero; // データストリームモジュールへのハンドル。 関数は、失敗した場合はヌルハンドルを返します。
@@ -1031,7 +1031,7 @@ namespace EvvoVik
             }
             catch (Exception ex)
             {
-                errInfo = ErrorCode.InvalidParameter;
+                errInfo = ErrorCode.Error;
                 Globals.LogException(ex, "DSOpen");
                 return false;
             }

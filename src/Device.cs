@@ -598,7 +598,7 @@ namespace EvvoVik
 
         private Boolean OpenDevice(DeviceAccessModeInfo accessMode, out ErrorCode errorCode)
         {
-            errorCode = ErrorCode.InvalidParameter;
+            errorCode = ErrorCode.Error;
 
             try
             {
@@ -663,7 +663,7 @@ namespace EvvoVik
             }
             catch (Exception egx)
             {
-                errorCode = ErrorCode.InvalidParameter;
+                errorCode = ErrorCode.Error;
                 Globals.LogException(egx, StringDecoder.Decode("", 60989));
                 return false;
             }

@@ -1,29 +1,29 @@
 static class EnumTextExtensions {
 	public static string ToStatusText(this ErrorCode value) {
 		switch (value) {
-		case ErrorCode.InvalidParameter: return StringDecoder.Decode("", 57890);
-		case ErrorCode.InvalidHandle: return StringDecoder.Decode("", 60484);
-		case ErrorCode.NotFound: return StringDecoder.Decode("", 60666);
-		case ErrorCode.AccessDenied: return StringDecoder.Decode("", 62970);
-		case ErrorCode.Timeout: return StringDecoder.Decode("", 62756);
-		case ErrorCode.Busy: return StringDecoder.Decode("", 62626);
-		case ErrorCode.NotImplemented: return StringDecoder.Decode("", 57357);
-		case ErrorCode.OutOfMemory: return StringDecoder.Decode("", 63272);
-		case ErrorCode.IoError: return StringDecoder.Decode("", 58613);
-		case ErrorCode.InvalidValue: return StringDecoder.Decode("", 60959);
-		case ErrorCode.ReadOnly: return StringDecoder.Decode("", 58866);
-		case ErrorCode.WriteOnly: return StringDecoder.Decode("", 60314);
-		case ErrorCode.NotAvailable: return StringDecoder.Decode("", 58439);
-		case ErrorCode.NotInitialized: return StringDecoder.Decode("", 61466);
-		case ErrorCode.AlreadyInitialized: return StringDecoder.Decode("", 57702);
-		case ErrorCode.InvalidType: return StringDecoder.Decode("", 60474);
-		case ErrorCode.OutOfRange: return StringDecoder.Decode("", 63146);
-		case ErrorCode.InvalidAddress: return StringDecoder.Decode("", 62121);
-		case ErrorCode.InvalidSize: return StringDecoder.Decode("", 57961);
-		case ErrorCode.InvalidFormat: return StringDecoder.Decode("", 57955);
-		case ErrorCode.InvalidOperation: return StringDecoder.Decode("", 63095);
-		case ErrorCode.Unsupported: return StringDecoder.Decode("", 61801);
-		case ErrorCode.Internal: return StringDecoder.Decode("", 60120);
+		case ErrorCode.Error: return StringDecoder.Decode("", 57890);
+		case ErrorCode.NotInitialized: return StringDecoder.Decode("", 60484);
+		case ErrorCode.NotImplemented: return StringDecoder.Decode("", 60666);
+		case ErrorCode.ResourceInUse: return StringDecoder.Decode("", 62970);
+		case ErrorCode.AccessDenied: return StringDecoder.Decode("", 62756);
+		case ErrorCode.InvalidHandle: return StringDecoder.Decode("", 62626);
+		case ErrorCode.InvalidId: return StringDecoder.Decode("", 57357);
+		case ErrorCode.NoData: return StringDecoder.Decode("", 63272);
+		case ErrorCode.InvalidParameter: return StringDecoder.Decode("", 58613);
+		case ErrorCode.Io: return StringDecoder.Decode("", 60959);
+		case ErrorCode.Timeout: return StringDecoder.Decode("", 58866);
+		case ErrorCode.Abort: return StringDecoder.Decode("", 60314);
+		case ErrorCode.InvalidBuffer: return StringDecoder.Decode("", 58439);
+		case ErrorCode.NotAvailable: return StringDecoder.Decode("", 61466);
+		case ErrorCode.InvalidAddress: return StringDecoder.Decode("", 57702);
+		case ErrorCode.BufferTooSmall: return StringDecoder.Decode("", 60474);
+		case ErrorCode.InvalidIndex: return StringDecoder.Decode("", 63146);
+		case ErrorCode.ParsingChunkData: return StringDecoder.Decode("", 62121);
+		case ErrorCode.InvalidValue: return StringDecoder.Decode("", 57961);
+		case ErrorCode.ResourceExhausted: return StringDecoder.Decode("", 57955);
+		case ErrorCode.OutOfMemory: return StringDecoder.Decode("", 63095);
+		case ErrorCode.Busy: return StringDecoder.Decode("", 61801);
+		case ErrorCode.Ambiguous: return StringDecoder.Decode("", 60120);
 		}
 		if (value == 0) {
 			return StringDecoder.Decode("", 60447);

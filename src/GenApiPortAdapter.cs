@@ -66,7 +66,7 @@ sealed class GenApiPortAdapter
             result = m_ReadPort(m_PortHandle, (UInt64)address, pBuffer, ref uIntPtrSize);
         } catch (Exception exception) {
             Globals.LogException(exception, Resources.GenTLPortAdapterUnhandledExceptionCallingPGCReadPort);
-            return ErrorCode.InvalidParameter;
+            return ErrorCode.Error;
         }
 
         if (result != ErrorCode.None) {
@@ -88,7 +88,7 @@ sealed class GenApiPortAdapter
             result = m_WritePort(m_PortHandle, (UInt64)address, pBuffer, ref uIntPtrSize);
         } catch (Exception exception) {
             Globals.LogException(exception, Resources.GenTLPortAdapterUnhandledExceptionCallingPGCWritePort);
-            return ErrorCode.InvalidParameter;
+            return ErrorCode.Error;
         }
 
         if (result != ErrorCode.None) {

@@ -2,35 +2,34 @@ using System;
 using System.Runtime.InteropServices;
 
 /// <summary>
-/// GenTL error codes (GC_ERROR), in the order of GC_ERR_ERROR (-1001) to GC_ERR_AMBIGUOUS (-1023).
-/// The members keep the names the callers use; each value is the GenTL code named beside it.
+/// GenTL error codes (GC_ERROR): GC_ERR_SUCCESS, and GC_ERR_ERROR (-1001) to GC_ERR_AMBIGUOUS (-1023).
 /// </summary>
 internal enum ErrorCode
 {
     None = 0,
-    InvalidParameter = -1001, // GC_ERR_ERROR
-    InvalidHandle = -1002, // GC_ERR_NOT_INITIALIZED
-    NotFound = -1003, // GC_ERR_NOT_IMPLEMENTED
-    AccessDenied = -1004, // GC_ERR_RESOURCE_IN_USE
-    Timeout = -1005, // GC_ERR_ACCESS_DENIED
-    Busy = -1006, // GC_ERR_INVALID_HANDLE
-    NotImplemented = -1007, // GC_ERR_INVALID_ID
-    OutOfMemory = -1008, // GC_ERR_NO_DATA
-    IoError = -1009, // GC_ERR_INVALID_PARAMETER
-    InvalidValue = -1010, // GC_ERR_IO
-    ReadOnly = -1011, // GC_ERR_TIMEOUT
-    WriteOnly = -1012, // GC_ERR_ABORT
-    NotAvailable = -1013, // GC_ERR_INVALID_BUFFER
-    NotInitialized = -1014, // GC_ERR_NOT_AVAILABLE
-    AlreadyInitialized = -1015, // GC_ERR_INVALID_ADDRESS
-    InvalidType = -1016, // GC_ERR_BUFFER_TOO_SMALL
-    OutOfRange = -1017, // GC_ERR_INVALID_INDEX
-    InvalidAddress = -1018, // GC_ERR_PARSING_CHUNK_DATA
-    InvalidSize = -1019, // GC_ERR_INVALID_VALUE
-    InvalidFormat = -1020, // GC_ERR_RESOURCE_EXHAUSTED
-    InvalidOperation = -1021, // GC_ERR_OUT_OF_MEMORY
-    Unsupported = -1022, // GC_ERR_BUSY
-    Internal = -1023 // GC_ERR_AMBIGUOUS
+    Error = -1001,
+    NotInitialized = -1002,
+    NotImplemented = -1003,
+    ResourceInUse = -1004,
+    AccessDenied = -1005,
+    InvalidHandle = -1006,
+    InvalidId = -1007,
+    NoData = -1008,
+    InvalidParameter = -1009,
+    Io = -1010,
+    Timeout = -1011,
+    Abort = -1012,
+    InvalidBuffer = -1013,
+    NotAvailable = -1014,
+    InvalidAddress = -1015,
+    BufferTooSmall = -1016,
+    InvalidIndex = -1017,
+    ParsingChunkData = -1018,
+    InvalidValue = -1019,
+    ResourceExhausted = -1020,
+    OutOfMemory = -1021,
+    Busy = -1022,
+    Ambiguous = -1023
 }
 
 /// <summary>

@@ -327,7 +327,7 @@ namespace EvvoVik
 
         private bool OpenInternal( out ErrorCode ret )
         {
-            ret = ErrorCode.InvalidParameter;
+            ret = ErrorCode.Error;
             try
             {
                 Globals.LogMessage( Resources.m_nR + ID );
@@ -359,7 +359,7 @@ namespace EvvoVik
             }
             catch ( Exception ex )
             {
-                ret = ErrorCode.InvalidParameter;
+                ret = ErrorCode.Error;
                 Globals.LogException( ex, Resources.m_nU );
                 return false;
             }

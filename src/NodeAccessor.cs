@@ -168,7 +168,7 @@ class NodeAccessor
 			ErrorCode status = Api.NativeLibrary(Parent, Mode, ref eventHandle);
 			if (status != 0)
 			{
-				if (ErrorCode.NotFound == status)
+				if (ErrorCode.NotImplemented == status)
 					Globals.LogMessage(string.Format("keine Unterstützung für Ereignis in GenTL Producer vorhanden für 0x{0:X}", EnumTextExtensions.ToStageText(Mode)));
 				else
 					Globals.LogError(status, "Fehler bei Anmeldung für Ereignis", "DevTL: Speicherplatz für Ereignis anlegen für " + EnumTextExtensions.ToStageText(Mode));
@@ -306,7 +306,7 @@ class NodeAccessor
 
 			if (status != 0)
 			{
-				if (status == ErrorCode.ReadOnly)    // time out
+				if (status == ErrorCode.Timeout)    // time out
 				{
 					// kein Ereignis anstehend
 					return IntPtr.Zero;

@@ -234,7 +234,7 @@ internal static class StringDecoder
         { 61438, "FeatureNode.HasDescription" },
         { 61442, "Reading the integer value of feature '" },
         { 61707, "'" },
-        { 61801, "FeatureNode.UnregisterCallback" }, // also ErrorCode.Unsupported (GC_ERR_BUSY)
+        { 61801, "FeatureNode.UnregisterCallback" }, // also ErrorCode.Busy (GC_ERR_BUSY)
         { 61806, "'" },
         { 61898, "FeatureNode.IsSelector" },
         { 61900, "FeatureNode.GetInfo" },
@@ -247,7 +247,7 @@ internal static class StringDecoder
         { 62348, "FeatureNode.GetSelectedNodes" },
         { 62566, " list)" },
         { 62670, "'" },
-        { 62756, "FeatureNode.GetEventId" }, // also ErrorCode.Timeout (GC_ERR_ACCESS_DENIED)
+        { 62756, "FeatureNode.GetEventId" }, // also ErrorCode.AccessDenied (GC_ERR_ACCESS_DENIED)
         { 62915, "Registering a callback for feature '" },
         { 63044, "FeatureNode.GetChunkId" },
         { 63157, "FeatureNode.RegisterCallback({0})" },
@@ -404,7 +404,7 @@ internal static class StringDecoder
         { 60459, "EVENT_NUM_IN_QUEUE" },
         { 60474, "GC_ERR_BUFFER_TOO_SMALL" },
         { 60481, "GenApi status {0}" },
-        { 60484, "GC_ERR_NOT_INITIALIZED" }, // ErrorCode.InvalidHandle; also Mode.Unknown (ACQ_QUEUE_CUSTOM_ID)
+        { 60484, "GC_ERR_NOT_INITIALIZED" }, // ErrorCode.NotInitialized; also Mode.Unknown (ACQ_QUEUE_CUSTOM_ID)
         { 60517, "DEVICE_INFO_SERIAL_NUMBER" },
         { 60522, "BUFFER_INFO_YPADDING" },
         { 60527, "PART_DATATYPE_CUSTOM_ID" },
@@ -462,7 +462,7 @@ internal static class StringDecoder
         { 61941, "INFO_DATATYPE_INT32" },
         { 62006, "BUFFER_PART_INFO_REGION_ID" },
         { 62103, "STREAM_INFO_NUM_AWAIT_DELIVERY" },
-        { 62121, "GC_ERR_PARSING_CHUNK_DATA" }, // ErrorCode.InvalidAddress; also Feature.Value14
+        { 62121, "GC_ERR_PARSING_CHUNK_DATA" }, // ErrorCode.ParsingChunkData; also Feature.Value14
         { 62156, "BUFFER_INFO_FRAMEID" },
         { 62197, "BUFFER_INFO_PAYLOADTYPE" },
         { 62207, "INFO_DATATYPE_SIZET" },

@@ -582,7 +582,7 @@ namespace EvvoVik
             catch (Exception exc)
             {
                 Globals.LogException(exc, nameof(UnloadGenTLLibrary));
-                return ErrorCode.InvalidParameter;
+                return ErrorCode.Error;
             }
             finally
             {
@@ -623,7 +623,7 @@ namespace EvvoVik
             }
             catch (Exception exc)
             {
-                var getReturn = ErrorCode.InvalidParameter;
+                var getReturn = ErrorCode.Error;
                 Globals.LogException(exc, nameof(CloseGenTLSystem));
                 return getReturn;
             }
@@ -672,7 +672,7 @@ namespace EvvoVik
             if (!Globals.IsLicenseValid)
             {
                 Globals.LogMessage("License isn't valid");
-                tlError = ErrorCode.Timeout;
+                tlError = ErrorCode.AccessDenied;
                 return false;
             }
 
@@ -711,7 +711,7 @@ namespace EvvoVik
 
                 if (!this.library.Open())
                 {
-                    gcError = ErrorCode.InvalidParameter;
+                    gcError = ErrorCode.Error;
                     Globals.LogMessage(string.Format(Resources.LibraryLoad, this.CTIFileName));
                     return gcError;
                 }
@@ -729,7 +729,7 @@ namespace EvvoVik
             }
             catch (Exception exc)
             {
-                gcError = ErrorCode.InvalidParameter;
+                gcError = ErrorCode.Error;
                 Globals.LogException(exc, nameof(LoadGenTLLibrary));
                 this.library.Close();
                 return gcError;
@@ -765,7 +765,7 @@ namespace EvvoVik
             }
             catch (Exception exc)
             {
-                gcError = ErrorCode.InvalidParameter;
+                gcError = ErrorCode.Error;
                 Globals.LogException(exc, nameof(InitializeGenTLProducer));
                 return gcError;
             }
@@ -787,7 +787,7 @@ namespace EvvoVik
             }
             catch (Exception exc)
             {
-                gcError = ErrorCode.InvalidParameter;
+                gcError = ErrorCode.Error;
                 Globals.LogException(exc, nameof(InitializeGenTLProducer));
                 this.CloseGenTLSystem();
                 return gcError;
