@@ -10,7 +10,7 @@ sealed class GenApiPortAdapter
     #region Private Fields
 
     private readonly IntPtr m_PortHandle;
-    private readonly GenTlProducer m_GenTLGigEInterfaceAdapter;
+    private readonly GenTlProducer m_Producer;
     private readonly PGCReadPort m_ReadPort;
     private readonly PGCWritePort m_WritePort;
     private readonly PGenApiTLPortGetAccessMode m_PortGetAccessMode;
@@ -21,13 +21,13 @@ sealed class GenApiPortAdapter
 
     #region Constructors
 
-    public GenApiPortAdapter(IntPtr portHandle, GenTlProducer gigEInterfaceAdapter)
+    public GenApiPortAdapter(IntPtr portHandle, GenTlProducer producer)
     {
         m_PortHandle = portHandle;
-        m_GenTLGigEInterfaceAdapter = gigEInterfaceAdapter;
+        m_Producer = producer;
 
-        m_ReadPort = m_GenTLGigEInterfaceAdapter.ReadPort;
-        m_WritePort = m_GenTLGigEInterfaceAdapter.WritePort;
+        m_ReadPort = m_Producer.ReadPort;
+        m_WritePort = m_Producer.WritePort;
 
         m_PortRead = ReadAdapter;
         m_PortWriteAdapter = WriteAdapter;
@@ -110,7 +110,7 @@ sealed class GenApiPortAdapter
 
     private GenApiStatus GetAccessMode(PortHandle port, ref FeatureFlags accessMode)
     {
-        if (m_GenTLGigEInterfaceAdapter.IsOpen) {
+        if (m_Producer.IsOpen) {
             accessMode = FeatureFlags.Mask;
         } else {
             accessMode = FeatureFlags.None;

@@ -372,8 +372,8 @@ internal class GenTlProducer : IDisposable
 		{
 			Globals.LogMessage("Cannot access the optional GenTL API function DSGetBufferChunkData");
 		}
-		this.NativeLibrary = NativeLoader.GetFunction<PGCRegisterEvent>(this.libraryHandle, false);
-		if (this.NativeLibrary == null)
+		this.RegisterEvent = NativeLoader.GetFunction<PGCRegisterEvent>(this.libraryHandle, false);
+		if (this.RegisterEvent == null)
 		{
 			Globals.LogMessage("Cannot access the optional GenTL C API function GCRegisterEvent");
 			result = false;
@@ -424,7 +424,7 @@ internal class GenTlProducer : IDisposable
 	public PGCWritePort WritePort;
 	public PGCGetPortURL GetPortUrl;
 	public PGCGetPortInfo GetPortInfo;
-	public PGCRegisterEvent NativeLibrary;
+	public PGCRegisterEvent RegisterEvent;
 	public PGCUnregisterEvent UnregisterEvent;
 	public PEventGetData EventGetData;
 	public PEventGetDataInfo EventGetDataInfo;

@@ -165,7 +165,7 @@ class NodeAccessor
 			IntPtr eventHandle = IntPtr.Zero;
 
 			Globals.LogFormat("DevTL: Ereignis erzeugen für Node {0}, {1}", Parent, EnumTextExtensions.ToStageText(Mode));
-			ErrorCode status = Api.NativeLibrary(Parent, Mode, ref eventHandle);
+			ErrorCode status = Api.RegisterEvent(Parent, Mode, ref eventHandle);
 			if (status != 0)
 			{
 				if (ErrorCode.NotImplemented == status)
