@@ -628,7 +628,7 @@ namespace EvvoVik
 
                 if (f?.Constants.Count == 0)
                 {
-                    Globals.LogMessage(String.Format(Properties.Resources.m, StringDecoder.Decode("", 63309)));
+                    Globals.LogMessage(String.Format(Properties.Resources.NoFeaturesFound, StringDecoder.Decode("", 63309)));
                 }
 
                 this.FeatureMap = new FeatureMap(f);
@@ -653,7 +653,7 @@ namespace EvvoVik
 
                 if (f2?.Constants.Count == 0)
                 {
-                    Globals.LogMessage(String.Format(Properties.Resources.m, StringDecoder.Decode("", 62522)));
+                    Globals.LogMessage(String.Format(Properties.Resources.NoFeaturesFound, StringDecoder.Decode("", 62522)));
                 }
 
                 this.RemoteFeatureMap = new FeatureMap(f2);
@@ -684,12 +684,12 @@ namespace EvvoVik
             {
                 if (!ef.SetValue(StringDecoder.Decode("", 60049), false))
                 {
-                    Globals.LogMessage(String.Format(Properties.Resources.f, StringDecoder.Decode("", 60049)));
+                    Globals.LogMessage(String.Format(Properties.Resources.CannotSelectEntry, StringDecoder.Decode("", 60049)));
                 }
             }
             catch
             {
-                Globals.LogMessage(String.Format(Properties.Resources.f, StringDecoder.Decode("", 60049)));
+                Globals.LogMessage(String.Format(Properties.Resources.CannotSelectEntry, StringDecoder.Decode("", 60049)));
             }
         }
 

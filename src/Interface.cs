@@ -231,15 +231,15 @@ namespace EvvoVik
                 ret = GetInfoInternal( ResultCode.Ready, out displayName );
                 if ( ret != ErrorCode.None )
                 {
-                    Globals.LogError( ret, Resources.m_nG, Resources.m_nH );
+                    Globals.LogError( ret, Resources.TLGetInterfaceInfoFunc, Resources.InterfaceGetDisplayNameContext );
                     return string.Empty;
                 }
-                Globals.LogFormat( string.Format( Resources.m_nI, displayName ) );
+                Globals.LogFormat( string.Format( Resources.InterfaceDisplayNameTemplate, displayName ) );
                 return displayName;
             }
             catch ( Exception ex )
             {
-                Globals.LogException( ex, Resources.m_nH );
+                Globals.LogException( ex, Resources.InterfaceGetDisplayNameContext );
                 return string.Empty;
             }
         }
@@ -253,15 +253,15 @@ namespace EvvoVik
                 ret = GetInfoInternal( ResultCode.Busy, out compatibility );
                 if ( ret != ErrorCode.None )
                 {
-                    Globals.LogError( ret, Resources.m_nJ, Resources.m_nK );
+                    Globals.LogError( ret, Resources.TLGetInterfaceInfoFunc, Resources.InterfaceGetTLTypeContext );
                     return string.Empty;
                 }
-                Globals.LogFormat( string.Format( Resources.m_nL, compatibility ) );
+                Globals.LogFormat( string.Format( Resources.InterfaceTLTypeTemplate, compatibility ) );
                 return compatibility;
             }
             catch ( Exception ex )
             {
-                Globals.LogException( ex, Resources.m_nK );
+                Globals.LogException( ex, Resources.InterfaceGetTLTypeContext );
                 return string.Empty;
             }
         }
@@ -277,22 +277,22 @@ namespace EvvoVik
                 if ( handle == IntPtr.Zero ) return true;
                 ClearDevices( );
 
-                Globals.LogMessage( Resources.m_nM + ID );
+                Globals.LogMessage( Resources.ClosingInterface + ID );
                 FeatureMap?.Dispose( );
-                Globals.LogCall( Resources.m_nN, handle );
+                Globals.LogCall( Resources.IFCloseFunc, handle );
                 var res = api.InterfaceClose.Invoke( handle );
                 if ( res != ErrorCode.None )
                 {
-                    Globals.LogError( res, Resources.m_nO, Resources.m_nP );
+                    Globals.LogError( res, Resources.IFCloseFunc, Resources.InterfaceCloseContext );
                     return false;
                 }
 
-                Globals.LogMessage( Resources.m_nQ + ID );
+                Globals.LogMessage( Resources.InterfaceClosed + ID );
                 return true;
             }
             catch ( Exception ex )
             {
-                Globals.LogException( ex, Resources.m_nP );
+                Globals.LogException( ex, Resources.InterfaceCloseContext );
                 return false;
             }
             finally
@@ -330,19 +330,19 @@ namespace EvvoVik
             ret = ErrorCode.Error;
             try
             {
-                Globals.LogMessage( Resources.m_nR + ID );
+                Globals.LogMessage( Resources.OpeningInterface + ID );
 
                 var hIF = IntPtr.Zero;
 
-                Globals.LogCall( Resources.m_nS, Parent.handle, ID );
+                Globals.LogCall( Resources.TLOpenInterfaceFunc, Parent.handle, ID );
                 ret = api.TlOpenInterface.Invoke( Parent.handle, ID, ref hIF );
                 if ( ret != ErrorCode.None )
                 {
-                    Globals.LogError( ret, Resources.m_nT, Resources.m_nU );
+                    Globals.LogError( ret, Resources.TLOpenInterfaceFunc, Resources.InterfaceOpenContext );
                     return false;
                 }
 
-                Globals.LogFormat( string.Format( Resources.m_nV, ID, hIF ) );
+                Globals.LogFormat( string.Format( Resources.InterfaceOpenedTemplate, ID, hIF ) );
 
                 handle = hIF;
 
@@ -350,9 +350,9 @@ namespace EvvoVik
                 FeatureMap = new FeatureMap( port );
 
                 if ( port?.Constants.Count == 0 )
-                    Globals.LogMessage( string.Format( EvvoVik.Properties.Resources.m, Resources.m_nW ) );
+                    Globals.LogMessage( string.Format( EvvoVik.Properties.Resources.NoFeaturesFound, Resources.InterfaceModule ) );
 
-                Globals.LogMessage( Resources.m_nX + ID );
+                Globals.LogMessage( Resources.InterfaceOpened + ID );
 
                 ret = ErrorCode.None;
                 return true;
@@ -360,7 +360,7 @@ namespace EvvoVik
             catch ( Exception ex )
             {
                 ret = ErrorCode.Error;
-                Globals.LogException( ex, Resources.m_nU );
+                Globals.LogException( ex, Resources.InterfaceOpenContext );
                 return false;
             }
         }
@@ -377,35 +377,35 @@ namespace EvvoVik
                 lock ( deviceMap )
                 {
                     var devListChanged = (byte) 1;
-                    Globals.LogCall( Resources.m_nY, handle );
+                    Globals.LogCall( Resources.IFUpdateDeviceListFunc, handle );
                     var res = api.InterfaceUpdateDeviceList.Invoke( handle, ref devListChanged, timeout );
                     if ( res != ErrorCode.None )
                     {
-                        Globals.LogError( res, Resources.m_nZ, Resources.m_oA );
+                        Globals.LogError( res, Resources.IFUpdateDeviceListFunc, Resources.InterfaceUpdateDevicesContext );
                         return false;
                     }
 
                     var devCount = (uint) 0;
-                    Globals.LogCall( Resources.m_oB, handle );
+                    Globals.LogCall( Resources.IFGetNumDevicesFunc, handle );
                     res = api.InterfaceGetNumDevices.Invoke( handle, ref devCount );
                     if ( res != ErrorCode.None )
                     {
-                        Globals.LogError( res, Resources.m_oC, Resources.m_oA );
+                        Globals.LogError( res, Resources.IFGetNumDevicesFunc, Resources.InterfaceUpdateDevicesContext );
                         return false;
                     }
 
-                    Globals.LogFormat( string.Format( Resources.m_oD, handle, devCount, devListChanged ) );
+                    Globals.LogFormat( string.Format( Resources.DevicesFoundTemplate, handle, devCount, devListChanged ) );
 
                     var tmpDevices = new List< Device >( ); // Temporary list of devices
                     var oldKeys    = new HashSet< string >( );
                     for ( var i = (uint) 0; i < devCount; i++ )
                     {
                         var bufferSize = UIntPtr.Zero;
-                        Globals.LogCall( Resources.m_oE, handle, i, 0 );
+                        Globals.LogCall( Resources.IFGetDeviceIDFunc, handle, i, 0 );
                         res = api.InterfaceGetDeviceId.Invoke( handle, i, IntPtr.Zero, ref bufferSize );
                         if ( res != ErrorCode.None )
                         {
-                            Globals.LogError( res, Resources.m_oF, Resources.m_oA );
+                            Globals.LogError( res, Resources.IFGetDeviceIDFunc, Resources.InterfaceUpdateDevicesContext );
                             return false;
                         }
 
@@ -414,7 +414,7 @@ namespace EvvoVik
                         using ( var memoryDevID = new NativeBuffer( bufferSize ) )
                         {
                             Globals.LogCall(
-                                Resources.m_oE,
+                                Resources.IFGetDeviceIDFunc,
                                 handle,
                                 i
                             );
@@ -422,14 +422,14 @@ namespace EvvoVik
                                 api.InterfaceGetDeviceId.Invoke( handle, i, memoryDevID.Pointer, ref bufferSize );
                             if ( res != ErrorCode.None )
                             {
-                                Globals.LogError( res, Resources.m_oF, Resources.m_oA );
+                                Globals.LogError( res, Resources.IFGetDeviceIDFunc, Resources.InterfaceUpdateDevicesContext );
                                 return false;
                             }
 
                             _idBuffer = api.ReadAnsiString( memoryDevID.Pointer );
                         }
 
-                        Globals.LogFormat( string.Format( Resources.m_oG, i, _idBuffer ) );
+                        Globals.LogFormat( string.Format( Resources.DeviceIdTemplate, i, _idBuffer ) );
 
                         // Device was already discovered before
                         if ( deviceMap.TryGetValue( _idBuffer, out device ) &&
@@ -466,7 +466,7 @@ namespace EvvoVik
             }
             catch ( Exception ex )
             {
-                Globals.LogException( ex, Resources.m_oA );
+                Globals.LogException( ex, Resources.InterfaceUpdateDevicesContext );
                 return false;
             }
         }
@@ -477,12 +477,12 @@ namespace EvvoVik
             var       dataType   = default( AccessMode );
             var       bufferSize = UIntPtr.Zero;
             ErrorCode ret;
-            Globals.LogCall( Resources.m_oH, parentSystem.handle, interfaceId, EnumTextExtensions.ToFlagText( cmd ), 0 );
+            Globals.LogCall( Resources.TLGetInterfaceInfoFunc, parentSystem.handle, interfaceId, EnumTextExtensions.ToFlagText( cmd ), 0 );
             ret = api.TlGetInterfaceInfo.Invoke( parentSystem.handle, interfaceId, cmd, ref dataType, IntPtr.Zero, ref bufferSize );
             if ( ret != ErrorCode.None ) return ret;
             using ( var buffer = new NativeBuffer( bufferSize ) )
             {
-                Globals.LogCall( Resources.m_oH, parentSystem.handle, interfaceId, EnumTextExtensions.ToFlagText( cmd ) );
+                Globals.LogCall( Resources.TLGetInterfaceInfoFunc, parentSystem.handle, interfaceId, EnumTextExtensions.ToFlagText( cmd ) );
                 ret = api.TlGetInterfaceInfo.Invoke( parentSystem.handle, interfaceId, cmd, ref dataType, buffer.Pointer, ref bufferSize );
                 if ( ret != ErrorCode.None ) return ret;
                 value = api.ReadAnsiString( buffer.Pointer );

@@ -149,59 +149,45 @@ internal static class Resources
     // Interface
     //
 
-    internal const string m_nG = "TLGetInterfaceInfo";
+    internal const string TLGetInterfaceInfoFunc = "TLGetInterfaceInfo";
 
-    internal const string m_nH = "Interface.GetDisplayName";
+    internal const string InterfaceGetDisplayNameContext = "Interface.GetDisplayName";
 
-    internal const string m_nI = "Interface DisplayName: {0}";
+    internal const string InterfaceDisplayNameTemplate = "Interface DisplayName: {0}";
 
-    internal const string m_nJ = "TLGetInterfaceInfo";
+    internal const string InterfaceGetTLTypeContext = "Interface.GetTLType";
 
-    internal const string m_nK = "Interface.GetTLType";
+    internal const string InterfaceTLTypeTemplate = "Interface TLType: {0}";
 
-    internal const string m_nL = "Interface TLType: {0}";
+    internal const string ClosingInterface = "Closing interface ";
 
-    internal const string m_nM = "Closing interface ";
+    internal const string IFCloseFunc = "IFClose";
 
-    internal const string m_nN = "IFClose";
+    internal const string InterfaceCloseContext = "Interface.Close";
 
-    internal const string m_nO = "IFClose";
+    internal const string InterfaceClosed = "Interface closed: ";
 
-    internal const string m_nP = "Interface.Close";
+    internal const string OpeningInterface = "Opening interface ";
 
-    internal const string m_nQ = "Interface closed: ";
+    internal const string TLOpenInterfaceFunc = "TLOpenInterface";
 
-    internal const string m_nR = "Opening interface ";
+    internal const string InterfaceOpenContext = "Interface.Open";
 
-    internal const string m_nS = "TLOpenInterface";
+    internal const string InterfaceOpenedTemplate = "Interface {0} opened, handle {1}";
 
-    internal const string m_nT = "TLOpenInterface";
+    internal const string InterfaceModule = "the interface module";
 
-    internal const string m_nU = "Interface.Open";
+    internal const string InterfaceOpened = "Interface opened: ";
 
-    internal const string m_nV = "Interface {0} opened, handle {1}";
+    internal const string IFUpdateDeviceListFunc = "IFUpdateDeviceList";
 
-    internal const string m_nW = "the interface module";
+    internal const string InterfaceUpdateDevicesContext = "Interface.UpdateDevices";
 
-    internal const string m_nX = "Interface opened: ";
+    internal const string IFGetNumDevicesFunc = "IFGetNumDevices";
 
-    internal const string m_nY = "IFUpdateDeviceList";
+    internal const string DevicesFoundTemplate = "Interface {0}: {1} device(s) found, list changed: {2}";
 
-    internal const string m_nZ = "IFUpdateDeviceList";
+    internal const string IFGetDeviceIDFunc = "IFGetDeviceID";
 
-    internal const string m_oA = "Interface.UpdateDevices";
-
-    internal const string m_oB = "IFGetNumDevices";
-
-    internal const string m_oC = "IFGetNumDevices";
-
-    internal const string m_oD = "Interface {0}: {1} device(s) found, list changed: {2}";
-
-    internal const string m_oE = "IFGetDeviceID";
-
-    internal const string m_oF = "IFGetDeviceID";
-
-    internal const string m_oG = "Device {0}: {1}";
-
-    internal const string m_oH = "TLGetInterfaceInfo";
+    internal const string DeviceIdTemplate = "Device {0}: {1}";
 }

@@ -6,10 +6,10 @@ namespace EvvoVik.Properties
     internal static class Resources
     {
         /// <summary>Logged when a node map has no features; {0} is the module.</summary>
-        internal const string m = "No features found in the description of {0}";
+        internal const string NoFeaturesFound = "No features found in the description of {0}";
 
         /// <summary>Logged when an enumeration entry cannot be set; {0} is the entry.</summary>
-        internal const string f = "Cannot select the entry {0}";
+        internal const string CannotSelectEntry = "Cannot select the entry {0}";
 
         /// <summary>The name of the logged DSGetInfo call.</summary>
         internal const string CallDSGetInfo = "DSGetInfo";
