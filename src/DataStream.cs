@@ -16,7 +16,7 @@ namespace EvvoVik
 
         internal readonly Device ParentDevice;
 
-        internal NodeAccessor ActiveHandle;
+        internal GenTLEvent ActiveHandle;
 
         internal GenTlProducer Api;
         internal IntPtr NativeHandle;
@@ -433,7 +433,7 @@ namespace EvvoVik
         public Buffer GetFilledBuffer(int timeout)
         {
             if (timeout < 0) throw new ArgumentOutOfRangeException(nameof(timeout));
-            NodeAccessor handle = ActiveHandle;
+            GenTLEvent handle = ActiveHandle;
             if (handle == null) return null;
 
             Buffer buffer = GetFilledBufferAndReturnToSender(handle, (ulong)timeout);
@@ -1137,7 +1137,7 @@ namespace EvvoVik
         /// <param name="timeout">
         /// ミリ秒単位のタイムアウト長。
         /// </param>
-        private Buffer GetFilledBufferAndReturnToSender(NodeAccessor sender, ulong timeout)
+        private Buffer GetFilledBufferAndReturnToSender(GenTLEvent sender, ulong timeout)
         {
             try
             {
@@ -1230,7 +1230,7 @@ namespace EvvoVik
         {
             Task bufferDeliveringTask;
             CancellationTokenSource cancelBufferDeliveringTask;
-            NodeAccessor eventHandle;
+            GenTLEvent eventHandle;
 
             lock (m_SyncRoot)
             {

@@ -10,7 +10,7 @@ namespace EvvoVik
     {
         
         private static readonly ReaderWriterLockSlim GhostEventSourceLocker = new ReaderWriterLockSlim();
-        private static List<NodeAccessor> _allCallbackContexts = new List<NodeAccessor>();
+        private static List<GenTLEvent> _allCallbackContexts = new List<GenTLEvent>();
         private static CancellationTokenSource _dequeueEventsContinuouslyTokenSource = new CancellationTokenSource();
         private static int _updateDelay = 100;
         private static Task _updateTask;
@@ -21,7 +21,7 @@ namespace EvvoVik
             set { _updateDelay = value; }
         }
 
-        private static List<NodeAccessor> AllCallbackContexts
+        private static List<GenTLEvent> AllCallbackContexts
         {
             get { return _allCallbackContexts; }
             set { _allCallbackContexts = value; }
@@ -113,7 +113,7 @@ namespace EvvoVik
             StoptAllContextsIfEmpty();
         }
 
-        internal static NodeAccessor SubscribeBuffer(Int32 eventTypeId, Buffer frameBuffer, Action<Object, Object> callBack)
+        internal static GenTLEvent SubscribeBuffer(Int32 eventTypeId, Buffer frameBuffer, Action<Object, Object> callBack)
         {
             GhostEventSourceLocker.EnterWriteLock();
             var context = _registerContext(frameBuffer, eventTypeId, callBack);
@@ -122,7 +122,7 @@ namespace EvvoVik
             return context;
         }
 
-        internal static NodeAccessor SubscribeDataStream(Int32 eventTypeId, DataStream frameBuffer, Action<Object, Object> callBack)
+        internal static GenTLEvent SubscribeDataStream(Int32 eventTypeId, DataStream frameBuffer, Action<Object, Object> callBack)
         {
             GhostEventSourceLocker.EnterWriteLock();
             var context = _registerContext(frameBuffer, eventTypeId, callBack);
@@ -131,7 +131,7 @@ namespace EvvoVik
             return context;
         }
 
-        internal static NodeAccessor SubscribeDevice(Int32 eventTypeId, Device frameBuffer, Action<Object, Object> callBack)
+        internal static GenTLEvent SubscribeDevice(Int32 eventTypeId, Device frameBuffer, Action<Object, Object> callBack)
         {
             GhostEventSourceLocker.EnterWriteLock();
             var context = _registerContext(frameBuffer, eventTypeId, callBack);
@@ -140,7 +140,7 @@ namespace EvvoVik
             return context;
         }
 
-        internal static NodeAccessor SubscribeInterface(Int32 eventTypeId, Interface frameBuffer, Action<Object, Object> callBack)
+        internal static GenTLEvent SubscribeInterface(Int32 eventTypeId, Interface frameBuffer, Action<Object, Object> callBack)
         {
             GhostEventSourceLocker.EnterWriteLock();
             var context = _registerContext(frameBuffer, eventTypeId, callBack);
@@ -149,7 +149,7 @@ namespace EvvoVik
             return context;
         }
 
-        internal static NodeAccessor SubscribeSystem(Int32 eventTypeId, System frameBuffer, Action<Object, Object> callBack)
+        internal static GenTLEvent SubscribeSystem(Int32 eventTypeId, System frameBuffer, Action<Object, Object> callBack)
         {
             GhostEventSourceLocker.EnterWriteLock();
             var context = _registerContext(frameBuffer, eventTypeId, callBack);
@@ -225,27 +225,27 @@ namespace EvvoVik
             StartEventsUpdateTaskIfNeeded();
         }
 
-        private static NodeAccessor _registerContext(Object context, Int32 eventTypeId, Action<Object, Object> callBack)
+        private static GenTLEvent _registerContext(Object context, Int32 eventTypeId, Action<Object, Object> callBack)
         {
-            NodeAccessor ctx;
+            GenTLEvent ctx;
             try
             {
                 switch (context)
                 {
                     case Buffer fd:
-                        ctx = new NodeAccessor(eventTypeId, fd, callBack);
+                        ctx = new GenTLEvent(eventTypeId, fd, callBack);
                         break;
                     case DataStream ds:
-                        ctx = new NodeAccessor(eventTypeId, ds, callBack);
+                        ctx = new GenTLEvent(eventTypeId, ds, callBack);
                         break;
                     case Device dv:
-                        ctx = new NodeAccessor(eventTypeId, dv, callBack);
+                        ctx = new GenTLEvent(eventTypeId, dv, callBack);
                         break;
                     case Interface id:
-                        ctx = new NodeAccessor(eventTypeId, id, callBack);
+                        ctx = new GenTLEvent(eventTypeId, id, callBack);
                         break;
                     case System sys:
-                        ctx = new NodeAccessor(eventTypeId, sys, callBack);
+                        ctx = new GenTLEvent(eventTypeId, sys, callBack);
                         break;
                     default:
                         ctx = null;

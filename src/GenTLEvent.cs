@@ -2,7 +2,11 @@ using System;
 using System.Linq;
 using System.Text;
 
-class NodeAccessor
+/// <summary>
+/// A GenTL event registered on a system, interface, device, data stream or buffer: it reads the
+/// event's data and hands it to the callback.
+/// </summary>
+class GenTLEvent
 {
 	internal EvvoVik.Buffer SourceBuffer;
 	internal EvvoVik.DataStream SourceStream;
@@ -24,7 +28,7 @@ class NodeAccessor
 	/// <param name="emptype">Art des Ereignisses</param>
 	/// <param name="node">der Knotenpunkt im Gen-TL-Baum</param>
 	/// <param name="callback">Funktion, die aufgerufen wird, wenn das Event eintritt</param>
-	internal NodeAccessor(int emptype, EvvoVik.Buffer node, System.Action<object, object> callback)
+	internal GenTLEvent(int emptype, EvvoVik.Buffer node, System.Action<object, object> callback)
 	{
 		Mode = (Stage)emptype;
 		SourceBuffer = node;
@@ -40,7 +44,7 @@ class NodeAccessor
 	/// <param name="emptype">Art des Ereignisses</param>
 	/// <param name="node">der Knotenpunkt im Gen-TL-Baum</param>
 	/// <param name="callback">Funktion, die aufgerufen wird, wenn das Event eintritt</param>
-	internal NodeAccessor(int emptype, EvvoVik.Device node, System.Action<object, object> callback)
+	internal GenTLEvent(int emptype, EvvoVik.Device node, System.Action<object, object> callback)
 	{
 		Mode = (Stage)emptype;
 		SourceDevice = node;
@@ -56,7 +60,7 @@ class NodeAccessor
 	/// <param name="emptype">Art des Ereignisses</param>
 	/// <param name="node">der Knotenpunkt im Gen-TL-Baum</param>
 	/// <param name="callback">Funktion, die aufgerufen wird, wenn das Event eintritt</param>
-	internal NodeAccessor(int emptype, EvvoVik.DataStream node, System.Action<object, object> callback)
+	internal GenTLEvent(int emptype, EvvoVik.DataStream node, System.Action<object, object> callback)
 	{
 		Mode = (Stage)emptype;
 		SourceStream = node;
@@ -72,7 +76,7 @@ class NodeAccessor
 	/// <param name="emptype">Art des Ereignisses</param>
 	/// <param name="node">der Knotenpunkt im Gen-TL-Baum</param>
 	/// <param name="callback">Funktion, die aufgerufen wird, wenn das Event eintritt</param>
-	internal NodeAccessor(int emptype, EvvoVik.Interface node, System.Action<object, object> callback)
+	internal GenTLEvent(int emptype, EvvoVik.Interface node, System.Action<object, object> callback)
 	{
 		Mode = (Stage)emptype;
 		SourceInterface = node;
@@ -88,7 +92,7 @@ class NodeAccessor
 	/// <param name="emptype">Art des Ereignisses</param>
 	/// <param name="node">der Knotenpunkt im Gen-TL-Baum</param>
 	/// <param name="callback">Funktion, die aufgerufen wird, wenn das Event eintritt</param>
-	internal NodeAccessor(int emptype, EvvoVik.System node, System.Action<object, object> callback)
+	internal GenTLEvent(int emptype, EvvoVik.System node, System.Action<object, object> callback)
 	{
 		Mode = (Stage)emptype;
 		SourceSystem = node;
