@@ -281,7 +281,7 @@ namespace EvvoVik
 				nuint length = (nuint)data.Length;
 				fixed (byte* pointer = data)
 				{
-					Globals.LogCall(StringDecoder.Decode("", 57730), new object[3] { Stream.NativeHandle, Handle, EnumTextExtensions.ToTokenText((InfoCommand3)id) });
+					Globals.LogCall(StringDecoder.Decode("", 57730), new object[3] { Stream.NativeHandle, Handle, EnumTextExtensions.ToBufferInfoText((InfoCommand3)id) });
 					ErrorCode status = Functions.StreamGetBufferInfo(Stream.NativeHandle, Handle, (InfoCommand3)id, ref type, (IntPtr)pointer, ref length);
 					if (status != ErrorCode.None)
 					{
@@ -303,7 +303,7 @@ namespace EvvoVik
 			{
 				AccessMode type = AccessMode.Unknown;
 				nuint size = UIntPtr.Zero;
-				Globals.LogCall(StringDecoder.Decode("", 61755), new object[4] { Stream.NativeHandle, Handle, EnumTextExtensions.ToTokenText((InfoCommand3)id), 0 });
+				Globals.LogCall(StringDecoder.Decode("", 61755), new object[4] { Stream.NativeHandle, Handle, EnumTextExtensions.ToBufferInfoText((InfoCommand3)id), 0 });
 				ErrorCode status = Functions.StreamGetBufferInfo(Stream.NativeHandle, Handle, (InfoCommand3)id, ref type, IntPtr.Zero, ref size);
 				if (status != ErrorCode.None)
 				{
@@ -449,7 +449,7 @@ namespace EvvoVik
 					Globals.LogError(status, StringDecoder.Decode("", 61655), StringDecoder.Decode("", 57847));
 					return 0ul;
 				}
-				Globals.LogFormat(string.Format(StringDecoder.Decode("", 61161), EnumTextExtensions.ToSourceText((PixelNamespaceValue)(uint)payloadType)));
+				Globals.LogFormat(string.Format(StringDecoder.Decode("", 61161), EnumTextExtensions.ToPayloadTypeText((PixelNamespaceValue)(uint)payloadType)));
 				return payloadType;
 			}
 			catch (Exception ex)
@@ -709,7 +709,7 @@ namespace EvvoVik
 					Globals.LogError(status, StringDecoder.Decode("", 60255), StringDecoder.Decode("", 62985));
 					return 0ul;
 				}
-				Globals.LogFormat(string.Format(StringDecoder.Decode("", 63025), EnumTextExtensions.ToChannelText((Channel)(uint)dataType)));
+				Globals.LogFormat(string.Format(StringDecoder.Decode("", 63025), EnumTextExtensions.ToPartDataTypeText((Channel)(uint)dataType)));
 				return dataType;
 			}
 			catch (Exception ex)
@@ -949,7 +949,7 @@ namespace EvvoVik
 			nuint size = (nuint)sizeof(T);
 			T result = default(T);
 			T* pointer = &result;
-			Globals.LogCall(StringDecoder.Decode("", 59479), new object[3] { Stream.NativeHandle, Handle, EnumTextExtensions.ToTokenText(command) });
+			Globals.LogCall(StringDecoder.Decode("", 59479), new object[3] { Stream.NativeHandle, Handle, EnumTextExtensions.ToBufferInfoText(command) });
 			ErrorCode status = Functions.StreamGetBufferInfo(Stream.NativeHandle, Handle, command, ref type, (IntPtr)pointer, ref size);
 			value = result;
 			return status;
@@ -960,7 +960,7 @@ namespace EvvoVik
 			nuint size = (nuint)sizeof(T);
 			T result = default(T);
 			T* pointer = &result;
-			Globals.LogCall(StringDecoder.Decode("", 59395), new object[4] { Stream.NativeHandle, Handle, partIndex, EnumTextExtensions.ToRegionText(command) });
+			Globals.LogCall(StringDecoder.Decode("", 59395), new object[4] { Stream.NativeHandle, Handle, partIndex, EnumTextExtensions.ToBufferPartInfoText(command) });
 			ErrorCode status = Functions.StreamGetBufferPartInfo(Stream.NativeHandle, Handle, (uint)partIndex, command, ref type, (IntPtr)pointer, ref size);
 			value = result;
 			return status;

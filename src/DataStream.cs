@@ -913,11 +913,11 @@ namespace EvvoVik
                     Buffers[i].DetachAllHandlers();
                 }
 
-                Globals.LogCall("DSFlushQueue", NativeHandle, EnumTextExtensions.ToSeverityText(opt));
+                Globals.LogCall("DSFlushQueue", NativeHandle, EnumTextExtensions.ToAcqQueueText(opt));
                 ErrorCode ret = Api.StreamFlushQueue(NativeHandle, opt);
                 if (ret != ErrorCode.None)
                 {
-                    Globals.LogError(ret, "DiscardBuffers", "DiscardBuffers_" + EnumTextExtensions.ToSeverityText(opt));
+                    Globals.LogError(ret, "DiscardBuffers", "DiscardBuffers_" + EnumTextExtensions.ToAcqQueueText(opt));
                     return false;
                 }
 
@@ -925,7 +925,7 @@ namespace EvvoVik
             }
             catch (Exception ex)
             {
-                Globals.LogException(ex, "DiscardBuffers_" + EnumTextExtensions.ToSeverityText(opt));
+                Globals.LogException(ex, "DiscardBuffers_" + EnumTextExtensions.ToAcqQueueText(opt));
                 return false;
             }
         }
@@ -1182,7 +1182,7 @@ namespace EvvoVik
             T value = default(T);
             T* data = &value;
 
-            Globals.LogCall(Properties.Resources.CallDSGetInfo, NativeHandle, EnumTextExtensions.ToReasonText(infoCmd));
+            Globals.LogCall(Properties.Resources.CallDSGetInfo, NativeHandle, EnumTextExtensions.ToStreamInfoText(infoCmd));
             ErrorCode ret = Api.StreamGetInfo(NativeHandle, infoCmd, ref datatype, (IntPtr)data, ref size);
             information = value;
             return ret;
@@ -1198,7 +1198,7 @@ namespace EvvoVik
             AccessMode datatype = AccessMode.INFO_DATATYPE_UNKNOWN;
             nuint size = 0;
 
-            Globals.LogCall(Properties.Resources.CallDSGetInfo, NativeHandle, EnumTextExtensions.ToReasonText(cmd), 0);
+            Globals.LogCall(Properties.Resources.CallDSGetInfo, NativeHandle, EnumTextExtensions.ToStreamInfoText(cmd), 0);
             ErrorCode ret = Api.StreamGetInfo(NativeHandle, cmd, ref datatype, IntPtr.Zero, ref size);
             if (ret != ErrorCode.None)
             {
@@ -1207,7 +1207,7 @@ namespace EvvoVik
 
             using (var alloc = new NativeBuffer(size))
             {
-                Globals.LogCall(Properties.Resources.CallDSGetInfo, NativeHandle, EnumTextExtensions.ToReasonText(cmd));
+                Globals.LogCall(Properties.Resources.CallDSGetInfo, NativeHandle, EnumTextExtensions.ToStreamInfoText(cmd));
                 ret = Api.StreamGetInfo(NativeHandle, cmd, ref datatype, alloc.Pointer, ref size);
                 if (ret != ErrorCode.None)
                 {

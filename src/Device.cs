@@ -610,7 +610,7 @@ namespace EvvoVik
                 {
                     this.ParentInterface.handle,
                     this.DeviceId,
-                    EnumTextExtensions.ToKindText(nativeAccessMode)
+                    EnumTextExtensions.ToDeviceAccessText(nativeAccessMode)
                 });
 
                 errorCode = this.Functions.InterfaceOpenDevice(this.ParentInterface.handle, this.DeviceId, nativeAccessMode, ref Sp_apNewDevice);
@@ -706,7 +706,7 @@ namespace EvvoVik
             {
                 this.ParentInterface.handle,
                 this.DeviceId,
-                EnumTextExtensions.ToOptionText(command)
+                EnumTextExtensions.ToDeviceInfoText(command)
             });
 
             ErrorCode errorCode = this.Functions.InterfaceGetDeviceInfo(this.ParentInterface.handle, this.DeviceId, command, ref byIsType, (IntPtr)(void*)ptrValue, ref Sp_sizelInfoSize);
@@ -725,7 +725,7 @@ namespace EvvoVik
             {
                 this.ParentInterface.handle,
                 this.DeviceId,
-                EnumTextExtensions.ToOptionText(command),
+                EnumTextExtensions.ToDeviceInfoText(command),
                 IntPtr.Zero
             });
 
@@ -741,7 +741,7 @@ namespace EvvoVik
                 {
                     this.ParentInterface.handle,
                     this.DeviceId,
-                    EnumTextExtensions.ToOptionText(command)
+                    EnumTextExtensions.ToDeviceInfoText(command)
                 });
 
                 errorCode = this.Functions.InterfaceGetDeviceInfo(this.ParentInterface.handle, this.DeviceId, command, ref byIsType, infoBuffer.Pointer, ref Sp_sizelInfoSize);

@@ -30,7 +30,7 @@ static class EnumTextExtensions {
 		}
 		return string.Format(StringDecoder.Decode("", 60359), (int)value);
 	}
-	public static string ToCategoryText(this AccessMode value) {
+	public static string ToDataTypeText(this AccessMode value) {
 		switch (value) {
 		case AccessMode.Value1: return StringDecoder.Decode("", 60079);
 		case AccessMode.Value2: return StringDecoder.Decode("", 57881);
@@ -51,7 +51,7 @@ static class EnumTextExtensions {
 			return string.Format(StringDecoder.Decode("", 57373), (int)value);
 		}
 	}
-	public static string ToModeText(this InfoCommand2 value) {
+	public static string ToTLInfoText(this InfoCommand2 value) {
 		switch (value) {
 		case InfoCommand2.Value1: return StringDecoder.Decode("", 57922);
 		case InfoCommand2.Value2: return StringDecoder.Decode("", 57856);
@@ -69,7 +69,7 @@ static class EnumTextExtensions {
 			return string.Format(StringDecoder.Decode("", 60678), (int)value);
 		}
 	}
-	public static string ToLevelText(this Level value) {
+	public static string ToPortInfoText(this Level value) {
 		switch (value) {
 		case Level.Value1: return StringDecoder.Decode("", 59461);
 		case Level.Value2: return StringDecoder.Decode("", 63166);
@@ -89,7 +89,7 @@ static class EnumTextExtensions {
 			return string.Format(StringDecoder.Decode("", 62769), (int)value);
 		}
 	}
-	public static string ToPhaseText(this Phase value) {
+	public static string ToUrlInfoText(this Phase value) {
 		switch (value) {
 		case Phase.Value1: return StringDecoder.Decode("", 58646);
 		case Phase.Value2: return StringDecoder.Decode("", 59229);
@@ -107,7 +107,7 @@ static class EnumTextExtensions {
 			return string.Format(StringDecoder.Decode("", 57353), (int)value);
 		}
 	}
-	public static string ToDirectionText(this NodeInvalidate value) {
+	public static string ToEventInfoText(this NodeInvalidate value) {
 		switch (value) {
 		case NodeInvalidate.None: return StringDecoder.Decode("", 60449);
 		case NodeInvalidate.Low: return StringDecoder.Decode("", 60459);
@@ -119,7 +119,7 @@ static class EnumTextExtensions {
 			return string.Format(StringDecoder.Decode("", 58932), (int)value);
 		}
 	}
-	public static string ToPriorityText(this NodeDeregisterCallback value) {
+	public static string ToEventDataInfoText(this NodeDeregisterCallback value) {
 		switch (value) {
 		case NodeDeregisterCallback.None: return StringDecoder.Decode("", 63113);
 		case NodeDeregisterCallback.Enabled: return StringDecoder.Decode("", 59344);
@@ -129,7 +129,7 @@ static class EnumTextExtensions {
 			return string.Format(StringDecoder.Decode("", 58417), (int)value);
 		}
 	}
-	public static string ToStageText(this Stage value) {
+	public static string ToEventTypeText(this Stage value) {
 		switch (value) {
 		case Stage.None: return StringDecoder.Decode("", 61065);
 		case Stage.Init: return StringDecoder.Decode("", 58527);
@@ -142,7 +142,7 @@ static class EnumTextExtensions {
 			return string.Format(StringDecoder.Decode("", 58337), (int)value);
 		}
 	}
-	public static string ToFlagText(this ResultCode value) {
+	public static string ToInterfaceInfoText(this ResultCode value) {
 		switch (value) {
 		case ResultCode.None: return StringDecoder.Decode("", 60695);
 		case ResultCode.Ready: return StringDecoder.Decode("", 59664);
@@ -152,7 +152,7 @@ static class EnumTextExtensions {
 			return string.Format(StringDecoder.Decode("", 57410), (int)value);
 		}
 	}
-	public static string ToOptionText(this DeviceInfoCommand value) {
+	public static string ToDeviceInfoText(this DeviceInfoCommand value) {
 		switch (value) {
 		case DeviceInfoCommand.Value1: return StringDecoder.Decode("", 59543);
 		case DeviceInfoCommand.Value2: return StringDecoder.Decode("", 57970);
@@ -169,7 +169,7 @@ static class EnumTextExtensions {
 			return string.Format(StringDecoder.Decode("", 61629), (int)value);
 		}
 	}
-	public static string ToKindText(this NodeSetValue value) {
+	public static string ToDeviceAccessText(this NodeSetValue value) {
 		switch (value) {
 		case NodeSetValue.None: return StringDecoder.Decode("", 58005);
 		case NodeSetValue.First: return StringDecoder.Decode("", 60184);
@@ -181,7 +181,7 @@ static class EnumTextExtensions {
 			return string.Format(StringDecoder.Decode("", 57476), (int)value);
 		}
 	}
-	public static string ToReasonText(this InfoCommand value) {
+	public static string ToStreamInfoText(this InfoCommand value) {
 		switch (value) {
 		case InfoCommand.Value1: return StringDecoder.Decode("", 59711);
 		case InfoCommand.Value2: return StringDecoder.Decode("", 59023);
@@ -204,7 +204,7 @@ static class EnumTextExtensions {
 			return string.Format(StringDecoder.Decode("", 58180), (int)value);
 		}
 	}
-	public static string ToChannelText(this Channel value) {
+	public static string ToPartDataTypeText(this Channel value) {
 		switch (value) {
 		case Channel.Value1: return StringDecoder.Decode("", 58410);
 		case Channel.Value2: return StringDecoder.Decode("", 59176);
@@ -223,7 +223,7 @@ static class EnumTextExtensions {
 			return string.Format(StringDecoder.Decode("", 62731), (int)value);
 		}
 	}
-	public static string ToTokenText(this InfoCommand3 value) {
+	public static string ToBufferInfoText(this InfoCommand3 value) {
 		switch (value) {
 		case InfoCommand3.Value1: return StringDecoder.Decode("", 62692);
 		case InfoCommand3.Value2: return StringDecoder.Decode("", 63675);
@@ -262,7 +262,7 @@ static class EnumTextExtensions {
 			return string.Format(StringDecoder.Decode("", 58188), (int)value);
 		}
 	}
-	public static string ToRegionText(this PartInfoCommand value) {
+	public static string ToBufferPartInfoText(this PartInfoCommand value) {
 		switch (value) {
 		case PartInfoCommand.Value1: return StringDecoder.Decode("", 58610);
 		case PartInfoCommand.Value2: return StringDecoder.Decode("", 60396);
@@ -283,7 +283,7 @@ static class EnumTextExtensions {
 			return string.Format(StringDecoder.Decode("", 62693), (int)value);
 		}
 	}
-	public static string ToSeverityText(this Mode value) {
+	public static string ToAcqQueueText(this Mode value) {
 		switch (value) {
 		case Mode.None: return StringDecoder.Decode("", 58644);
 		case Mode.Read: return StringDecoder.Decode("", 57980);
@@ -295,7 +295,7 @@ static class EnumTextExtensions {
 			return string.Format(StringDecoder.Decode("", 57591), (int)value);
 		}
 	}
-	public static string ToSourceText(this PixelNamespaceValue value) {
+	public static string ToPayloadTypeText(this PixelNamespaceValue value) {
 		switch (value) {
 		case PixelNamespaceValue.Value1: return StringDecoder.Decode("", 62805);
 		case PixelNamespaceValue.Value2: return StringDecoder.Decode("", 63461);
@@ -314,7 +314,7 @@ static class EnumTextExtensions {
 			return string.Format(StringDecoder.Decode("", 60019), (int)value);
 		}
 	}
-	public static string ToRoleText(this GenApiStatus value) {
+	public static string ToGenApiStatusText(this GenApiStatus value) {
 		switch (value) {
 		case GenApiStatus.Success: return StringDecoder.Decode("", 60930);
 		case GenApiStatus.Error: return StringDecoder.Decode("", 61817);
@@ -330,7 +330,7 @@ static class EnumTextExtensions {
 			return string.Format(StringDecoder.Decode("", 60481), (int)value);
 		}
 	}
-	public static string ToFeatureText(this Feature value) {
+	public static string ToNodeInfoText(this Feature value) {
 		switch (value) {
 		case Feature.Value1: return StringDecoder.Decode("", 60045);
 		case Feature.Value2: return StringDecoder.Decode("", 60317);
@@ -366,7 +366,7 @@ static class EnumTextExtensions {
 			return string.Format(StringDecoder.Decode("", 58797), (int)value);
 		}
 	}
-	public static string ToMarkText(this ListSelector value) {
+	public static string ToNodeListText(this ListSelector value) {
 		switch (value) {
 		case ListSelector.Value1: return StringDecoder.Decode("", 59090);
 		case ListSelector.Value2: return StringDecoder.Decode("", 61363);

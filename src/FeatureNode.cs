@@ -598,7 +598,7 @@ internal sealed class FeatureNode : IDisposable
 
             if (status != GenApiStatus.Success)
             {
-                Globals.LogError(status, StringDecoder.Decode("", 59512), StringDecoder.Decode("", 63657) + Name + StringDecoder.Decode("", 62213) + EnumTextExtensions.ToMarkText(list) + StringDecoder.Decode("", 62566), true);
+                Globals.LogError(status, StringDecoder.Decode("", 59512), StringDecoder.Decode("", 63657) + Name + StringDecoder.Decode("", 62213) + EnumTextExtensions.ToNodeListText(list) + StringDecoder.Decode("", 62566), true);
                 return Array.Empty<string>();
             }
 
@@ -608,7 +608,7 @@ internal sealed class FeatureNode : IDisposable
 
                 if (status != GenApiStatus.Success)
                 {
-                    Globals.LogError(status, StringDecoder.Decode("", 59512), StringDecoder.Decode("", 63657) + Name + StringDecoder.Decode("", 62213) + EnumTextExtensions.ToMarkText(list) + StringDecoder.Decode("", 62566), true);
+                    Globals.LogError(status, StringDecoder.Decode("", 59512), StringDecoder.Decode("", 63657) + Name + StringDecoder.Decode("", 62213) + EnumTextExtensions.ToNodeListText(list) + StringDecoder.Decode("", 62566), true);
                     return Array.Empty<string>();
                 }
 
@@ -618,7 +618,7 @@ internal sealed class FeatureNode : IDisposable
         }
         catch (Exception ex)
         {
-            Globals.LogException(ex, StringDecoder.Decode("", 63657) + Name + StringDecoder.Decode("", 62213) + EnumTextExtensions.ToMarkText(list) + StringDecoder.Decode("", 62566));
+            Globals.LogException(ex, StringDecoder.Decode("", 63657) + Name + StringDecoder.Decode("", 62213) + EnumTextExtensions.ToNodeListText(list) + StringDecoder.Decode("", 62566));
             return Array.Empty<string>();
         }
     }
@@ -676,7 +676,7 @@ internal sealed class FeatureNode : IDisposable
             
             if (status != GenApiStatus.Success)
             {
-                Globals.LogError(status, StringDecoder.Decode("", 61900), StringDecoder.Decode("", 63437) + Name + StringDecoder.Decode("", 63222) + EnumTextExtensions.ToFeatureText(info) + StringDecoder.Decode("", 58139), true);
+                Globals.LogError(status, StringDecoder.Decode("", 61900), StringDecoder.Decode("", 63437) + Name + StringDecoder.Decode("", 63222) + EnumTextExtensions.ToNodeInfoText(info) + StringDecoder.Decode("", 58139), true);
                 return 0.0;
             }
             
@@ -684,7 +684,7 @@ internal sealed class FeatureNode : IDisposable
         }
         catch (Exception ex)
         {
-            Globals.LogException(ex, StringDecoder.Decode("", 63437) + Name + StringDecoder.Decode("", 63222) + EnumTextExtensions.ToFeatureText(info) + StringDecoder.Decode("", 58139));
+            Globals.LogException(ex, StringDecoder.Decode("", 63437) + Name + StringDecoder.Decode("", 63222) + EnumTextExtensions.ToNodeInfoText(info) + StringDecoder.Decode("", 58139));
             return 0.0;
         }
     }
@@ -702,7 +702,7 @@ internal sealed class FeatureNode : IDisposable
             
             if (status != GenApiStatus.Success)
             {
-                Globals.LogError(status, StringDecoder.Decode("", 58759), StringDecoder.Decode("", 59010) + Name + StringDecoder.Decode("", 57464) + EnumTextExtensions.ToFeatureText(info) + StringDecoder.Decode("", 60301), true);
+                Globals.LogError(status, StringDecoder.Decode("", 58759), StringDecoder.Decode("", 59010) + Name + StringDecoder.Decode("", 57464) + EnumTextExtensions.ToNodeInfoText(info) + StringDecoder.Decode("", 60301), true);
                 return 0L;
             }
             
@@ -710,7 +710,7 @@ internal sealed class FeatureNode : IDisposable
         }
         catch (Exception ex)
         {
-            Globals.LogException(ex, StringDecoder.Decode("", 59010) + Name + StringDecoder.Decode("", 57464) + EnumTextExtensions.ToFeatureText(info) + StringDecoder.Decode("", 60301));
+            Globals.LogException(ex, StringDecoder.Decode("", 59010) + Name + StringDecoder.Decode("", 57464) + EnumTextExtensions.ToNodeInfoText(info) + StringDecoder.Decode("", 60301));
             return 0L;
         }
     }
@@ -727,7 +727,7 @@ internal sealed class FeatureNode : IDisposable
 
             if (status != GenApiStatus.Success)
             {
-                Globals.LogError(status, StringDecoder.Decode("", 57696), StringDecoder.Decode("", 58879) + Name + StringDecoder.Decode("", 62041) + EnumTextExtensions.ToFeatureText(info) + StringDecoder.Decode("", 61032), true);
+                Globals.LogError(status, StringDecoder.Decode("", 57696), StringDecoder.Decode("", 58879) + Name + StringDecoder.Decode("", 62041) + EnumTextExtensions.ToNodeInfoText(info) + StringDecoder.Decode("", 61032), true);
                 return string.Empty;
             }
 
@@ -737,7 +737,7 @@ internal sealed class FeatureNode : IDisposable
 
                 if (status != GenApiStatus.Success)
                 {
-                    Globals.LogError(status, StringDecoder.Decode("", 57696), StringDecoder.Decode("", 58879) + Name + StringDecoder.Decode("", 62041) + EnumTextExtensions.ToFeatureText(info) + StringDecoder.Decode("", 61032), true);
+                    Globals.LogError(status, StringDecoder.Decode("", 57696), StringDecoder.Decode("", 58879) + Name + StringDecoder.Decode("", 62041) + EnumTextExtensions.ToNodeInfoText(info) + StringDecoder.Decode("", 61032), true);
                     return string.Empty;
                 }
 
@@ -747,7 +747,7 @@ internal sealed class FeatureNode : IDisposable
         }
         catch (Exception ex)
         {
-            Globals.LogException(ex, StringDecoder.Decode("", 58879) + Name + StringDecoder.Decode("", 62041) + EnumTextExtensions.ToFeatureText(info));
+            Globals.LogException(ex, StringDecoder.Decode("", 58879) + Name + StringDecoder.Decode("", 62041) + EnumTextExtensions.ToNodeInfoText(info));
             return string.Empty;
         }
     }

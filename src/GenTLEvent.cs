@@ -168,18 +168,18 @@ class GenTLEvent
 		{	// erzeuge ein passendes Ereignis für den Knoten
 			IntPtr eventHandle = IntPtr.Zero;
 
-			Globals.LogFormat("DevTL: Ereignis erzeugen für Node {0}, {1}", Parent, EnumTextExtensions.ToStageText(Mode));
+			Globals.LogFormat("DevTL: Ereignis erzeugen für Node {0}, {1}", Parent, EnumTextExtensions.ToEventTypeText(Mode));
 			ErrorCode status = Api.RegisterEvent(Parent, Mode, ref eventHandle);
 			if (status != 0)
 			{
 				if (ErrorCode.NotImplemented == status)
-					Globals.LogMessage(string.Format("keine Unterstützung für Ereignis in GenTL Producer vorhanden für 0x{0:X}", EnumTextExtensions.ToStageText(Mode)));
+					Globals.LogMessage(string.Format("keine Unterstützung für Ereignis in GenTL Producer vorhanden für 0x{0:X}", EnumTextExtensions.ToEventTypeText(Mode)));
 				else
-					Globals.LogError(status, "Fehler bei Anmeldung für Ereignis", "DevTL: Speicherplatz für Ereignis anlegen für " + EnumTextExtensions.ToStageText(Mode));
+					Globals.LogError(status, "Fehler bei Anmeldung für Ereignis", "DevTL: Speicherplatz für Ereignis anlegen für " + EnumTextExtensions.ToEventTypeText(Mode));
 				return false;
 			}
 			else
-				Globals.LogMessage(string.Format("Anmeldung für Ereignis erfolgreich, Handle {0}", EnumTextExtensions.ToStageText(Mode), eventHandle));
+				Globals.LogMessage(string.Format("Anmeldung für Ereignis erfolgreich, Handle {0}", EnumTextExtensions.ToEventTypeText(Mode), eventHandle));
 
 			// lege den Handle dem Event zu
 			this.Handle = eventHandle;
@@ -213,7 +213,7 @@ class GenTLEvent
 		ErrorCode status = default(ErrorCode);
 		try
 		{
-			Globals.LogFormat("DevTL: Ereignis entgültig löschen {0}", Parent, EnumTextExtensions.ToStageText(Mode));
+			Globals.LogFormat("DevTL: Ereignis entgültig löschen {0}", Parent, EnumTextExtensions.ToEventTypeText(Mode));
 			status = Api.UnregisterEvent(Parent, Mode);
 			if (status != 0)
 			{
@@ -452,7 +452,7 @@ class GenTLEvent
 			UIntPtr sizetNrOfReturnedBytes = UIntPtr.Zero;
 			fixed (Byte* buffer = fbTempbuffer)
 			{
-				Globals.LogFormat("DevTL: hinweisende Informationen lesen Cmd={0} {1}({2})", Handle, EnumTextExtensions.ToPriorityText(fbCMD), 0);
+				Globals.LogFormat("DevTL: hinweisende Informationen lesen Cmd={0} {1}({2})", Handle, EnumTextExtensions.ToEventDataInfoText(fbCMD), 0);
 				ErrorCode status = Api.EventGetDataInfo(Handle, (IntPtr)buffer, (UIntPtr)(uint)fbTempbuffer.Length, fbCMD, ref rentype, IntPtr.Zero, ref sizetNrOfReturnedBytes);
 				if (status != 0)
 				{
@@ -464,7 +464,7 @@ class GenTLEvent
 					return null;
 				}
 
-				Globals.LogFormat("DevTL: hinweisende Informationen lesen Cmd={0} {1}({2})", Handle, EnumTextExtensions.ToPriorityText(fbCMD), EnumTextExtensions.ToCategoryText(rentype));
+				Globals.LogFormat("DevTL: hinweisende Informationen lesen Cmd={0} {1}({2})", Handle, EnumTextExtensions.ToEventDataInfoText(fbCMD), EnumTextExtensions.ToDataTypeText(rentype));
 				Byte[] fbTempretbuffer = new Byte[(int)(uint)sizetNrOfReturnedBytes];
 				fixed (Byte* retbuffer = fbTempretbuffer)
 				{   // hole die Daten
@@ -539,7 +539,7 @@ class GenTLEvent
 					int dataInt32 = 0;
 					sizetNrOfBytes = new UIntPtr(sizeof(int));
 					int* sizetBufferInt32 = &dataInt32;
-					Globals.LogFormat("DevTL: Lese GetEventData 0x{0:X} {1}", Handle, EnumTextExtensions.ToDirectionText(eventID));
+					Globals.LogFormat("DevTL: Lese GetEventData 0x{0:X} {1}", Handle, EnumTextExtensions.ToEventInfoText(eventID));
 					status = Api.EventGetInfo(Handle, eventID, ref rentype, (IntPtr)sizetBufferInt32, ref sizetNrOfBytes);
 					ret = (UInt64)dataInt32;
 					break;
@@ -548,7 +548,7 @@ class GenTLEvent
 					UInt64 dataUint64 = 0;
 					sizetNrOfBytes = new UIntPtr(sizeof(UInt64));
 					UInt64* sizetBufferUint64 = &dataUint64;
-					Globals.LogFormat("DevTL: Lese GetEventData 0x{0:X} {1}", Handle, EnumTextExtensions.ToDirectionText(eventID));
+					Globals.LogFormat("DevTL: Lese GetEventData 0x{0:X} {1}", Handle, EnumTextExtensions.ToEventInfoText(eventID));
 					status = Api.EventGetInfo(Handle, eventID, ref rentype, (IntPtr)sizetBufferUint64, ref sizetNrOfBytes);
 					ret = dataUint64;
 					break;
@@ -559,7 +559,7 @@ class GenTLEvent
 					UIntPtr databytes = UIntPtr.Zero;
 					sizetNrOfBytes = new UIntPtr((uint)sizeof(UIntPtr));
 					UIntPtr* sizetBufferDatabytes = &databytes;
-					Globals.LogFormat("DevTL: Lese GetEventData 0x{0:X} {1}", Handle, EnumTextExtensions.ToDirectionText(eventID));
+					Globals.LogFormat("DevTL: Lese GetEventData 0x{0:X} {1}", Handle, EnumTextExtensions.ToEventInfoText(eventID));
 					status = Api.EventGetInfo(Handle, eventID, ref rentype, (IntPtr)sizetBufferDatabytes, ref sizetNrOfBytes);
 					ret = (UInt64)databytes;
 					break;

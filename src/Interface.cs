@@ -477,12 +477,12 @@ namespace EvvoVik
             var       dataType   = default( AccessMode );
             var       bufferSize = UIntPtr.Zero;
             ErrorCode ret;
-            Globals.LogCall( Resources.TLGetInterfaceInfoFunc, parentSystem.handle, interfaceId, EnumTextExtensions.ToFlagText( cmd ), 0 );
+            Globals.LogCall( Resources.TLGetInterfaceInfoFunc, parentSystem.handle, interfaceId, EnumTextExtensions.ToInterfaceInfoText( cmd ), 0 );
             ret = api.TlGetInterfaceInfo.Invoke( parentSystem.handle, interfaceId, cmd, ref dataType, IntPtr.Zero, ref bufferSize );
             if ( ret != ErrorCode.None ) return ret;
             using ( var buffer = new NativeBuffer( bufferSize ) )
             {
-                Globals.LogCall( Resources.TLGetInterfaceInfoFunc, parentSystem.handle, interfaceId, EnumTextExtensions.ToFlagText( cmd ) );
+                Globals.LogCall( Resources.TLGetInterfaceInfoFunc, parentSystem.handle, interfaceId, EnumTextExtensions.ToInterfaceInfoText( cmd ) );
                 ret = api.TlGetInterfaceInfo.Invoke( parentSystem.handle, interfaceId, cmd, ref dataType, buffer.Pointer, ref bufferSize );
                 if ( ret != ErrorCode.None ) return ret;
                 value = api.ReadAnsiString( buffer.Pointer );

@@ -598,7 +598,7 @@ internal sealed class NodeMap : System.IDisposable
 		    AccessMode property = AccessMode.String;
 
 			// get the size of the information from the port.
-			Globals.LogCall(Resources.ProducerPortInfoFunc, new object[] { Handle, EnumTextExtensions.ToLevelText(Level.PortName), 0 });
+			Globals.LogCall(Resources.ProducerPortInfoFunc, new object[] { Handle, EnumTextExtensions.ToPortInfoText(Level.PortName), 0 });
 
 			ErrorCode error = Api.GetPortInfo(Handle, Level.PortName, ref property, System.IntPtr.Zero, ref size);
 
@@ -612,7 +612,7 @@ internal sealed class NodeMap : System.IDisposable
 			using (NativeBuffer information = new NativeBuffer(size))
 			{
 				// get the information from the port.
-				Globals.LogCall(Resources.ProducerPortInfoFunc, new object[] { Handle, EnumTextExtensions.ToLevelText(Level.PortName) });
+				Globals.LogCall(Resources.ProducerPortInfoFunc, new object[] { Handle, EnumTextExtensions.ToPortInfoText(Level.PortName) });
 
 				error = Api.GetPortInfo(Handle, Level.PortName, ref property, information.Pointer, ref size);
 
@@ -665,7 +665,7 @@ internal sealed class NodeMap : System.IDisposable
 
 		        for (uint ii = 0; ii < count; ii++)
 		        {
-		            Globals.LogCall(Resources.UrlInfoTlFunc, new object[] { Handle, ii, EnumTextExtensions.ToPhaseText(Phase.Url), 0 });
+		            Globals.LogCall(Resources.UrlInfoTlFunc, new object[] { Handle, ii, EnumTextExtensions.ToUrlInfoText(Phase.Url), 0 });
 
 		            error = Api.GetPortUrlInfo(Handle, ii, Phase.Url, ref dataType, System.IntPtr.Zero, ref size);
 
@@ -673,7 +673,7 @@ internal sealed class NodeMap : System.IDisposable
 		            {
 		                using (var information = new NativeBuffer(size))
 		                {
-		                    Globals.LogCall(Resources.UrlInfoTlFunc, new object[] { Handle, ii, EnumTextExtensions.ToPhaseText(Phase.Url) });
+		                    Globals.LogCall(Resources.UrlInfoTlFunc, new object[] { Handle, ii, EnumTextExtensions.ToUrlInfoText(Phase.Url) });
 		                    error = Api.GetPortUrlInfo(Handle, ii, Phase.Url, ref dataType, information.Pointer, ref size);
 
 		                    if (ErrorCode.None == error)

@@ -929,7 +929,7 @@ namespace EvvoVik
                 var size = (UIntPtr)(ulong)sizeof(T);
                 readBuffer = default;
                 T* retBuffer = &readBuffer;
-                Globals.LogFormat("SysGetInfo - {0} with BufferSize: {1}", EnumTextExtensions.ToModeText(cmd), 0);
+                Globals.LogFormat("SysGetInfo - {0} with BufferSize: {1}", EnumTextExtensions.ToTLInfoText(cmd), 0);
                 var retValue = this.library.GetInfo.Invoke(cmd, ref type, (IntPtr)retBuffer, ref size);
                 buffer = readBuffer;
                 return retValue;
@@ -947,7 +947,7 @@ namespace EvvoVik
             result = String.Empty;
             var type = AccessMode.Unknown;
             var size = UIntPtr.Zero;
-            Globals.LogFormat("SysGetInfo - {0} with BufferSize: {1}", EnumTextExtensions.ToModeText(cmd), 0);
+            Globals.LogFormat("SysGetInfo - {0} with BufferSize: {1}", EnumTextExtensions.ToTLInfoText(cmd), 0);
             var retVal = this.library.GetInfo.Invoke(cmd, ref type, IntPtr.Zero, ref size);
 
             if (retVal != ErrorCode.None)
@@ -957,7 +957,7 @@ namespace EvvoVik
 
             using (var intent = new NativeBuffer(size))
             {
-                Globals.LogFormat("SysGetInfo - {0} with BufferSize: {1}", EnumTextExtensions.ToModeText(cmd));
+                Globals.LogFormat("SysGetInfo - {0} with BufferSize: {1}", EnumTextExtensions.ToTLInfoText(cmd));
                 retVal = this.library.GetInfo.Invoke(cmd, ref type, intent.Pointer, ref size);
 
                 if (retVal != ErrorCode.None)
