@@ -895,7 +895,7 @@ namespace EvvoVik
 		}
 		internal unsafe ElementHolder ReadParts()
 		{
-			CallbackInfo[] chunks = null;
+			SingleChunkData[] chunks = null;
 			try
 			{
 				if (Functions.StreamGetBufferChunkData == null)
@@ -924,9 +924,9 @@ namespace EvvoVik
 				{
 					return null;
 				}
-				chunks = new CallbackInfo[(int)count];
+				chunks = new SingleChunkData[(int)count];
 				Globals.LogCall(StringDecoder.Decode("", 62430), new object[2] { Stream.NativeHandle, Handle });
-				fixed (CallbackInfo* pointer = chunks)
+				fixed (SingleChunkData* pointer = chunks)
 				{
 					status = Functions.StreamGetBufferChunkData(Stream.NativeHandle, Handle, (IntPtr)pointer, ref count);
 					if (status != ErrorCode.None)

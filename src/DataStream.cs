@@ -1089,7 +1089,7 @@ namespace EvvoVik
             try
             {
                 Globals.LogCall("DSStartAcquisition", NativeHandle, "ACQ_START_FLAGS_DEFAULT", ulong.MaxValue);
-                ErrorCode ret = Api.StreamStartAcquisition(NativeHandle, NodeMapLoadNodeValuesFromFile.None, ulong.MaxValue);
+                ErrorCode ret = Api.StreamStartAcquisition(NativeHandle, AcqStartFlags.None, ulong.MaxValue);
                 if (ret != ErrorCode.None)
                 {
                     Globals.LogError(ret, "DSStartAcquisition", "failed!");
@@ -1114,7 +1114,7 @@ namespace EvvoVik
             {
                 Globals.LogCall("DSStopAcquisition", NativeHandle, "ACQ_STOP_FLAGS_DEFAULT");
                 AcquisitionStarted = false;
-                ErrorCode ret = Api.StreamStopAcquisition(NativeHandle, Level2.None);
+                ErrorCode ret = Api.StreamStopAcquisition(NativeHandle, AcqStopFlags.None);
                 if (ret != ErrorCode.None)
                 {
                     Globals.LogError(ret, "DSStopAcquisition", "failed!");

@@ -1,11 +1,11 @@
 internal sealed class ElementHolder
 {
-    private readonly CallbackInfo[] _elements;
+    private readonly SingleChunkData[] _elements;
 
-    public ElementHolder(CallbackInfo[] elements)
+    public ElementHolder(SingleChunkData[] elements)
     {
         _elements = elements;
     }
 
-    public CallbackInfo[] Elements => _elements;
+    public SingleChunkData[] Elements => _elements;
 }

@@ -129,25 +129,25 @@ static class EnumTextExtensions {
 			return string.Format(StringDecoder.Decode("", 58417), (int)value);
 		}
 	}
-	public static string ToEventTypeText(this Stage value) {
+	public static string ToEventTypeText(this EventType value) {
 		switch (value) {
-		case Stage.None: return StringDecoder.Decode("", 61065);
-		case Stage.Init: return StringDecoder.Decode("", 58527);
-		case Stage.Setup: return StringDecoder.Decode("", 60019);
-		case Stage.Run: return StringDecoder.Decode("", 60586);
-		case Stage.Stop: return StringDecoder.Decode("", 61451);
-		case Stage.Cleanup: return StringDecoder.Decode("", 62958);
-		case Stage.Done: return StringDecoder.Decode("", 61874);
+		case EventType.Error: return StringDecoder.Decode("", 61065);
+		case EventType.NewBuffer: return StringDecoder.Decode("", 58527);
+		case EventType.FeatureInvalidate: return StringDecoder.Decode("", 60019);
+		case EventType.FeatureChange: return StringDecoder.Decode("", 60586);
+		case EventType.RemoteDevice: return StringDecoder.Decode("", 61451);
+		case EventType.Module: return StringDecoder.Decode("", 62958);
+		case EventType.CustomId: return StringDecoder.Decode("", 61874);
 		default:
 			return string.Format(StringDecoder.Decode("", 58337), (int)value);
 		}
 	}
-	public static string ToInterfaceInfoText(this ResultCode value) {
+	public static string ToInterfaceInfoText(this InterfaceInfoCommand value) {
 		switch (value) {
-		case ResultCode.None: return StringDecoder.Decode("", 60695);
-		case ResultCode.Ready: return StringDecoder.Decode("", 59664);
-		case ResultCode.Busy: return StringDecoder.Decode("", 62391);
-		case ResultCode.Failed: return StringDecoder.Decode("", 58250);
+		case InterfaceInfoCommand.Id: return StringDecoder.Decode("", 60695);
+		case InterfaceInfoCommand.DisplayName: return StringDecoder.Decode("", 59664);
+		case InterfaceInfoCommand.TLType: return StringDecoder.Decode("", 62391);
+		case InterfaceInfoCommand.CustomId: return StringDecoder.Decode("", 58250);
 		default:
 			return string.Format(StringDecoder.Decode("", 57410), (int)value);
 		}

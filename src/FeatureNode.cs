@@ -923,7 +923,7 @@ internal sealed class FeatureNode : IDisposable
         {
             byte[] bytes = null!;
 
-            if (nodeMap.Api.StringEncoding == ToggleState.On)
+            if (nodeMap.Api.StringEncoding == CharEncoding.Utf8)
             {
                 bytes = Encoding.UTF8.GetBytes(value);
             }

@@ -118,12 +118,12 @@ internal enum Phase
 /// <summary>
 /// GenTL INTERFACE_INFO_CMD.
 /// </summary>
-internal enum ResultCode
+internal enum InterfaceInfoCommand
 {
-    None = 0,
-    Ready = 1,
-    Busy = 2,
-    Failed = 1000
+    Id = 0,
+    DisplayName = 1,
+    TLType = 2,
+    CustomId = 1000
 }
 
 /// <summary>
@@ -153,15 +153,15 @@ internal enum NodeSetValue
 /// <summary>
 /// GenTL EVENT_TYPE.
 /// </summary>
-internal enum Stage
+internal enum EventType
 {
-    None = 0,
-    Init = 1,
-    Setup = 2,
-    Run = 3,
-    Stop = 4,
-    Cleanup = 5,
-    Done = 1000
+    Error = 0,
+    NewBuffer = 1,
+    FeatureInvalidate = 2,
+    FeatureChange = 3,
+    RemoteDevice = 4,
+    Module = 5,
+    CustomId = 1000
 }
 
 /// <summary>
@@ -220,18 +220,18 @@ internal enum PixelNamespaceValue
 }
 
 /// <summary>
-/// GenTL TL_CHAR_ENCODING: Off is ASCII, On is UTF8.
+/// GenTL TL_CHAR_ENCODING.
 /// </summary>
-internal enum ToggleState
+internal enum CharEncoding
 {
-    Off = 0,
-    On = 1
+    Ascii = 0,
+    Utf8 = 1
 }
 
 /// <summary>
 /// GenTL ACQ_STOP_FLAGS.
 /// </summary>
-internal enum Level2
+internal enum AcqStopFlags
 {
     None = 0
 }
@@ -239,7 +239,7 @@ internal enum Level2
 /// <summary>
 /// GenTL ACQ_START_FLAGS.
 /// </summary>
-internal enum NodeMapLoadNodeValuesFromFile
+internal enum AcqStartFlags
 {
     None = 0
 }
@@ -248,7 +248,7 @@ internal enum NodeMapLoadNodeValuesFromFile
 /// GenTL EVENT_NEW_BUFFER_DATA.
 /// </summary>
 [StructLayout(LayoutKind.Sequential)]
-internal struct PointerPair
+internal struct EventNewBufferData
 {
     public IntPtr First;
     public IntPtr Second;
@@ -258,7 +258,7 @@ internal struct PointerPair
 /// GenTL SINGLE_CHUNK_DATA.
 /// </summary>
 [StructLayout(LayoutKind.Sequential)]
-internal struct CallbackInfo
+internal struct SingleChunkData
 {
     public ulong ChunkId;
     public IntPtr Offset;
@@ -286,9 +286,9 @@ namespace EvvoVik.GenTL
     [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
     internal delegate ErrorCode PGCWritePort(IntPtr hPort, ulong iAddress, IntPtr pBuffer, ref UIntPtr piSize);
     [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-    internal delegate ErrorCode PGCRegisterEvent(IntPtr hEventSrc, Stage iEventID, ref IntPtr phEvent);
+    internal delegate ErrorCode PGCRegisterEvent(IntPtr hEventSrc, EventType iEventID, ref IntPtr phEvent);
     [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-    internal delegate ErrorCode PGCUnregisterEvent(IntPtr hEventSrc, Stage iEventID);
+    internal delegate ErrorCode PGCUnregisterEvent(IntPtr hEventSrc, EventType iEventID);
     [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
     internal delegate ErrorCode PEventGetData(IntPtr hEvent, IntPtr pBuffer, ref UIntPtr piSize, ulong iTimeout);
     [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
@@ -310,7 +310,7 @@ namespace EvvoVik.GenTL
     [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
     internal delegate ErrorCode PTLGetInterfaceID(IntPtr hTL, uint iIndex, IntPtr sID, ref UIntPtr piSize);
     [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-    internal delegate ErrorCode PTLGetInterfaceInfo(IntPtr hTL, string sIfaceID, ResultCode iInfoCmd, ref AccessMode piType, IntPtr pBuffer, ref UIntPtr piSize);
+    internal delegate ErrorCode PTLGetInterfaceInfo(IntPtr hTL, string sIfaceID, InterfaceInfoCommand iInfoCmd, ref AccessMode piType, IntPtr pBuffer, ref UIntPtr piSize);
     [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
     internal delegate ErrorCode PTLOpenInterface(IntPtr hTL, string sIfaceID, ref IntPtr phIface);
     [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
@@ -342,9 +342,9 @@ namespace EvvoVik.GenTL
     [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
     internal delegate ErrorCode PDSGetInfo(IntPtr hDataStream, InfoCommand iInfoCmd, ref AccessMode piType, IntPtr pBuffer, ref UIntPtr piSize);
     [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-    internal delegate ErrorCode PDSStartAcquisition(IntPtr hDataStream, NodeMapLoadNodeValuesFromFile iStartFlags, ulong iNumToAcquire);
+    internal delegate ErrorCode PDSStartAcquisition(IntPtr hDataStream, AcqStartFlags iStartFlags, ulong iNumToAcquire);
     [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-    internal delegate ErrorCode PDSStopAcquisition(IntPtr hDataStream, Level2 iStopFlags);
+    internal delegate ErrorCode PDSStopAcquisition(IntPtr hDataStream, AcqStopFlags iStopFlags);
     [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
     internal delegate ErrorCode PDSClose(IntPtr hDataStream);
     [UnmanagedFunctionPointer(CallingConvention.Cdecl)]

@@ -13,7 +13,7 @@ class GenTLEvent
 	internal EvvoVik.Device SourceDevice;
 	internal EvvoVik.Interface SourceInterface;
 	internal EvvoVik.System SourceSystem;
-	internal readonly Stage Mode;
+	internal readonly EventType Mode;
 	internal readonly GenTlProducer Api;
 	internal System.Action<object, object> Callback;
 	private readonly IntPtr Parent;
@@ -30,7 +30,7 @@ class GenTLEvent
 	/// <param name="callback">Funktion, die aufgerufen wird, wenn das Event eintritt</param>
 	internal GenTLEvent(int emptype, EvvoVik.Buffer node, System.Action<object, object> callback)
 	{
-		Mode = (Stage)emptype;
+		Mode = (EventType)emptype;
 		SourceBuffer = node;
 		Api = node.Functions;
 		Parent = node.Handle;
@@ -46,7 +46,7 @@ class GenTLEvent
 	/// <param name="callback">Funktion, die aufgerufen wird, wenn das Event eintritt</param>
 	internal GenTLEvent(int emptype, EvvoVik.Device node, System.Action<object, object> callback)
 	{
-		Mode = (Stage)emptype;
+		Mode = (EventType)emptype;
 		SourceDevice = node;
 		Api = node.Functions;
 		Parent = node.Handle;
@@ -62,7 +62,7 @@ class GenTLEvent
 	/// <param name="callback">Funktion, die aufgerufen wird, wenn das Event eintritt</param>
 	internal GenTLEvent(int emptype, EvvoVik.DataStream node, System.Action<object, object> callback)
 	{
-		Mode = (Stage)emptype;
+		Mode = (EventType)emptype;
 		SourceStream = node;
 		Api = node.Api;
 		Parent = node.NativeHandle;
@@ -78,7 +78,7 @@ class GenTLEvent
 	/// <param name="callback">Funktion, die aufgerufen wird, wenn das Event eintritt</param>
 	internal GenTLEvent(int emptype, EvvoVik.Interface node, System.Action<object, object> callback)
 	{
-		Mode = (Stage)emptype;
+		Mode = (EventType)emptype;
 		SourceInterface = node;
 		Api = node.api;
 		Parent = node.handle;
@@ -94,7 +94,7 @@ class GenTLEvent
 	/// <param name="callback">Funktion, die aufgerufen wird, wenn das Event eintritt</param>
 	internal GenTLEvent(int emptype, EvvoVik.System node, System.Action<object, object> callback)
 	{
-		Mode = (Stage)emptype;
+		Mode = (EventType)emptype;
 		SourceSystem = node;
 		Api = node.library;
 		Parent = node.handle;
@@ -190,7 +190,7 @@ class GenTLEvent
 			return false;
 		}
 		// einstellen der Eventdaten
-		if (Stage.Init == this.Mode)
+		if (EventType.NewBuffer == this.Mode)
 		{
 			mTimestampData = 0UL;
 			mDataId = 0UL;
@@ -302,9 +302,9 @@ class GenTLEvent
 	{
 		try
 		{   // hole den Q-Handle
-			PointerPair eventdata = default(PointerPair);
-			UIntPtr sizetOfEventDataBuffer = new UIntPtr((uint)sizeof(PointerPair));
-			PointerPair* buffer = &eventdata;
+			EventNewBufferData eventdata = default(EventNewBufferData);
+			UIntPtr sizetOfEventDataBuffer = new UIntPtr((uint)sizeof(EventNewBufferData));
+			EventNewBufferData* buffer = &eventdata;
 			Globals.LogFormat("DevTL: serving event 0x{0:X} Parent 0x{1:X}", Handle, fbEventId);
 			ErrorCode status = Api.EventGetData(Handle, (IntPtr)buffer, ref sizetOfEventDataBuffer, fbEventId);
 
@@ -397,8 +397,8 @@ class GenTLEvent
 					if ((0 < length) && (0 == buffer[length - 1]))
 						length--;   // letztes 0-Byte wird ignoriert
 
-					ToggleState nCoding = this.Api.StringEncoding;
-					if (ToggleState.On == nCoding)
+					CharEncoding nCoding = this.Api.StringEncoding;
+					if (CharEncoding.Utf8 == nCoding)
 						return Encoding.UTF8.GetString(buffer, 0, length);
 					else
 						return Encoding.ASCII.GetString(buffer, 0, length);

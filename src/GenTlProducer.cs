@@ -6,7 +6,7 @@ using EvvoVik.GenTL;
 
 internal class GenTlProducer : IDisposable
 {
-	internal ToggleState StringEncoding
+	internal CharEncoding StringEncoding
 	{
 		get
 		{
@@ -30,7 +30,7 @@ internal class GenTlProducer : IDisposable
 	{
 		this.libraryPath = libraryPath;
 		this.libraryHandle = IntPtr.Zero;
-		this.StringEncoding = ToggleState.Off;
+		this.StringEncoding = CharEncoding.Ascii;
 	}
 
 	~GenTlProducer()
@@ -101,7 +101,7 @@ internal class GenTlProducer : IDisposable
 	public string ReadAnsiString(IntPtr pointer)
 	{
 		string result;
-		if (this.StringEncoding == ToggleState.On)
+		if (this.StringEncoding == CharEncoding.Utf8)
 		{
 			result = Marshal.PtrToStringAnsi(pointer);
 		}
@@ -115,7 +115,7 @@ internal class GenTlProducer : IDisposable
 	public string ReadString(IntPtr pointer, int length, bool trimNulls = false)
 	{
 		string @string;
-		if (this.StringEncoding == ToggleState.On)
+		if (this.StringEncoding == CharEncoding.Utf8)
 		{
 			byte[] array = new byte[length];
 			Marshal.Copy(pointer, array, 0, length);
@@ -465,5 +465,5 @@ internal class GenTlProducer : IDisposable
 	public PDSGetBufferPartInfo StreamGetBufferPartInfo;
 	private IntPtr libraryHandle;
 	private readonly string libraryPath;
-	private ToggleState stringEncoding;
+	private CharEncoding stringEncoding;
 }

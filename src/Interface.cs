@@ -228,7 +228,7 @@ namespace EvvoVik
             {
                 ErrorCode ret;
                 string    displayName;
-                ret = GetInfoInternal( ResultCode.Ready, out displayName );
+                ret = GetInfoInternal( InterfaceInfoCommand.DisplayName, out displayName );
                 if ( ret != ErrorCode.None )
                 {
                     Globals.LogError( ret, Resources.TLGetInterfaceInfoFunc, Resources.InterfaceGetDisplayNameContext );
@@ -250,7 +250,7 @@ namespace EvvoVik
             {
                 ErrorCode ret;
                 string    compatibility;
-                ret = GetInfoInternal( ResultCode.Busy, out compatibility );
+                ret = GetInfoInternal( InterfaceInfoCommand.TLType, out compatibility );
                 if ( ret != ErrorCode.None )
                 {
                     Globals.LogError( ret, Resources.TLGetInterfaceInfoFunc, Resources.InterfaceGetTLTypeContext );
@@ -471,7 +471,7 @@ namespace EvvoVik
             }
         }
 
-        private ErrorCode GetInfoInternal( ResultCode cmd, out string value )
+        private ErrorCode GetInfoInternal( InterfaceInfoCommand cmd, out string value )
         {
             value = string.Empty;
             var       dataType   = default( AccessMode );

@@ -456,7 +456,7 @@ internal sealed class NodeMap : System.IDisposable
 					string text;
 					var encoding = Api.StringEncoding;
 
-					if (ToggleState.On == encoding)
+					if (CharEncoding.Utf8 == encoding)
 					{
 						text = System.Text.Encoding.UTF8.GetString(bytes).TrimEnd('\0');
 					}

@@ -271,7 +271,7 @@ internal static class StringDecoder
         { 57373, "INFO_DATATYPE_CUSTOM[ {0} ]" },
         { 57404, "Visibility" },
         { 57409, "Alias" },
-        { 57410, "BUFFER_INFO_HEIGHT" }, // also AccessMode.Value7 and the ResultCode default format
+        { 57410, "BUFFER_INFO_HEIGHT" }, // also AccessMode.Value7 and the InterfaceInfoCommand default format
         { 57421, "DEVICE_INFO_USER_DEFINED_NAME" },
         { 57432, "STREAM_INFO_IS_GRABBING" },
         { 57476, "DEVICE_ACCESS_CUSTOM[ {0} ]" },

@@ -309,9 +309,9 @@ namespace EvvoVik
         /// Returns the string encoding of the current transport layer.
         /// </summary>
         /// <returns>Returns the string encoding of the transport layer</returns>
-        private ToggleState OnGetStringEncoding()
+        private CharEncoding OnGetStringEncoding()
         {
-            ToggleState encoding = ToggleState.Off;
+            CharEncoding encoding = CharEncoding.Ascii;
             try
             {
                 var errorCode = this.GetProperty<Int32>(
@@ -325,7 +325,7 @@ namespace EvvoVik
                 else
                 {
                     Globals.LogMessage("Get TLType: " + data);
-                    encoding = (ToggleState)data;
+                    encoding = (CharEncoding)data;
                 }
             }
             catch (Exception exc)

@@ -224,7 +224,7 @@ internal static class GenApiNative
 
     internal static unsafe GenApiStatus AttachBuffer(NodeMapHandle map, ElementHolder chunks, IntPtr memory)
     {
-        fixed (CallbackInfo* pointer = chunks.Elements)
+        fixed (SingleChunkData* pointer = chunks.Elements)
         {
             return attachBuffer(map, (IntPtr)pointer, (UIntPtr)(uint)chunks.Elements.Length, memory);
         }
