@@ -697,7 +697,7 @@ namespace EvvoVik
         {
             AccessMode byIsType = AccessMode.Unknown;
 
-            UIntPtr Sp_sizelInfoSize = (UIntPtr)(ulong)sizeof(T);
+            UIntPtr Sp_sizelInfoSize = (UIntPtr)sizeof(T);
             T item;
             item = default(T);
             T* ptrValue = &item;
@@ -709,7 +709,7 @@ namespace EvvoVik
                 EnumTextExtensions.ToDeviceInfoText(command)
             });
 
-            ErrorCode errorCode = this.Functions.InterfaceGetDeviceInfo(this.ParentInterface.handle, this.DeviceId, command, ref byIsType, (IntPtr)(void*)ptrValue, ref Sp_sizelInfoSize);
+            ErrorCode errorCode = this.Functions.InterfaceGetDeviceInfo(this.ParentInterface.handle, this.DeviceId, command, ref byIsType, (IntPtr)ptrValue, ref Sp_sizelInfoSize);
             result = item;
 
             return errorCode;

@@ -61,7 +61,7 @@ sealed class GenApiPortAdapter
     {
         ErrorCode result;
         try {
-            UIntPtr uIntPtrSize = (UIntPtr)(ulong)size;
+            UIntPtr uIntPtrSize = (UIntPtr)size;
             Globals.LogFormat(Resources.GenTLPortAdapterCallingPGCReadPortWithHandle0Address1, m_PortHandle, address);
             result = m_ReadPort(m_PortHandle, (UInt64)address, pBuffer, ref uIntPtrSize);
         } catch (Exception exception) {
@@ -83,7 +83,7 @@ sealed class GenApiPortAdapter
     {
         ErrorCode result;
         try {
-            UIntPtr uIntPtrSize = (UIntPtr)(ulong)size;
+            UIntPtr uIntPtrSize = (UIntPtr)size;
             Globals.LogFormat(Resources.GenTLPortAdapterCallingPGCWritePortWithHandle0Address1, m_PortHandle, address);
             result = m_WritePort(m_PortHandle, (UInt64)address, pBuffer, ref uIntPtrSize);
         } catch (Exception exception) {

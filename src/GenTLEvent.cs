@@ -423,7 +423,7 @@ class GenTLEvent
 		try
 		{
 			UIntPtr sizetNrOfBytes = (UIntPtr)mDataId;
-			Byte[] fbTempbuffer = new Byte[(int)(uint)sizetNrOfBytes];
+			Byte[] fbTempbuffer = new Byte[(int)sizetNrOfBytes];
 
 			fixed (Byte* buffer = fbTempbuffer)
 			{   // hole die Daten
@@ -453,7 +453,7 @@ class GenTLEvent
 			fixed (Byte* buffer = fbTempbuffer)
 			{
 				Globals.LogFormat("DevTL: hinweisende Informationen lesen Cmd={0} {1}({2})", Handle, EnumTextExtensions.ToEventDataInfoText(fbCMD), 0);
-				ErrorCode status = Api.EventGetDataInfo(Handle, (IntPtr)buffer, (UIntPtr)(uint)fbTempbuffer.Length, fbCMD, ref rentype, IntPtr.Zero, ref sizetNrOfReturnedBytes);
+				ErrorCode status = Api.EventGetDataInfo(Handle, (IntPtr)buffer, (UIntPtr)fbTempbuffer.Length, fbCMD, ref rentype, IntPtr.Zero, ref sizetNrOfReturnedBytes);
 				if (status != 0)
 				{
 					Globals.LogError(status, "GetInformation error", "Exception in DevTL::GetInformation");
@@ -465,10 +465,10 @@ class GenTLEvent
 				}
 
 				Globals.LogFormat("DevTL: hinweisende Informationen lesen Cmd={0} {1}({2})", Handle, EnumTextExtensions.ToEventDataInfoText(fbCMD), EnumTextExtensions.ToDataTypeText(rentype));
-				Byte[] fbTempretbuffer = new Byte[(int)(uint)sizetNrOfReturnedBytes];
+				Byte[] fbTempretbuffer = new Byte[(int)sizetNrOfReturnedBytes];
 				fixed (Byte* retbuffer = fbTempretbuffer)
 				{   // hole die Daten
-					status = Api.EventGetDataInfo(Handle, (IntPtr)buffer, (UIntPtr)(uint)fbTempbuffer.Length, fbCMD, ref rentype, (IntPtr)retbuffer, ref sizetNrOfReturnedBytes);
+					status = Api.EventGetDataInfo(Handle, (IntPtr)buffer, (UIntPtr)fbTempbuffer.Length, fbCMD, ref rentype, (IntPtr)retbuffer, ref sizetNrOfReturnedBytes);
 					if (status != 0)
 					{
 						Globals.LogError(status, "GetInformation error", "Exception in DevTL::GetInformation");

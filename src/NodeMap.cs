@@ -430,7 +430,7 @@ internal sealed class NodeMap : System.IDisposable
 
 					fixed (byte* ptrBuffer = bytes)
 					{
-						var iRet = GenApiNative.CreateNodeMapFromMemory((System.IntPtr)ptrBuffer, (System.UIntPtr)(ulong)bytes.Length, Switch.On, ref nodeMapHandle);
+						var iRet = GenApiNative.CreateNodeMapFromMemory((System.IntPtr)ptrBuffer, (System.UIntPtr)bytes.Length, Switch.On, ref nodeMapHandle);
 
 						if (GenApiStatus.Success != iRet)
 						{
@@ -476,7 +476,7 @@ internal sealed class NodeMap : System.IDisposable
 
 					fixed (byte* ptrBuffer = bytes)
 					{
-						var iRet = GenApiNative.CreateNodeMapFromMemory((System.IntPtr)ptrBuffer, (System.UIntPtr)(ulong)xmlDataSize, Switch.Off, ref nodeMapHandle);
+						var iRet = GenApiNative.CreateNodeMapFromMemory((System.IntPtr)ptrBuffer, (System.UIntPtr)xmlDataSize, Switch.Off, ref nodeMapHandle);
 
 						if (GenApiStatus.Success != iRet)
 						{
@@ -622,7 +622,7 @@ internal sealed class NodeMap : System.IDisposable
 					return string.Empty;
 				}
 	
-				var description = Api.ReadString(information.Pointer, (int)(uint)size, true);
+				var description = Api.ReadString(information.Pointer, (int)size, true);
 
 			    Globals.LogMessage(Resources.FoundProducerPropertyTemplate1 + description + Resources.Template2);
 
@@ -679,7 +679,7 @@ internal sealed class NodeMap : System.IDisposable
 		                    if (ErrorCode.None == error)
 		                    {
 		                        var url = Api.ReadString(
-		                            information.Pointer, (int) (uint) size, true);
+		                            information.Pointer, (int)size, true);
 
 		                        Globals.LogMessage(
 		                            string.Format(Resources.FoundTheInterfaceUrlTemplate, ii, url));
@@ -724,7 +724,7 @@ internal sealed class NodeMap : System.IDisposable
 
 					if (ErrorCode.None == error)
 					{
-						var urls = Api.ReadString(information.Pointer, (int)(uint)size, false);
+						var urls = Api.ReadString(information.Pointer, (int)size, false);
 
 						Globals.LogMessage(string.Format(Resources.FoundTheInterfaceUrlsTemplate, urls));
 

@@ -926,7 +926,7 @@ namespace EvvoVik
             T readBuffer;
             unsafe
             {
-                var size = (UIntPtr)(ulong)sizeof(T);
+                var size = (UIntPtr)sizeof(T);
                 readBuffer = default;
                 T* retBuffer = &readBuffer;
                 Globals.LogFormat("SysGetInfo - {0} with BufferSize: {1}", EnumTextExtensions.ToTLInfoText(cmd), 0);

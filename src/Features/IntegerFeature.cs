@@ -103,7 +103,7 @@ namespace EvvoVik
                 case FeatureRepresentationInfo.MACAddress:
                     return LongToHex(Value);
                 case FeatureRepresentationInfo.IPV4Address:
-                    if (!Globals.IsValueInRange(Value, 0L, 4294967295L))
+                    if (!Globals.IsValueInRange(Value, 0L, uint.MaxValue))
                     {
                         return null;
                     }

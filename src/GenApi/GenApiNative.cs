@@ -226,7 +226,7 @@ internal static class GenApiNative
     {
         fixed (SingleChunkData* pointer = chunks.Elements)
         {
-            return attachBuffer(map, (IntPtr)pointer, (UIntPtr)(uint)chunks.Elements.Length, memory);
+            return attachBuffer(map, (IntPtr)pointer, (UIntPtr)chunks.Elements.Length, memory);
         }
     }
 
@@ -237,7 +237,7 @@ internal static class GenApiNative
 
     internal static GenApiStatus WriteRegister(NodeMapHandle map, byte[] data, ulong eventId)
     {
-        return deliverEvent(map, eventId, data, (UIntPtr)(uint)data.Length);
+        return deliverEvent(map, eventId, data, (UIntPtr)data.Length);
     }
 }
 
