@@ -1,23 +1,23 @@
 using System;
 using EvvoVik;
-using bv = EvvoVik.GenApi;
+using EvvoVik.GenApi;
 
 internal class CallbackAdapter
 {
     private readonly Action _action;
 
-    private readonly bv.PGenApiNodeCallback _callback;
+    private readonly PGenApiNodeCallback _callback;
 
     private long _context;
 
     public CallbackAdapter(Action action)
     {
         _action = action;
-        _callback = new bv.PGenApiNodeCallback(HandleNodeCallback);
+        _callback = new PGenApiNodeCallback(HandleNodeCallback);
         Context = 0L;
     }
 
-    public bv.PGenApiNodeCallback Callback => _callback;
+    public PGenApiNodeCallback Callback => _callback;
 
     public long Context
     {

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO.Compression;
-using bv = EvvoVik.GenApi;
 
 namespace EvvoVik
 {
