@@ -670,7 +670,7 @@ internal sealed class FeatureNode : IDisposable
             double value = 0.0;
 
             nuint size = (UIntPtr)sizeof(double);
-            ParameterKind kind = ParameterKind.Output;
+            ValueKind kind = ValueKind.Float64;
 
             var status = GenApiNative.NodeGetInfo(handle, info, ref kind, (IntPtr)(&value), ref size);
             
@@ -696,7 +696,7 @@ internal sealed class FeatureNode : IDisposable
             long value = 0L;
 
             nuint size = (UIntPtr)sizeof(long);
-            ParameterKind kind = ParameterKind.Input;
+            ValueKind kind = ValueKind.Int64;
 
             var status = GenApiNative.NodeGetInfo(handle, info, ref kind, (IntPtr)(&value), ref size);
             
@@ -720,7 +720,7 @@ internal sealed class FeatureNode : IDisposable
         try
         {
             nuint size = UIntPtr.Zero;
-            ParameterKind kind = ParameterKind.None;
+            ValueKind kind = ValueKind.String;
             GenApiStatus status;
 
             status = GenApiNative.NodeGetInfo(handle, info, ref kind, IntPtr.Zero, ref size);
@@ -759,7 +759,7 @@ internal sealed class FeatureNode : IDisposable
         try
         {
             nuint size = (UIntPtr)sizeof(double);
-            ParameterKind kind = ParameterKind.Output;
+            ValueKind kind = ValueKind.Float64;
             OptionFlags flags = (noVerify ? OptionFlags.Writable : OptionFlags.None);
             double number = 0.0;
 
@@ -790,7 +790,7 @@ internal sealed class FeatureNode : IDisposable
         try
         {
             nuint size = (UIntPtr)sizeof(long);
-            ParameterKind kind = ParameterKind.Input;
+            ValueKind kind = ValueKind.Int64;
             OptionFlags flags = (noVerify ? OptionFlags.Writable : OptionFlags.None);
             long number = 0L;
 
@@ -820,7 +820,7 @@ internal sealed class FeatureNode : IDisposable
 
         try
         {
-            ParameterKind kind = ParameterKind.None;
+            ValueKind kind = ValueKind.String;
             OptionFlags flags = (noVerify ? OptionFlags.Writable : OptionFlags.None);
             nuint size = buffer.Size;
             GenApiStatus status = GenApiNative.NodeGetValue(handle, flags, ref kind, buffer.Pointer, ref size);
@@ -877,7 +877,7 @@ internal sealed class FeatureNode : IDisposable
         {
             nuint size = (UIntPtr)sizeof(double);
 
-            var status = GenApiNative.NodeSetValue(handle, OptionFlags.Readable, ParameterKind.Output, (IntPtr)(&value), size);
+            var status = GenApiNative.NodeSetValue(handle, OptionFlags.Readable, ValueKind.Float64, (IntPtr)(&value), size);
 
             if (status != GenApiStatus.Success)
             {
@@ -900,7 +900,7 @@ internal sealed class FeatureNode : IDisposable
         {
             nuint size = (UIntPtr)sizeof(long);
 
-            var status = GenApiNative.NodeSetValue(handle, OptionFlags.Readable, ParameterKind.Input, (IntPtr)(&value), size);
+            var status = GenApiNative.NodeSetValue(handle, OptionFlags.Readable, ValueKind.Int64, (IntPtr)(&value), size);
 
             if (status != GenApiStatus.Success)
             {
@@ -934,7 +934,7 @@ internal sealed class FeatureNode : IDisposable
 
             fixed (byte* pointer = bytes)
             {
-                var status = GenApiNative.NodeSetValue(handle, OptionFlags.Readable, ParameterKind.None, (IntPtr)(pointer), (nuint)bytes.Length);
+                var status = GenApiNative.NodeSetValue(handle, OptionFlags.Readable, ValueKind.String, (IntPtr)(pointer), (nuint)bytes.Length);
 
                 if (status != GenApiStatus.Success)
                 {

@@ -73,13 +73,13 @@ internal enum NodeType
 }
 
 /// <summary>
-/// Kind of a value exchanged with the GenApi library: None a string, Input an int64, Output a float64.
+/// Kind of a value exchanged with the GenApi library.
 /// </summary>
-internal enum ParameterKind
+internal enum ValueKind
 {
-    None = 0,
-    Input = 1,
-    Output = 2
+    String = 0,
+    Int64 = 1,
+    Float64 = 2
 }
 
 internal enum OptionFlags
@@ -268,13 +268,13 @@ namespace EvvoVik.GenApi
     [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
     internal delegate GenApiStatus PGenApiConnectPort(NodeMapHandle map, string portName, PortHandle port, PGenApiTLPortRead read, PGenApiTLPortWrite write, PGenApiTLPortGetAccessMode accessMode);
     [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-    internal delegate GenApiStatus PGenApiNodeGetInfo(NodeHandle node, Feature info, ref ParameterKind kind, IntPtr buffer, ref UIntPtr size);
+    internal delegate GenApiStatus PGenApiNodeGetInfo(NodeHandle node, Feature info, ref ValueKind kind, IntPtr buffer, ref UIntPtr size);
     [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
     internal delegate GenApiStatus PGenApiNodeGetList(NodeHandle node, ListSelector list, IntPtr buffer, ref UIntPtr size);
     [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-    internal delegate GenApiStatus PGenApiNodeGetValue(NodeHandle node, OptionFlags flags, ref ParameterKind kind, IntPtr buffer, ref UIntPtr size);
+    internal delegate GenApiStatus PGenApiNodeGetValue(NodeHandle node, OptionFlags flags, ref ValueKind kind, IntPtr buffer, ref UIntPtr size);
     [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-    internal delegate GenApiStatus PGenApiNodeSetValue(NodeHandle node, OptionFlags flags, ParameterKind kind, IntPtr buffer, UIntPtr size);
+    internal delegate GenApiStatus PGenApiNodeSetValue(NodeHandle node, OptionFlags flags, ValueKind kind, IntPtr buffer, UIntPtr size);
     [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
     internal delegate GenApiStatus PGenApiNodeInvalidate(NodeHandle node);
     [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
