@@ -108,12 +108,12 @@ sealed class GenApiPortAdapter
         return (GenApiStatus)WriteBlock(pBuffer, address, size);
     }
 
-    private GenApiStatus GetAccessMode(PortHandle port, ref FeatureFlags accessMode)
+    private GenApiStatus GetAccessMode(PortHandle port, ref PortAccess accessMode)
     {
         if (m_Producer.IsOpen) {
-            accessMode = FeatureFlags.Mask;
+            accessMode = PortAccess.ReadWrite;
         } else {
-            accessMode = FeatureFlags.None;
+            accessMode = PortAccess.None;
         }
 
         return GenApiStatus.Success;

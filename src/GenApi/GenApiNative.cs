@@ -243,10 +243,13 @@ internal static class GenApiNative
 
 namespace EvvoVik.GenApi
 {
-    internal enum FeatureFlags
+    /// <summary>
+    /// Access to a port, as the GenApi library asks it of the port adapter.
+    /// </summary>
+    internal enum PortAccess
     {
         None = 0,
-        Mask = 3
+        ReadWrite = 3
     }
 
     [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
@@ -256,7 +259,7 @@ namespace EvvoVik.GenApi
     [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
     internal delegate GenApiStatus PGenApiTLPortWrite(PortHandle port, long address, IntPtr buffer, long size);
     [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-    internal delegate GenApiStatus PGenApiTLPortGetAccessMode(PortHandle port, ref FeatureFlags accessMode);
+    internal delegate GenApiStatus PGenApiTLPortGetAccessMode(PortHandle port, ref PortAccess accessMode);
     [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
     internal delegate GenApiStatus PGenApiCreateNodeMapFromMemory(IntPtr data, UIntPtr size, Switch zipped, ref NodeMapHandle map);
     [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
