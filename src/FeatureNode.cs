@@ -565,7 +565,7 @@ internal sealed class FeatureNode : IDisposable
 
             if (status != GenApiStatus.Success)
             {
-                Globals.LogError(status, StringDecoder.Decode("", 63654), StringDecoder.Decode("", 58751) + Name + StringDecoder.Decode("", 61806), true);
+                Globals.LogError(status, StringDecoder.Decode("", 63654), StringDecoder.Decode("", 58751) + Name + StringDecoder.Decode("", 61806));
             }
         }
         catch (Exception ex)
@@ -598,7 +598,7 @@ internal sealed class FeatureNode : IDisposable
 
             if (status != GenApiStatus.Success)
             {
-                Globals.LogError(status, StringDecoder.Decode("", 59512), StringDecoder.Decode("", 63657) + Name + StringDecoder.Decode("", 62213) + EnumTextExtensions.ToNodeListText(list) + StringDecoder.Decode("", 62566), true);
+                Globals.LogError(status, StringDecoder.Decode("", 59512), StringDecoder.Decode("", 63657) + Name + StringDecoder.Decode("", 62213) + EnumTextExtensions.ToNodeListText(list) + StringDecoder.Decode("", 62566));
                 return Array.Empty<string>();
             }
 
@@ -608,7 +608,7 @@ internal sealed class FeatureNode : IDisposable
 
                 if (status != GenApiStatus.Success)
                 {
-                    Globals.LogError(status, StringDecoder.Decode("", 59512), StringDecoder.Decode("", 63657) + Name + StringDecoder.Decode("", 62213) + EnumTextExtensions.ToNodeListText(list) + StringDecoder.Decode("", 62566), true);
+                    Globals.LogError(status, StringDecoder.Decode("", 59512), StringDecoder.Decode("", 63657) + Name + StringDecoder.Decode("", 62213) + EnumTextExtensions.ToNodeListText(list) + StringDecoder.Decode("", 62566));
                     return Array.Empty<string>();
                 }
 
@@ -631,7 +631,7 @@ internal sealed class FeatureNode : IDisposable
 
             if (status != GenApiStatus.Success)
             {
-                Globals.LogError(status, StringDecoder.Decode("", 61316), StringDecoder.Decode("", 61284) + Name + StringDecoder.Decode("", 57831), true);
+                Globals.LogError(status, StringDecoder.Decode("", 61316), StringDecoder.Decode("", 61284) + Name + StringDecoder.Decode("", 57831));
             }
         }
         catch (Exception ex)
@@ -650,7 +650,7 @@ internal sealed class FeatureNode : IDisposable
 
             if (status != GenApiStatus.Success)
             {
-                Globals.LogError(status, StringDecoder.Decode("", 57366), StringDecoder.Decode("", 62915) + Name + StringDecoder.Decode("", 63422), true);
+                Globals.LogError(status, StringDecoder.Decode("", 57366), StringDecoder.Decode("", 62915) + Name + StringDecoder.Decode("", 63422));
                 return 0L;
             }
 
@@ -676,7 +676,7 @@ internal sealed class FeatureNode : IDisposable
             
             if (status != GenApiStatus.Success)
             {
-                Globals.LogError(status, StringDecoder.Decode("", 61900), StringDecoder.Decode("", 63437) + Name + StringDecoder.Decode("", 63222) + EnumTextExtensions.ToNodeInfoText(info) + StringDecoder.Decode("", 58139), true);
+                Globals.LogError(status, StringDecoder.Decode("", 61900), StringDecoder.Decode("", 63437) + Name + StringDecoder.Decode("", 63222) + EnumTextExtensions.ToNodeInfoText(info) + StringDecoder.Decode("", 58139));
                 return 0.0;
             }
             
@@ -702,7 +702,7 @@ internal sealed class FeatureNode : IDisposable
             
             if (status != GenApiStatus.Success)
             {
-                Globals.LogError(status, StringDecoder.Decode("", 58759), StringDecoder.Decode("", 59010) + Name + StringDecoder.Decode("", 57464) + EnumTextExtensions.ToNodeInfoText(info) + StringDecoder.Decode("", 60301), true);
+                Globals.LogError(status, StringDecoder.Decode("", 58759), StringDecoder.Decode("", 59010) + Name + StringDecoder.Decode("", 57464) + EnumTextExtensions.ToNodeInfoText(info) + StringDecoder.Decode("", 60301));
                 return 0L;
             }
             
@@ -727,7 +727,7 @@ internal sealed class FeatureNode : IDisposable
 
             if (status != GenApiStatus.Success)
             {
-                Globals.LogError(status, StringDecoder.Decode("", 57696), StringDecoder.Decode("", 58879) + Name + StringDecoder.Decode("", 62041) + EnumTextExtensions.ToNodeInfoText(info) + StringDecoder.Decode("", 61032), true);
+                Globals.LogError(status, StringDecoder.Decode("", 57696), StringDecoder.Decode("", 58879) + Name + StringDecoder.Decode("", 62041) + EnumTextExtensions.ToNodeInfoText(info) + StringDecoder.Decode("", 61032));
                 return string.Empty;
             }
 
@@ -737,7 +737,7 @@ internal sealed class FeatureNode : IDisposable
 
                 if (status != GenApiStatus.Success)
                 {
-                    Globals.LogError(status, StringDecoder.Decode("", 57696), StringDecoder.Decode("", 58879) + Name + StringDecoder.Decode("", 62041) + EnumTextExtensions.ToNodeInfoText(info) + StringDecoder.Decode("", 61032), true);
+                    Globals.LogError(status, StringDecoder.Decode("", 57696), StringDecoder.Decode("", 58879) + Name + StringDecoder.Decode("", 62041) + EnumTextExtensions.ToNodeInfoText(info) + StringDecoder.Decode("", 61032));
                     return string.Empty;
                 }
 
@@ -767,7 +767,7 @@ internal sealed class FeatureNode : IDisposable
 
             if (status != GenApiStatus.Success)
             {
-                Globals.LogError(status, StringDecoder.Decode("", 63710), StringDecoder.Decode("", 58192) + Name + StringDecoder.Decode("", 62670), true);
+                Globals.LogError(status, StringDecoder.Decode("", 63710), StringDecoder.Decode("", 58192) + Name + StringDecoder.Decode("", 62670));
                 return false;
             }
 
@@ -798,7 +798,7 @@ internal sealed class FeatureNode : IDisposable
 
             if (status != GenApiStatus.Success)
             {
-                Globals.LogError(status, StringDecoder.Decode("", 58831), StringDecoder.Decode("", 61442) + Name + StringDecoder.Decode("", 61222), true);
+                Globals.LogError(status, StringDecoder.Decode("", 58831), StringDecoder.Decode("", 61442) + Name + StringDecoder.Decode("", 61222));
                 return false;
             }
 
@@ -827,7 +827,7 @@ internal sealed class FeatureNode : IDisposable
 
             if (status != GenApiStatus.Success)
             {
-                Globals.LogError(status, StringDecoder.Decode("", 63465), StringDecoder.Decode("", 59740) + Name + StringDecoder.Decode("", 61707), true);
+                Globals.LogError(status, StringDecoder.Decode("", 63465), StringDecoder.Decode("", 59740) + Name + StringDecoder.Decode("", 61707));
                 return false;
             }
 
@@ -838,7 +838,7 @@ internal sealed class FeatureNode : IDisposable
 
                 if (status != GenApiStatus.Success)
                 {
-                    Globals.LogError(status, StringDecoder.Decode("", 63465), StringDecoder.Decode("", 59740) + Name + StringDecoder.Decode("", 61707), true);
+                    Globals.LogError(status, StringDecoder.Decode("", 63465), StringDecoder.Decode("", 59740) + Name + StringDecoder.Decode("", 61707));
                     return false;
                 }
 
@@ -849,7 +849,7 @@ internal sealed class FeatureNode : IDisposable
 
                     if (status != GenApiStatus.Success)
                     {
-                        Globals.LogError(status, StringDecoder.Decode("", 63465), StringDecoder.Decode("", 59740) + Name + StringDecoder.Decode("", 61707), true);
+                        Globals.LogError(status, StringDecoder.Decode("", 63465), StringDecoder.Decode("", 59740) + Name + StringDecoder.Decode("", 61707));
                         return false;
                     }
 
@@ -881,7 +881,7 @@ internal sealed class FeatureNode : IDisposable
 
             if (status != GenApiStatus.Success)
             {
-                Globals.LogError(status, StringDecoder.Decode("", 60205), StringDecoder.Decode("", 60768) + Name + StringDecoder.Decode("", 60463), true);
+                Globals.LogError(status, StringDecoder.Decode("", 60205), StringDecoder.Decode("", 60768) + Name + StringDecoder.Decode("", 60463));
                 return false;
             }
             
@@ -904,7 +904,7 @@ internal sealed class FeatureNode : IDisposable
 
             if (status != GenApiStatus.Success)
             {
-                Globals.LogError(status, StringDecoder.Decode("", 62194), StringDecoder.Decode("", 57873) + Name + StringDecoder.Decode("", 59875), true);
+                Globals.LogError(status, StringDecoder.Decode("", 62194), StringDecoder.Decode("", 57873) + Name + StringDecoder.Decode("", 59875));
                 return false;
             }
             
@@ -938,7 +938,7 @@ internal sealed class FeatureNode : IDisposable
 
                 if (status != GenApiStatus.Success)
                 {
-                    Globals.LogError(status, StringDecoder.Decode("", 60210), StringDecoder.Decode("", 58628) + Name + StringDecoder.Decode("", 58637), true);
+                    Globals.LogError(status, StringDecoder.Decode("", 60210), StringDecoder.Decode("", 58628) + Name + StringDecoder.Decode("", 58637));
                     return false;
                 }
             }

@@ -23,7 +23,7 @@ namespace EvvoVik
         internal static void LogError(ErrorCode error, String function, String context) => LogGenTLError(error, function, context);
 
         // GenApi errors
-        internal static void LogError(GenApiStatus status, String function, String context, Boolean isGenApi) => LogGenApiError(status, function, context);
+        internal static void LogError(GenApiStatus status, String function, String context) => LogGenApiError(status, function, context);
 
         // Exceptions, with where they happened
         internal static void LogException(global::System.Exception exception, String context) => LogExceptionText(exception, context);

@@ -240,7 +240,7 @@ internal sealed class NodeMap : System.IDisposable
 
 					if (connectError != GenApiStatus.Success)
 					{
-						Globals.LogError(connectError, Resources.CannotOpenIfDevicePortIfFunctionFailed + nodeName + Resources.ConnectPortFailedSuffix, Resources.CreateDevicesFunc, true);
+						Globals.LogError(connectError, Resources.CannotOpenIfDevicePortIfFunctionFailed + nodeName + Resources.ConnectPortFailedSuffix, Resources.CreateDevicesFunc);
 					}
 					else
 					{
@@ -297,7 +297,7 @@ internal sealed class NodeMap : System.IDisposable
 
 				if (genApiError != GenApiStatus.Success)
 				{
-					Globals.LogError(genApiError, Resources.FreeingTheProducerPortInstanceFailed, Resources.DisposeWithFlagFunc, true);
+					Globals.LogError(genApiError, Resources.FreeingTheProducerPortInstanceFailed, Resources.DisposeWithFlagFunc);
 				}
 				return;
 			}
@@ -434,7 +434,7 @@ internal sealed class NodeMap : System.IDisposable
 
 						if (GenApiStatus.Success != iRet)
 						{
-							Globals.LogError(iRet, Resources.CreateNodeMapFailed, Resources.ReadConfigurationFunc, true);
+							Globals.LogError(iRet, Resources.CreateNodeMapFailed, Resources.ReadConfigurationFunc);
 							return false;
 						}
 					}
@@ -480,7 +480,7 @@ internal sealed class NodeMap : System.IDisposable
 
 						if (GenApiStatus.Success != iRet)
 						{
-							Globals.LogError(iRet, Resources.CreateNodeMapFailed, Resources.ReadConfigurationFunc, true);
+							Globals.LogError(iRet, Resources.CreateNodeMapFailed, Resources.ReadConfigurationFunc);
 							return false;
 						}
 					}

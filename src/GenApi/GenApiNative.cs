@@ -193,7 +193,7 @@ internal static class GenApiNative
         GenApiStatus status = getNodeNames(map, IntPtr.Zero, ref size);
         if (status != GenApiStatus.Success)
         {
-            Globals.LogError(status, "GenApiGetNodeNames", "GenApiNative.GetNodeNames", true);
+            Globals.LogError(status, "GenApiGetNodeNames", "GenApiNative.GetNodeNames");
             return Array.Empty<string>();
         }
 
@@ -202,7 +202,7 @@ internal static class GenApiNative
             status = getNodeNames(map, names.Pointer, ref size);
             if (status != GenApiStatus.Success)
             {
-                Globals.LogError(status, "GenApiGetNodeNames", "GenApiNative.GetNodeNames", true);
+                Globals.LogError(status, "GenApiGetNodeNames", "GenApiNative.GetNodeNames");
                 return Array.Empty<string>();
             }
 
