@@ -347,7 +347,7 @@ internal sealed class NodeMap : System.IDisposable
 				byte[] bytes;
 				string ext;
 
-				if (type.StartsWith(Resources.Mem))
+				if (type.StartsWith(Resources.LocalScheme))
 				{
 					// gets the raw resource.
 					ulong address, nLength;
@@ -383,7 +383,7 @@ internal sealed class NodeMap : System.IDisposable
 						}
 					}
 				}
-				else if (type.StartsWith(Resources.File))
+				else if (type.StartsWith(Resources.FileScheme))
 				{
 					string filePath;
 
@@ -405,7 +405,7 @@ internal sealed class NodeMap : System.IDisposable
 						continue;
 					}
 				}
-				else if (type.StartsWith(Resources.Local))
+				else if (type.StartsWith(Resources.HttpScheme))
 				{
 					Globals.LogMessage(Resources.XmlPointedToLocalMemory + type + Resources.EllipsisCharacter);
 					continue;
@@ -504,20 +504,20 @@ internal sealed class NodeMap : System.IDisposable
 		path = url;
 
 		// constructs the file path. 
-		path = path.Substring(Resources.File.Length);
+		path = path.Substring(Resources.FileScheme.Length);
 
 		// chop off the machine name, just use local paths.
-		if (path.StartsWith(Resources.PathSep))
+		if (path.StartsWith(Resources.HostPrefix))
 		{
-			path = path.Substring(Resources.PathSep.Length);
+			path = path.Substring(Resources.HostPrefix.Length);
 		}
 
 		// replace DOS characters.
-		path = path.Replace(Resources.PathSep2, Resources.PathSep3);
+		path = path.Replace(Resources.Backslash, Resources.Slash);
 
 		if (path.Length > 1 && path[1] == '|')
 		{
-			path = path.Substring(0, 1) + Resources.Dot + path.Substring(2);
+			path = path.Substring(0, 1) + Resources.DriveSeparator + path.Substring(2);
 		}
 
 		// remove any extra parameters.
@@ -770,6 +770,6 @@ internal sealed class NodeMap : System.IDisposable
 	/// <summary>
 	/// The prefix removed from node names.
 	/// </summary>
-	internal static readonly string NodePrefix = Resources.DeviceIdPrefix;
+	internal static readonly string NodePrefix = Resources.NodeNameSeparator;
 }
 #pragma warning restore CS3021 // Type or member does not need a CLSCompliant attribute because the assembly does not have a CLSCompliant attribute

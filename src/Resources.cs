@@ -8,13 +8,13 @@ internal static class Resources
     //
 
     /// <summary>The scheme of a description in the memory of the port (compared lowercased).</summary>
-    internal const string Mem = "local:";
+    internal const string LocalScheme = "local:";
 
     /// <summary>The scheme of a description in a file.</summary>
-    internal const string File = "file:";
+    internal const string FileScheme = "file:";
 
     /// <summary>The scheme of a description on the web (not read).</summary>
-    internal const string Local = "http:";
+    internal const string HttpScheme = "http:";
 
     /// <summary>The extension of an uncompressed description.</summary>
     internal const string Xml = "xml";
@@ -23,19 +23,19 @@ internal static class Resources
     internal const string Zip = "zip";
 
     /// <summary>The start of the host part of a file URL ("file:///abs/path" keeps "/abs/path").</summary>
-    internal const string PathSep = "//";
+    internal const string HostPrefix = "//";
 
     /// <summary>The DOS path separator.</summary>
-    internal const string PathSep2 = "\\";
+    internal const string Backslash = "\\";
 
-    /// <summary>The path separator replacing <see cref="PathSep2"/>.</summary>
-    internal const string PathSep3 = "/";
+    /// <summary>The path separator replacing <see cref="Backslash"/>.</summary>
+    internal const string Slash = "/";
 
     /// <summary>The drive letter separator replacing the '|' of "C|".</summary>
-    internal const string Dot = ":";
+    internal const string DriveSeparator = ":";
 
     /// <summary>The separator of the qualified node names ("Std::Width").</summary>
-    internal const string DeviceIdPrefix = "::";
+    internal const string NodeNameSeparator = "::";
 
     //
     // NodeMap: function names (logged calls and error contexts)
