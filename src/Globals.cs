@@ -28,11 +28,6 @@ namespace EvvoVik
         // Exceptions, with where they happened
         internal static void LogException(global::System.Exception exception, String context) => LogExceptionText(exception, context);
 
-        /// <summary>
-        /// Dumps a feature description (level 2).
-        /// </summary>
-        internal static void SaveXml(String extension, Byte[] content) => LogBinaryCall(extension, content);
-
         internal static Boolean IsValueInRange(Int64 value, Int64 minimum, Int64 maximum)
         {
             return value >= minimum && value <= maximum;

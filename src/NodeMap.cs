@@ -424,7 +424,7 @@ internal sealed class NodeMap : System.IDisposable
 				    {
 				        var t = new byte[bytes.Length];
 				        bytes.CopyTo(t, 0);
-				        Globals.SaveXml(ext, t);
+				        Globals.LogBinaryCall(ext, t);
 				        compressed = true;
 				    }
 
@@ -449,7 +449,7 @@ internal sealed class NodeMap : System.IDisposable
 					{
 					    var t = new byte[bytes.Length];
 					    bytes.CopyTo(t, 0);
-					    Globals.SaveXml(ext, t);
+					    Globals.LogBinaryCall(ext, t);
 					    compressed = true;
 					}
 
