@@ -844,7 +844,6 @@ internal sealed class FeatureNode : IDisposable
 
                 using (NativeBuffer largeBuffer = new NativeBuffer(size))
                 {
-                    flags = OptionFlags.None;
                     status = GenApiNative.NodeGetValue(handle, flags, ref kind, largeBuffer.Pointer, ref size);
 
                     if (status != GenApiStatus.Success)
