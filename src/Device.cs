@@ -644,6 +644,7 @@ namespace EvvoVik
                 if (errorCode != ErrorCode.None)
                 {
                     Globals.LogError(errorCode, StringDecoder.Decode("", 62574), StringDecoder.Decode("", 60989));
+                    this.CloseDevice();
                     return false;
                 }
 
@@ -665,6 +666,7 @@ namespace EvvoVik
             {
                 errorCode = ErrorCode.Error;
                 Globals.LogException(egx, StringDecoder.Decode("", 60989));
+                this.CloseDevice();
                 return false;
             }
         }

@@ -361,6 +361,7 @@ namespace EvvoVik
             {
                 ret = ErrorCode.Error;
                 Globals.LogException( ex, Resources.InterfaceOpenContext );
+                CloseInternal( );
                 return false;
             }
         }
