@@ -96,8 +96,9 @@ namespace EvvoVik
             {
                 if (ignoreIfEqual)
                 {
-                    double acceptedError = Math.Max(Math.Abs(Value), Math.Abs(Value)) * 0.0000000001;
-                    if (Math.Abs(Value - value) <= acceptedError)
+                    double current = Value;
+                    double acceptedError = Math.Max(Math.Abs(current), Math.Abs(value)) * 0.0000000001;
+                    if (Math.Abs(current - value) <= acceptedError)
                     {
                         return true;
                     }
