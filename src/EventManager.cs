@@ -14,6 +14,7 @@ namespace EvvoVik
         private static CancellationTokenSource _dequeueEventsContinuouslyTokenSource = new CancellationTokenSource();
         private static int _updateDelay = 100;
         private static Task _updateTask;
+        private static readonly object UpdateTaskLocker = new object();
 
         public static int UpdateDelay
         {
@@ -280,33 +281,39 @@ namespace EvvoVik
 
         private static void StartEventsUpdateTaskIfNeeded()
         {
-            if (_updateTask == null)
+            lock (UpdateTaskLocker)
             {
-                _updateTask = new Task(() => _dequeEvents(_dequeueEventsContinuouslyTokenSource.Token), TaskCreationOptions.LongRunning);
-                _updateTask.Start();
-            }
-            else
-            {
-                if (_dequeueEventsContinuouslyTokenSource.IsCancellationRequested)
+                if (_updateTask == null)
                 {
-                    while (_updateTask.IsCompleted == false)
-                    {
-                        Thread.Sleep(10);
-                    }
-                    _dequeueEventsContinuouslyTokenSource = new CancellationTokenSource();
                     _updateTask = new Task(() => _dequeEvents(_dequeueEventsContinuouslyTokenSource.Token), TaskCreationOptions.LongRunning);
                     _updateTask.Start();
+                }
+                else
+                {
+                    if (_dequeueEventsContinuouslyTokenSource.IsCancellationRequested)
+                    {
+                        while (_updateTask.IsCompleted == false)
+                        {
+                            Thread.Sleep(10);
+                        }
+                        _dequeueEventsContinuouslyTokenSource = new CancellationTokenSource();
+                        _updateTask = new Task(() => _dequeEvents(_dequeueEventsContinuouslyTokenSource.Token), TaskCreationOptions.LongRunning);
+                        _updateTask.Start();
+                    }
                 }
             }
         }
 
         private static void StoptAllContextsIfEmpty()
         {
-            if (_updateTask != null)
+            lock (UpdateTaskLocker)
             {
-                if (_allCallbackContexts.Count == 0)
+                if (_updateTask != null)
                 {
-                    _dequeueEventsContinuouslyTokenSource.Cancel();
+                    if (_allCallbackContexts.Count == 0)
+                    {
+                        _dequeueEventsContinuouslyTokenSource.Cancel();
+                    }
                 }
             }
         }
