@@ -899,6 +899,8 @@ namespace EvvoVik
             if (disposing)
             {
                 Close();
+                m_signalNewBufferEvent.Dispose();
+                m_cancelBufferDeliveringTask?.Dispose();
                 Api = null;
             }
         }
@@ -1328,6 +1330,7 @@ namespace EvvoVik
             {
                 lock (m_SyncRoot)
                 {
+                    m_cancelBufferDeliveringTask?.Dispose();
                     m_cancelBufferDeliveringTask = new CancellationTokenSource();
                     m_bufferDeliveringTask = new Task(ExecuteAcquisitionMain, TaskCreationOptions.LongRunning);
                     m_bufferDeliveringTask.Start();
