@@ -25,28 +25,43 @@ namespace EvvoVik.Tests
             }
         }
 
-        [Fact]
-        public void TheExampleWalksTheCameraAndGrabsFrames()
+        private static string Run(int exitCode, params string[] args)
         {
-            Camera.License();
             MethodInfo main = Assembly.Load("Example").GetType("Program").GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static);
             TextWriter console = Console.Out;
             var output = new StringWriter();
             Console.SetOut(output);
             try
             {
-                Assert.Equal(0, main.Invoke(null, new object[] { new[] { Camera.ProducerPath, "2" } }));
+                Assert.Equal(exitCode, main.Invoke(null, new object[] { args }));
             }
             finally
             {
                 Console.SetOut(console);
             }
 
-            string text = output.ToString();
+            return output.ToString();
+        }
+
+        [Fact]
+        public void TheExampleWalksTheCameraAndGrabsFrames()
+        {
+            Camera.License();
+            string text = Run(0, Camera.ProducerPath, "2");
             Assert.Contains("Device SimDev0: EvvoVik SimCam GEV SN SN0001 (GEV)", text);
             Assert.Contains("Width 320, height 480", text);
             Assert.Contains("Frame ", text);
             Assert.Contains(": 320x480, 153600 bytes", text);
+        }
+
+        [Fact]
+        public void BadArgumentsShowTheUsageAndAnEarlyEndStillExitsTheLibrary()
+        {
+            Assert.Contains("Usage", Run(1, Camera.ProducerPath, "many"));
+            Camera.License();
+            Assert.Contains("Cannot open the producer", Run(3, typeof(ExampleTests).Assembly.Location));
+            var error = Assert.Throws<InvalidOperationException>(() => new EvvoVik.System(Camera.ProducerPath));
+            Assert.Equal("Library isn't initialized", error.Message);
         }
     }
 }
